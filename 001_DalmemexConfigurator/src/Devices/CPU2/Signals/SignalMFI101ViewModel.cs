@@ -1,0 +1,29 @@
+using Dalmemex.Configurator.Devices.Common;
+
+namespace Dalmemex.Configurator.Devices.CPU2.Signals
+{
+    /// <summary>
+    /// Measured value signal on an IEC 60870-5-101 line, which adds a link address.
+    /// </summary>
+    internal sealed class SignalMFI101ViewModel : SignalMFIViewModel
+    {
+        #region Свойства
+
+        private int linkAddress;
+
+        public int LinkAddress
+        {
+            get { return linkAddress; }
+            set { Set(ref linkAddress, value); }
+        }
+
+        #endregion // Свойства
+
+        #region .ctor
+
+        public SignalMFI101ViewModel(ILink link)
+            : base(link)
+        { }
+        #endregion // .ctor
+    } // class SignalMFI101ViewModel
+} // namespace Dalmemex.Configurator.Devices.CPU2.Signals

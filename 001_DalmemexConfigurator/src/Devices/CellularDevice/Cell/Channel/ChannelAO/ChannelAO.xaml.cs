@@ -1,0 +1,22 @@
+using System.Windows;
+using System.Windows.Controls;
+using Dalmemex.Configurator.Devices.CellularDevice.Cell.Command;
+using Dalmemex.Configurator.Devices.CellularDevice.Cell.Command.DiagnosticsCommand;
+using Dalmemex.Configurator.Model;
+using Dalmemex.Interfaces.Configuration;
+
+namespace Dalmemex.Configurator.Devices.CellularDevice.Cell.Channel.ChannelAO
+{
+    /// <summary>
+    /// Логика взаимодействия для CalibrationWizard.xaml
+    /// </summary>
+    public partial class CalibrationWizard : UserControl
+    {
+        public CalibrationWizard()
+        {
+            // Loads the markup and assigns the frame field, so frame stays null until this call
+            // returns and must not be used before it.
+            InitializeComponent();
+        }
+    }
+}

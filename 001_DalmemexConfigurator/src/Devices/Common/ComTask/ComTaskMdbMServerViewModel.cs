@@ -1,0 +1,125 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Dalmemex.Common;
+using Dalmemex.Configurator.Options;
+
+namespace Dalmemex.Configurator.Devices.Common.ComTask
+{
+    /// <summary>
+    /// Modbus server task bound to a single serial port.
+    /// </summary>
+    class ComTaskMdbMServerViewModel : ComTaskBaseViewModel
+    {
+        /// <summary>
+        /// Only keys 0 and 1; the id 4 page added in LoadDebugViews has no entry and that lookup
+        /// throws.
+        /// </summary>
+        protected override Dictionary<int, string> optionViewsDict { get; } = new Dictionary<int, string>
+        {
+            {0, "Design.General"},
+            {1, "Design.ComPortSettings"},
+        };
+
+        public List<BaudrateCodes> BaudrateCodeCollection { get; set; } = new List<BaudrateCodes>();
+
+        private BaudrateCodes baudrateCode;
+
+        public ComTaskMdbMServerViewModel():base()
+        {
+            Name = "MdbMServer";
+        }
+
+        #region Свойства
+
+        public override ComTaskType Type { get { return ComTaskType.MDBMSERVER; } }
+
+        /// <summary>
+        /// Changing the port moves InUse and resets the baud rate to the first one the new port
+        /// supports.
+        /// </summary>
+        public override ComPortBaseViewModel ComPortA
+        {
+            get
+            {
+                return this.comPortA;
+            }
+            set
+            {
+                ComPortBaseViewModel prev = comPortA;
+
+                if (Set(ref this.comPortA, value, nameof(ComPortA)))
+                {
+                    if (prev != null)
+                    {
+                        prev.InUse = false;
+                    }
+
+                    if (this.comPortA != null)
+                    {
+                        this.comPortA.InUse = true;
+                    }
+
+                    // список доступных скоростей
+                    BaudrateCodeCollection.Clear();
+
+                    // Only a SerialPortViewModel works here; null or another type makes the loop
+                    // throw.
+                    foreach (BaudrateCodes item in (comPortA as SerialPortViewModel).SupportedBaudrateCodeCollection)
+                    {
+                        BaudrateCodeCollection.Add(item);
+                    }
+
+                    // First throws on an empty list, so the port must report at least one baud
+                    // rate.
+                    BaudrateCode = BaudrateCodeCollection.First();
+                }
+            }
+        }
+
+        public BaudrateCodes BaudrateCode
+        {
+            get
+            {
+                return this.baudrateCode;
+            }
+            set
+            {
+                Set(ref baudrateCode, value, nameof(BaudrateCode));
+            }
+        }
+
+        #endregion
+
+        #region Overrides
+
+        protected override void LoadConfigViews()
+        {
+
+        }
+
+        protected override void LoadDesignViews()
+        {
+            this.OptionExplorerItems.Clear();
+            this.OptionExplorerItems.Add(new OptionExplorerItem("Общие", 0));
+            this.OptionExplorerItems.Add(new OptionExplorerItem("Настройки ком. порта", 1));
+
+            // The first page becomes the shown view and is marked selected.
+            this.SelectedOption = this.optionViewsDict[this.OptionExplorerItems[0].ViewId];
+
+            this.OptionExplorerItems[0].IsSelected = true;
+        }
+
+        protected override void LoadDebugViews()
+        {
+            this.OptionExplorerItems.Clear();
+            this.OptionExplorerItems.Add(new OptionExplorerItem("Просмотр тегов", 4));
+
+            this.SelectedOption = this.optionViewsDict[this.OptionExplorerItems[0].ViewId];
+
+            this.OptionExplorerItems[0].IsSelected = true;
+        }
+
+        #endregion
+    }
+}

@@ -1,0 +1,6 @@
+using Dalmemex.Common.IEC60870;
+using Dalmemex.Common;
+
+namespace Dalmemex.Configurator.Devices.Common
+{
+}

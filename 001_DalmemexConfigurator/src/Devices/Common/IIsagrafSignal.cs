@@ -1,0 +1,3 @@
+namespace Dalmemex.Configurator.Devices.Common
+{
+}

@@ -1,0 +1,31 @@
+using Caliburn.Micro;
+using Dalmemex.Common;
+using Dalmemex.Configurator.Common;
+using Dalmemex.Configurator.Devices.Common.ComTask;
+using Dalmemex.Configurator.Contracts;
+
+namespace Dalmemex.Configurator.Devices.Common
+{
+  class ModuleImpl : IModule
+  {
+    /// <summary>
+    /// Registers a view model type for each communication task type in the shared factory, once,
+    /// when the module is constructed.
+    /// </summary>
+    public ModuleImpl(SimpleContainer container)
+    {
+      ComTaskViewModelFactory.AddSupportedComTask<ComTaskMdbServerViewModel>(ComTaskType.MDIServer);
+      ComTaskViewModelFactory.AddSupportedComTask<ComTaskUserDefViewModel>(ComTaskType.UserDefined);
+      ComTaskViewModelFactory.AddSupportedComTask<ComTaskTrassaViewModel>(ComTaskType.Trassa);
+      ComTaskViewModelFactory.AddSupportedComTask<ComTaskMdbMServerViewModel>(ComTaskType.MdbClient);
+      ComTaskViewModelFactory.AddSupportedComTask<ComTaskAsyncIOViewModel>(ComTaskType.AsyncIO);
+      ComTaskViewModelFactory.AddSupportedComTask<ComTaskAsyncTrassaViewModel>(ComTaskType.AsyncTrassa);
+      ComTaskViewModelFactory.AddSupportedComTask<ComTaskCPMasterViewModel>(ComTaskType.CPMaster);
+    }
+
+    /// <summary>
+    /// Nothing to do here; all registration happens in the constructor.
+    /// </summary>
+    public void Initialize() { }
+  }
+}

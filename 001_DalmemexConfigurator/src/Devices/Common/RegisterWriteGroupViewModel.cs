@@ -1,0 +1,14 @@
+using Dalmemex.Configurator.Service;
+
+namespace Dalmemex.Configurator.Devices.Common
+{
+  /// <summary>
+  /// Write group; it adds nothing to the base behaviour.
+  /// </summary>
+  internal class RegisterWriteGroupViewModel : RegisterGroupBaseViewModel
+  {
+    public RegisterWriteGroupViewModel(RegisterGroupType type) : base(type)
+    {
+    }
+  }
+}

@@ -1,0 +1,327 @@
+using Caliburn.Micro;
+using System;
+using System.Collections.ObjectModel;
+using Dalmemex.Common;
+using Dalmemex.Common.Wpf;
+using Dalmemex.Configurator.Contracts;
+using Dalmemex.Configurator.Common;
+using Dalmemex.Configurator.Devices.Common;
+using Dalmemex.Configurator.Devices.GW2.Register;
+using Dalmemex.Configurator.Properties;
+using System.ComponentModel;
+using System.ComponentModel.DataAnnotations;
+using System.IO;
+
+namespace Dalmemex.Configurator.Devices.GW2
+{
+    /// <summary>
+    /// One Modbus slave device under the gateway, holding separate read and write register lists of
+    /// at most 63 entries each.
+    /// </summary>
+    public class ModbusDeviceViewModel : DeviceBaseViewModel, ICloneable
+    {
+        private IDevice host;
+        private const int MaxNumberOfRegisters = 63;
+        private bool devDeactivated;
+        public bool DevDeactivated
+        {
+            get => devDeactivated;
+            set
+            {
+                // Setting the loaded flag also sets the edited flag, without going through the
+                // DeactivatedNew setter, so loading does not change ExecCmdType.
+                if (Set(ref devDeactivated, value))
+                {
+                    deactivatedNew = value;                    
+                    NotifyOfPropertyChange(() => DeactivatedNew);
+                }
+            }
+        }
+
+        private bool deactivatedNew;
+        public bool DeactivatedNew
+        {
+            get => deactivatedNew;
+            set
+            {
+                // A user change of the flag marks the command type as 0xF0.
+                if (Set(ref deactivatedNew, value))
+                {
+                    ExecCmdType = 0xF0;
+                }
+            }
+        }
+
+        private byte posValue;
+        public byte PosValue
+        {
+            get => posValue;
+            set => Set(ref posValue, value);
+        }
+      
+        public int ExecCmdType { get; set; }
+
+        public ObservableCollection<RegisterGW2ViewModel> RegisterReadCollection { get; } = new ObservableCollection<RegisterGW2ViewModel>();
+        public ObservableCollection<RegisterGW2ViewModel> RegisterWriteCollection { get; } = new ObservableCollection<RegisterGW2ViewModel>();
+
+        public ModbusDeviceViewModel(IDevice host)
+        {
+            this.host = host ?? throw new System.ArgumentNullException();
+            type = DeviceType.None;
+            Name = "Mb Slave Device";
+            PropertyChanged += ModbusDeviceViewModel_PropertyChanged;
+            Address = 0x01;
+            ConMenuCmdList.Add(new ContextMenuViewModel("Удалить устройство", RemoveModbusSlaveDeviceCmd));
+        }
+
+        /// <summary>
+        /// Reads the layout written by Serialize: address, one ignored byte, deactivated flag, read
+        /// count, read addresses, write count with bit 7 set, write addresses.
+        /// </summary>
+        public ModbusDeviceViewModel(IDevice host, byte[] cfg)
+        {
+            this.host = host ?? throw new System.ArgumentNullException();
+            Name = "Mb Slave Device";
+
+            using (MemoryStream ms = (new MemoryStream(cfg)))
+            using (BinaryReader reader = new BinaryReader(ms))
+            {
+                Address = reader.ReadByte();
+                reader.ReadByte();
+                DevDeactivated = System.Convert.ToBoolean(reader.ReadByte());
+                byte numOfReadReg = reader.ReadByte();
+                for (int i = 0; i < numOfReadReg; i++)
+                {
+                    ushort val = reader.ReadUInt16();
+                    RegisterGW2ViewModel reg = new RegisterGW2ViewModel();
+                    // Register addresses are stored with their bytes swapped, so they are reversed
+                    // on load.
+                    reg.Address = Utility.ReverseBytes(val);
+                    RegisterReadCollection.Add(reg);
+                }
+
+                // Bit 7 of the write count is only a marker and is masked off; the count is the
+                // low 7 bits.
+                byte numOfWriteReg = (byte)(reader.ReadByte() & 0x7F);
+                for (int i = 0; i < numOfWriteReg; i++)
+                {
+                    ushort val = reader.ReadUInt16();
+                    RegisterGW2ViewModel reg = new RegisterGW2ViewModel();
+                    reg.Address = Utility.ReverseBytes(val);
+                    RegisterWriteCollection.Add(reg);
+                }
+            }
+
+            // The handler is attached after loading, so the loaded address does not trigger a
+            // recalculation here. Address is then set to 1, which overwrites the loaded address
+            // and recalculates AddressGW.
+            PropertyChanged += ModbusDeviceViewModel_PropertyChanged;
+            Address = 0x01;
+            ConMenuCmdList.Add(new ContextMenuViewModel("Удалить устройство", RemoveModbusSlaveDeviceCmd));
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                try
+                {  
+                    PropertyChanged -= ModbusDeviceViewModel_PropertyChanged;
+                }
+                catch { }
+            }
+            base.Dispose(disposing);
+        }
+
+        /// <summary>
+        /// Any change of Address recomputes every register's AddressGW.
+        /// </summary>
+        private void ModbusDeviceViewModel_PropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            if (sender is ModbusDeviceViewModel mbDev)
+            {
+                switch (e.PropertyName)
+                {
+                    case "Address":
+                        RefreshRegGroups();
+                        break;
+                    default:
+                        break;
+                }
+            }
+        }
+
+        /// <summary>
+        /// Подготовка AddressGW в регистровых группах (в соответствии с адресом устройства)
+        /// </summary>
+        private void RefreshRegGroups()
+        {
+            // Регистры Read
+            for (int i = 0; i < RegisterReadCollection.Count; i++)
+            {
+                // AddressGW is the device address in the high byte and the 1-based position in the
+                // low byte; read registers start at 0x01. For example, device 5, third read
+                // register gives 0x0503.
+                RegisterReadCollection[i].AddressGW = (ushort)((Address << 8) | (0x01 + i));
+            }
+
+            // Регистры Write
+            for (int i = 0; i < RegisterWriteCollection.Count; i++)
+            {
+                // Write registers start at 0x41 in the low byte, so device 5, first write register
+                // gives 0x0541.
+                RegisterWriteCollection[i].AddressGW = (ushort)((Address << 8) | (0x41 + i));
+            }
+        }
+
+        /// <summary>
+        /// Produces a deep copy: new register objects with the same addresses and AddressGW values,
+        /// so edits to the clone do not affect the original.
+        /// </summary>
+        public object Clone()
+        {
+            var newObj = new ModbusDeviceViewModel(host);
+            newObj.Address = this.Address;
+
+            newObj.DevDeactivated = this.DevDeactivated;
+
+            foreach (var item in RegisterReadCollection)
+            {
+                var newItem = new RegisterGW2ViewModel();
+                newItem.Address = item.Address;
+                newItem.AddressGW = item.AddressGW;
+                
+                newObj.RegisterReadCollection.Add(newItem);
+            }
+
+            foreach (var item in RegisterWriteCollection)
+            {
+                var newItem = new RegisterGW2ViewModel();
+                newItem.Address = item.Address;
+                newItem.AddressGW = item.AddressGW;
+
+                newObj.RegisterWriteCollection.Add(newItem);
+            }
+            return newObj;
+        }
+      
+        /// <summary>
+        /// Добавление нового регистра
+        /// </summary>
+        public void AddNewRegisterReadCmd()
+        {
+            RegisterGW2ViewModel regGW = new RegisterGW2ViewModel();
+            RegisterReadCollection.Add(regGW);
+            RefreshRegGroups();
+        }
+
+        public void AddNewRegisterWriteCmd()
+        {
+            RegisterGW2ViewModel regGW = new RegisterGW2ViewModel();
+            RegisterWriteCollection.Add(regGW);
+            RefreshRegGroups();
+        }
+
+        /// <summary>
+        /// Удаление регистра
+        /// </summary>
+        public void RemoveRegisterCmd(RegisterGW2ViewModel register)
+        {
+            // The register is removed from whichever list holds it; positions are then renumbered
+            // so AddressGW values stay contiguous.
+            RegisterReadCollection.Remove(register);
+            RegisterWriteCollection.Remove(register);
+            RefreshRegGroups();
+        }
+
+        /// <summary>
+        /// Both limits are 63, which keeps each count within the 7 bits the serialised count byte
+        /// allows.
+        /// </summary>
+        public bool CanAddNewRegisterReadCmd => RegisterReadCollection.Count < MaxNumberOfRegisters;
+        public bool CanAddNewRegisterWriteCmd => RegisterWriteCollection.Count < MaxNumberOfRegisters;
+
+        /// <summary>
+        /// Maps a command name to a command code; an unrecognised name gives 0.
+        /// </summary>
+        public void ExecCmd(string arg)
+        {
+            if (arg.Equals("Close"))
+            {
+                ExecCmdType = 3;
+                return;
+            }
+            if (arg.Equals("Stop"))
+            {
+                ExecCmdType = 2;
+                return;
+            }
+            if (arg.Equals("Open"))
+            {
+                ExecCmdType = 1;
+                return;
+            }
+            if (arg.Equals("ZdnPos"))
+            {
+                ExecCmdType = 26;
+                return;
+            }
+            ExecCmdType = 0;
+        }
+
+        /// <summary>
+        /// Сериализация
+        /// </summary>
+        public override byte[] Serialize()
+        {
+            using (MemoryStream memStream = new MemoryStream())
+            using (BinaryWriter writer = new BinaryWriter(memStream))
+            {
+                writer.Write(Address);
+                writer.Write((byte)0);
+                writer.Write(System.Convert.ToByte(DevDeactivated));
+                // Counts occupy the low 7 bits; the write count also has bit 7 set as a marker,
+                // which the loader strips.
+                writer.Write((byte)(RegisterReadCollection.Count & 0x7F));
+                foreach (var item in RegisterReadCollection)
+                {
+                    writer.Write(item.Address);
+                }
+                writer.Write((byte)(0x80 | (RegisterWriteCollection.Count & 0x7F)));
+                foreach (var item in RegisterWriteCollection)
+                {
+                    writer.Write(item.Address);
+                }
+                return memStream.ToArray();
+            }
+        }
+
+        public override void Deserialize(byte[] data)
+        {
+            base.Deserialize(data);
+        }
+
+        #region Properties
+
+        /// <summary>
+        /// Удаление устройство из списка (ContextMenu)
+        /// </summary>
+        private RelayCommand removeModbusSlaveDeviceCmd;
+        public RelayCommand RemoveModbusSlaveDeviceCmd
+        {
+            get => removeModbusSlaveDeviceCmd ?? (removeModbusSlaveDeviceCmd = new RelayCommand(RemoveModbusSlaveDeviceCmdExecute));
+            private set => removeModbusSlaveDeviceCmd = value;
+        }
+
+        private void RemoveModbusSlaveDeviceCmdExecute(object obj)
+        {
+            host.RemoveSlaveDevice(this);
+            if(shell != null)
+            {
+                shell.ExplorerSelectedItem = null;
+            }
+        }
+
+        #endregion
+    }
+}

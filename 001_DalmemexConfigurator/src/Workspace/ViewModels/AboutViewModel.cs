@@ -1,0 +1,51 @@
+using System;
+using System.Diagnostics;
+using System.Reflection;
+using System.Windows;
+using Caliburn.Micro;
+using Dalmemex.Common;
+using Dalmemex.Common.Wpf;
+using Dalmemex.Configurator.Common;
+using Dalmemex.Configurator.Util;
+using Dalmemex.Configurator.Workspace.ViewModels;
+using Dalmemex.Configurator.Resources;
+
+namespace Dalmemex.Configurator.Workspace.ViewModels
+{
+    class AboutViewModel
+    {
+        private Assembly app = Assembly.GetExecutingAssembly();
+
+        public string Title { get; private set; }
+        public string ProductName { get; private set; }
+        public string Version { get; private set; }
+        public string VersionFull { get; private set; }
+        public string Copyright { get; private set; }
+        public string CompanyName { get; private set; }
+        public string Description { get; private set; }
+
+        public AboutViewModel()
+        {
+            //// Получаем полное название программы
+            AssemblyTitleAttribute title = (AssemblyTitleAttribute)app.GetCustomAttributes(typeof(AssemblyTitleAttribute), false)[0];
+            AssemblyProductAttribute product = (AssemblyProductAttribute)app.GetCustomAttributes(typeof(AssemblyProductAttribute), false)[0];
+            AssemblyCopyrightAttribute copyright = (AssemblyCopyrightAttribute)app.GetCustomAttributes(typeof(AssemblyCopyrightAttribute), false)[0];
+            AssemblyCompanyAttribute company = (AssemblyCompanyAttribute)app.GetCustomAttributes(typeof(AssemblyCompanyAttribute), false)[0];
+            AssemblyDescriptionAttribute description = (AssemblyDescriptionAttribute)app.GetCustomAttributes(typeof(AssemblyDescriptionAttribute), false)[0];
+
+            FileVersionInfo verInfo = FileVersionInfo.GetVersionInfo(Assembly.GetExecutingAssembly().Location);
+            VersionFull = verInfo.ProductVersion;
+            // Keeps the part before the first '-' or '+', e.g. "1.2.3-beta+abc" gives "1.2.3"; a
+            // version without either is kept whole.
+            var verShort = VersionFull.Split(new[] { '-', '+' }, 2)[0];
+
+            ProductName = product.Product;
+            // The version title comes from a localized format string in the current UI culture,
+            // with the short version filled in.
+            Version = String.Format(Dalmemex.Common.Res.ResManager.Instance.GetResourceString("WorkspaceView_VersionTitle", Dalmemex.Common.Res.CultureManager.Instance.UICulture), verShort);
+            Copyright = copyright.Copyright.ToString();
+            CompanyName = company.Company;
+            Description = description.Description;
+        }
+    }
+}
