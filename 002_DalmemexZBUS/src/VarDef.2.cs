@@ -98,6 +98,17 @@ namespace Dalmemex.ZBUS
         };
 
         /// <summary>
+        /// Frame control byte bits of a request: C1 marks a request, FCB/FCV the frame count bit and its valid flag.
+        /// </summary>
+        [Flags]
+        public enum ZBusFC : byte
+        {
+            FCV = 0x10,
+            FCB = 0x20,
+            C1 = 0x40,
+        }
+
+        /// <summary>
         /// Frame start delimiter.
         /// Z-BUS 7.3.1.2
         /// </summary>

@@ -3,6 +3,7 @@ namespace Dalmemex.ZBUS
     public enum IndexAccess : byte
     {
         Read = 1,
+        ReadOnly = Read,
         Write = 2,
         ReadWrite = Read | Write,
     }
@@ -16,6 +17,11 @@ namespace Dalmemex.ZBUS
         Abort = 0x02,
         Read = 0x03,
         Write = 0x04,
+    }
+
+    public enum ZBusAdr : byte
+    {
+        Broadcast = VarDef.kZBusBroadcastAddress,
     }
 
     public enum GAPState : byte

@@ -277,12 +277,12 @@ namespace Dalmemex.ZBUS
                 {
                     // The FCV and FCB bits are taken from the station's GAP slot before the
                     // toggle, so this frame carries the current value and the next new frame
-                    // carries the flipped one.
+                    // carries the flipped one; a retry, sent after the toggle, flips it back.
                     if (gapl.Items[da & 0x7F].FCV == true)
                     {
                         fc |= (byte)VarDef.ZBusFC.FCV;
                     }
-                    if (gapl.Items[da & 0x7F].FCB == true)
+                    if (gapl.Items[da & 0x7F].FCB == (FrameRepeatCounter == 0))
                     {
                         fc |= (byte)VarDef.ZBusFC.FCB;
                     }

@@ -1,0 +1,50 @@
+using Dalmemex.ZBUS.Device;
+using Xunit;
+using static Dalmemex.Tests.Serial.ZBus.ZBusLine;
+
+namespace Dalmemex.Tests.Serial.ZBus
+{
+    /// <summary>Losing the slave and closing the master (Z8); each test opens its own master and slave.</summary>
+    public class ZBusLineLossTests : IClassFixture<ZBusLine>
+    {
+        private readonly ZBusLine line;
+
+        public ZBusLineLossTests(ZBusLine line) => this.line = line;
+
+        [Fact]
+        public void NoAnswer_SlaveLeavesDataExchangeStaysListedAndReturns()
+        {
+            var slave = line.StartSlave();
+            using (var master = line.OpenMaster())
+            {
+                Assert.True(WaitFor(() => master.ActiveSlaveList.Exists(x => x.Address == Address)));
+                Configure(master, new byte[] { 1 }, new byte[] { 1, 0x05, 0x40 });
+                var zbS = master.SlaveLiveList[Address];
+
+                slave.Dispose();
+                Assert.True(WaitFor(() => (zbS.DiagByte1 & DiagByte1Bits.StationNonExistent) != 0));
+                Assert.NotEqual(ZBusSlaveState.DataExchange, zbS.State);
+                Assert.Contains(zbS, master.ActiveSlaveList);
+
+                slave = line.StartSlave();
+                Assert.True(WaitFor(() => zbS.State == ZBusSlaveState.DataExchange));
+            }
+            slave.Dispose();
+        }
+
+        [Fact]
+        public void Z8_DisposeFreesThePortForANewMaster()
+        {
+            using (line.StartSlave())
+            {
+                var first = line.OpenMaster();
+                Assert.True(WaitFor(() => first.ActiveSlaveList.Exists(x => x.Address == Address)));
+                Assert.Equal(1, OpenHandles(line.MasterPort));
+                first.Dispose();
+                Assert.Equal(0, OpenHandles(line.MasterPort));
+                using (var second = line.OpenMaster())
+                    Assert.True(WaitFor(() => second.ActiveSlaveList.Exists(x => x.Address == Address)));
+            }
+        }
+    }
+}
