@@ -1,6 +1,5 @@
 using System.Linq;
 using Dalmemex.Configurator.Core.Components.DataAccess;
-using Dalmemex.Configurator.Core.Repositories.Fx.Cfg01;
 using Dalmemex.Configurator.Core.Components;
 
 namespace Dalmemex.Configurator.DeviceObject

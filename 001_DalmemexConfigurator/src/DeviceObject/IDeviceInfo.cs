@@ -1,5 +1,4 @@
 using Dalmemex.Configurator.Core.Components;
-using Dalmemex.Configurator.Core.Repositories.Fx.Cfg01;
 
 namespace Dalmemex.Configurator.DeviceObject
 {

@@ -1,8 +1,6 @@
 using Dalmemex.Configurator.Core.Components;
 using Dalmemex.Configurator.Core.LanguageModel;
 using Dalmemex.Configurator.Core.Components.DataAccess;
-using Dalmemex.Configurator.Core.Repositories.Fx.Cfg01;
-using Dalmemex.Configurator.Core.Components.Type;
 
 namespace Dalmemex.Configurator.DeviceObject
 {

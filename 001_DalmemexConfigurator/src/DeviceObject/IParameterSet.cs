@@ -2,9 +2,7 @@ using System;
 using System.Linq;
 using Dalmemex.Configurator.Core.Components.DataAccess;
 using Dalmemex.Configurator.Core.Components;
-using Dalmemex.Configurator.Core.Repositories.Fx.Cfg01;
-using Dalmemex.Configurator.Core.Components.Type;
-using Dalmemex.Configurator.Core.Components.Type.Basic;
+using Dalmemex.Configurator.Devices.Common;
 
 namespace Dalmemex.Configurator.DeviceObject
 {

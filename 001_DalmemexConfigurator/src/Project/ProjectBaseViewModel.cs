@@ -1,6 +1,5 @@
 using System;
 using Dalmemex.Configurator.Common;
-using Dalmemex.Configurator.Resources;
 using Dalmemex.Configurator.Devices.Common;
 using Caliburn.Micro;
 using System.Text;
@@ -10,7 +9,6 @@ using Dalmemex.Configurator.Contracts;
 using Dalmemex.Configurator.Workspace.ViewModels;
 using System.Threading.Tasks;
 using ICSharpCode.TreeView;
-using Dalmemex.Modbus.Exceptions;
 using Dalmemex.Common;
 using Dalmemex.Common.Wpf;
 using Dalmemex.Configurator.Core;
@@ -19,26 +17,6 @@ using System.IO;
 
 namespace Dalmemex.Configurator.Project
 {
-    internal interface IProject
-    {
-        string Name { get; set; }
-        IProjectableDevice Device { get; }
-        string Company { get; set; }
-        string Author { get; set; }
-        DateTime CreatedDate { get; }
-        DateTime ChangeDate { get; }
-        string Comment { get; set; }
-        string ProjectFilePath { get; }
-        string ProjectDirectory { get; set; }
-
-        void Save();
-        void Load();
-        bool LoadFromPlc(IConnection connection);
-
-        Task<bool> Debug(IConnection connection);
-        Task<bool> StopDebug(IConnection connection);
-    }
-
     internal abstract class ProjectBaseViewModel : CfgViewModelBase, IProject
     {
         /// <summary>

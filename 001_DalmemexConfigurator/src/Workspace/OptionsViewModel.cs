@@ -1,7 +1,5 @@
 using Dalmemex.Common;
 using Dalmemex.Common.Wpf;
-using Dalmemex.Configurator.Apk;
-using Dalmemex.Configurator.Resources;
 
 namespace Dalmemex.Configurator.Workspace
 {

@@ -92,7 +92,7 @@ namespace Dalmemex.Configurator.Devices.Common
     /// </summary>
     public void AddComTask()
     {
-      this.TryClose();
+      this.TryCloseAsync();
     }
   }
 }

@@ -11,7 +11,7 @@ namespace Dalmemex.Configurator.Devices.Common
         /// Carries the calibration step being reported and its result, which is set by whoever
         /// handles the event.
         /// </summary>
-        public CalibrateEventArgs(ICalibrationAction action, object result)
+        public CalibrateEventArgs(ICalibrationAction action, object result = null)
         {
             this.Action = action;
             this.Result = result;

@@ -11,6 +11,7 @@ namespace Dalmemex.Configurator.Devices.Common
         Finish0  = 2,
         Finish100 = 3,
         Stop     = 4,
+        Begin    = Start0,
     }
 
     public delegate void CalibrateEventHandler(object sender, CalibrateEventArgs e);

@@ -1,4 +1,3 @@
-using Dalmemex.Configurator.Devices.CPU2.BIO;
 
 namespace Dalmemex.Configurator.Devices.Common
 {

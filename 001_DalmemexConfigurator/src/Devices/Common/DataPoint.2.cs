@@ -10,10 +10,4 @@ namespace Dalmemex.Configurator.Devices.Common
         Add    = 0,
         Remove = 1
     }
-
-    public class DataTypeChangedEventArgs : EventArgs
-    {
-        public byte OldType { get; set; }
-        public byte NewType { get; set; }
-    }
 }

@@ -8,7 +8,11 @@ namespace Dalmemex.Configurator.Devices.Common
         Undef  = 0,
         Input  = 1,
         Output = 2,
-        Memory = 3
+        Memory = 3,
+        InputRead   = Input,
+        InputReg    = Input,
+        Input_Write = Input,
+        RD          = Input
     }
 
     /// <summary>

@@ -121,7 +121,7 @@ namespace Dalmemex.Configurator.Devices.Common
     {
     }
 
-    public void Handle(OnPlcAppTagListUpdatedMessage message)
+    public async System.Threading.Tasks.Task HandleAsync(OnPlcAppTagListUpdatedMessage message, System.Threading.CancellationToken cancellationToken)
     {
       // Replaces the list reference itself; no property change is raised for TagList here.
       this.TagList = message.TagList;

@@ -5,7 +5,6 @@ using System.Net.NetworkInformation;
 using System.Windows;
 using Dalmemex.Common;
 using Dalmemex.Configurator.Common;
-using Dalmemex.Configurator.Service;
 
 namespace Dalmemex.Configurator.Devices.Common
 {

@@ -18,7 +18,7 @@ namespace Dalmemex.Configurator.Devices.Common
     /// </summary>
     public object Result { get; set; }
 
-    public PutChannelConfigEventArgs(byte[] config, object result)
+    public PutChannelConfigEventArgs(byte[] config, object result = null)
     {
       this.Config = config;
       this.Result = result;

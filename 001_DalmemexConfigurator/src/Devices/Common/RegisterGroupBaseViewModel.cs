@@ -4,7 +4,6 @@ using System.Collections.ObjectModel;
 using Caliburn.Micro;
 using Dalmemex.Common.IEC60870;
 using Dalmemex.Configurator.Common;
-using Dalmemex.Configurator.Devices.Common.ModbusView;
 
 namespace Dalmemex.Configurator.Devices.Common
 {
@@ -147,7 +146,7 @@ namespace Dalmemex.Configurator.Devices.Common
             for (int i = this.DataPointCollection.Count - 1; i >= numberOfDataPoints; i--)
             {
               RegisterViewModel register = this.DataPointCollection[i];
-              eventAggregator.PublishOnUIThread(new OnDataPointListChangedMessage(ChangedAction.Remove, register));
+              eventAggregator.PublishOnUIThreadAsync(new OnDataPointListChangedMessage(ChangedAction.Remove, register));
               this.DataPointCollection.RemoveAt(i);
             }
           }
@@ -161,7 +160,7 @@ namespace Dalmemex.Configurator.Devices.Common
             {
               RegisterViewModel register = new RegisterViewModel((ushort)i, (byte)Type);
               this.DataPointCollection.Add(register);
-              eventAggregator.PublishOnUIThread(new OnDataPointListChangedMessage(ChangedAction.Add, register));
+              eventAggregator.PublishOnUIThreadAsync(new OnDataPointListChangedMessage(ChangedAction.Add, register));
             }
           }
 
@@ -230,7 +229,7 @@ namespace Dalmemex.Configurator.Devices.Common
     public void AddRegister(RegisterViewModel register)
     {
       this.DataPointCollection.Add(register);
-      eventAggregator.PublishOnUIThread(new OnDataPointListChangedMessage(ChangedAction.Add, register));
+      eventAggregator.PublishOnUIThreadAsync(new OnDataPointListChangedMessage(ChangedAction.Add, register));
       this.NotifyOfPropertyChange("NumberOfDataPoints");
     }
 

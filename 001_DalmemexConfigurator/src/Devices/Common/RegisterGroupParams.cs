@@ -16,13 +16,20 @@ namespace Dalmemex.Configurator.Devices.Common
         ReadHoldingRegisters    =  3,
         ReadInputRegisters      =  4,
         ForceMultipleCoils      = 15,
-        PresetMultipleRegisters = 16
+        PresetMultipleRegisters = 16,
+        ReadCoil                = ReadCoilStatus,
+        ReadDescreet            = ReadDiscreteInputs,
+        ReadHolding             = ReadHoldingRegisters,
+        ReadInput               = ReadInputRegisters,
+        WriteSingleCoil         =  5,
+        WriteSingleRegister     =  6
     }
 
     public enum RegisterGroupMode : byte
     {
         Periodic = 0,
-        Strobe   = 1
+        Strobe   = 1,
+        Pulse    = Strobe
     }
 
     public interface IRegisterGroup

@@ -1,4 +1,3 @@
-using Dalmemex.Configurator.Service;
 
 namespace Dalmemex.Configurator.Devices.Common
 {

@@ -61,6 +61,19 @@ namespace Dalmemex.Configurator.Devices.Common
       this.Address = address;
     }
 
+    private object data;
+
+    protected override object GetData()
+    {
+      return data;
+    }
+
+    protected override void SetData(object data)
+    {
+      this.data = data;
+      NotifyOfPropertyChange(nameof(Data));
+    }
+
     /// <summary>
     /// Picks the signal kind from the register's data type. Binary, coil and discrete give
     /// SignalSPIViewModel signals; 16- and 32-bit integer and float give SignalAMIViewModel

@@ -4,7 +4,7 @@ using Dalmemex.Common;
 
 namespace Dalmemex.Configurator.Devices.Common
 {
-  internal sealed class SerialPortViewModel : ComPortBaseViewModel
+  internal class SerialPortViewModel : ComPortBaseViewModel
   {
     /// <summary>
     /// Stays null when the port is created with the two-argument constructor.
@@ -17,6 +17,8 @@ namespace Dalmemex.Configurator.Devices.Common
         return ComPortType.Serial;
       }
     }
+
+    public override List<ComTaskType> AvailableComTaskList { get; } = new List<ComTaskType>();
 
     public SerialPortViewModel(int id, string name)
       : base(id, name)

@@ -38,12 +38,12 @@ namespace Dalmemex.Configurator.Devices.TADIO3
         /// </summary>
         public override DataTemplate SelectTemplate(object item, DependencyObject container)
         {
-            if (item == null || !(item is Channels.ChannelBaseViewModel))
+            if (item == null || !(item is CellularDevice.Cell.Channel.ChannelBaseViewModel))
             {
                 return null;
             }
 
-            Channels.ChannelBaseViewModel channel = item as Channels.ChannelBaseViewModel;
+            CellularDevice.Cell.Channel.ChannelBaseViewModel channel = item as CellularDevice.Cell.Channel.ChannelBaseViewModel;
 
             switch ((IEC60870DataType)channel.DataType)
             {

@@ -65,4 +65,37 @@ namespace Dalmemex.Configurator.Devices.TADIO3
             catch { }
         }
     }
+
+    internal class TADIO3RCRootNode : SharpTreeNode
+    {
+        TADIO3RCViewModel device;
+
+        protected override object GetModel()
+        {
+            return device;
+        }
+
+        public override object Text
+        {
+            get
+            {
+                return device.Name;
+            }
+        }
+
+        public TADIO3RCRootNode(TADIO3RCViewModel device)
+        {
+            this.device = device;
+            // The cells are added on first expansion, one CellNode per cell.
+            this.LazyLoading = true;
+        }
+
+        protected override void LoadChildren()
+        {
+            foreach (CellBaseViewModel cell in device.ComponentList)
+            {
+                this.Children.Add(new CellNode(cell));
+            }
+        }
+    }
 }

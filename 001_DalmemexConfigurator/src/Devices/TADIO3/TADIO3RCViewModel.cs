@@ -14,7 +14,6 @@ using Dalmemex.Configurator.Devices.Common;
 using Dalmemex.Configurator.Devices.Common.CP;
 using Dalmemex.Configurator.Devices.CellularDevice.Cell;
 using Dalmemex.Configurator.Devices.CellularDevice.Cell.Channel;
-using Dalmemex.Configurator.Utilities;
 using Dalmemex.Modbus;
 
 

@@ -137,7 +137,7 @@ namespace Dalmemex.Configurator.Devices.TADIO3V2
 
                 //Read all output registers from the device
                 byte[] data = default(byte[]);
-                var status = connection.ZBusMaster.ReadSlaveOutputs(this.Address, ref data);
+                var status = connection.ZBusMaster.ReadSlaveOutputs(this.Address, out data);
                 if (status == true)
                 {
                     this.SetData(data);

@@ -6,9 +6,7 @@ using Caliburn.Micro;
 using Dalmemex.Common;
 using Dalmemex.Common.Wpf;
 using Dalmemex.Configurator.Common;
-using Dalmemex.Configurator.Util;
 using Dalmemex.Configurator.Workspace.ViewModels;
-using Dalmemex.Configurator.Resources;
 
 namespace Dalmemex.Configurator.Workspace.ViewModels
 {

@@ -768,7 +768,7 @@ namespace Dalmemex.Configurator.Workspace.ViewModels
                 }
                 else
                 {
-                    WriteToLog(Res.ResManager.Instance.GetResourceString("Info_FailConnToHost"));
+                    WriteToLog(Dalmemex.Common.Res.ResManager.Instance.GetResourceString("Info_FailConnToHost"));
                     mbUdpTransport.Dispose();
                     ParamAvailable = true;
                     IsWaiting = false;
@@ -1152,13 +1152,13 @@ namespace Dalmemex.Configurator.Workspace.ViewModels
         /// <summary>
         /// Cancels a running RTU sweep and always allows the screen to close.
         /// </summary>
-        public override void CanClose(Action<bool> callback)
+        public override Task<bool> CanCloseAsync(CancellationToken cancellationToken = default)
         {
             if (cts != null)
             {
                 cts.Cancel();
             }
-            callback(true);
+            return Task.FromResult(true);
         }
 
         public void CancelSearch()

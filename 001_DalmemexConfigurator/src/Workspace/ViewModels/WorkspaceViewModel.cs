@@ -133,7 +133,7 @@ namespace Dalmemex.Configurator.Workspace.ViewModels
         /// <summary>
         /// Логгер
         /// </summary>
-        public Logger Logger { get; } = LogManager.GetCurrentClassLogger();
+        public Logger Logger { get; } = NLog.LogManager.GetCurrentClassLogger();
 
         /// <summary>
         /// Коллекция логов
@@ -208,9 +208,9 @@ namespace Dalmemex.Configurator.Workspace.ViewModels
             // Routes every logger at Info level and above into the in-memory target that feeds the
             // log panel; the rule only takes effect on loggers that already exist after
             // ReconfigExistingLoggers.
-            LogManager.Configuration.LoggingRules.Add(new NLog.Config.LoggingRule("*", LogLevel.Info, logTarget));
+            NLog.LogManager.Configuration.LoggingRules.Add(new NLog.Config.LoggingRule("*", LogLevel.Info, logTarget));
             logTarget.EventReceived += LogTarget_EventReceived;
-            LogManager.ReconfigExistingLoggers();
+            NLog.LogManager.ReconfigExistingLoggers();
 
             // устанавливает заголовок по умолчанию
             Title = windowTitle;

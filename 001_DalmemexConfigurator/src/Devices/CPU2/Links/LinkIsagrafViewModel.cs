@@ -147,5 +147,9 @@ namespace Dalmemex.Configurator.Devices.CPU2.Links
             // Always reports success; entries with no matching data point are skipped.
             return true;
         }
+
+        public override void ShowSummaryInfo()
+        {
+        }
     }
 }

@@ -1808,7 +1808,7 @@ namespace Dalmemex.Configurator.Devices.CPU2.ViewModels
 		#endregion
 
 		#region IExplorerItem Members
-		public void Handle(OnAddComTaskMessage message)
+		public async System.Threading.Tasks.Task HandleAsync(OnAddComTaskMessage message, System.Threading.CancellationToken cancellationToken)
 		{
 			AddComTask(message.Name, message.Type);
 		}

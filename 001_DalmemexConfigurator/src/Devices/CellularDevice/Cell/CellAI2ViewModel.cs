@@ -2,9 +2,7 @@ using System;
 using System.Collections.Generic;
 using Dalmemex.Common;
 using Dalmemex.Configurator.Devices.CellularDevice.Cell.Channel;
-using Dalmemex.Modbus.ArmDevice;
 using Dalmemex.Common.Wpf;
-using Dalmemex.Configurator.Utilities;
 using System.ComponentModel.DataAnnotations;
 
 

@@ -2,10 +2,8 @@ using System;
 using System.Collections.Generic;
 using Dalmemex.Common;
 using Dalmemex.Configurator.Devices.CellularDevice.Cell.Channel;
-using Dalmemex.Modbus.ArmDevice;
 using System.ComponentModel.DataAnnotations;
 using Dalmemex.Common.Wpf;
-using Dalmemex.Configurator.Utilities;
 
 
 namespace Dalmemex.Configurator.Devices.CellularDevice.Cell

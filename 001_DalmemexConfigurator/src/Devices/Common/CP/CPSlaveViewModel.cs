@@ -187,6 +187,15 @@ namespace Dalmemex.Configurator.Devices.Common.CP
         }
 
         /// <summary>
+        /// ISaGRAF-compatible I/O map of the module, written before its config in cpdevconf.dat;
+        /// empty unless the module type overrides it.
+        /// </summary>
+        public virtual byte[] GetISaGRAFCompatConfig()
+        {
+            return new byte[0];
+        }
+
+        /// <summary>
         /// The 16-bit device type is split across two bytes. For example, 0x1234 gives Type 0x12
         /// and ExType 0x34.
         /// </summary>

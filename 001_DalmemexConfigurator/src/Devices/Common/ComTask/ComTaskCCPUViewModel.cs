@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Dalmemex.Common;
 using Dalmemex.Configurator.Contracts;
-using Dalmemex.Configurator.Options;
 
 namespace Dalmemex.Configurator.Devices.Common.ComTask
 {

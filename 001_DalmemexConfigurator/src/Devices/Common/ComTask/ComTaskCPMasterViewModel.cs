@@ -317,7 +317,7 @@ namespace Dalmemex.Configurator.Devices.Common.ComTask
                                                                            Address,
                                                                        Type =
                                                                            (ushort)slaveDeviceViewModel
-                                                                               .type,
+                                                                               .Type,
                                                                        PortA =
                                                                            (byte)
                                                                            (ComPortA != null

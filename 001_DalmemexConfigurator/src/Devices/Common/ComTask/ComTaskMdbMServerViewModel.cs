@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Dalmemex.Common;
-using Dalmemex.Configurator.Options;
 
 namespace Dalmemex.Configurator.Devices.Common.ComTask
 {

@@ -4,7 +4,6 @@ using System.Linq;
 using Dalmemex.Common;
 using Dalmemex.Configurator.Common;
 using Dalmemex.Configurator.Contracts;
-using Dalmemex.Configurator.Options;
 
 namespace Dalmemex.Configurator.Devices.Common.ComTask
 {

@@ -5,7 +5,6 @@ using System.Xml;
 using Dalmemex.Common;
 using Dalmemex.Configurator.Contracts;
 using Dalmemex.Configurator.Devices.RemoteGW2;
-using Dalmemex.Configurator.Options;
 
 namespace Dalmemex.Configurator.Devices.Common.ComTask
 {

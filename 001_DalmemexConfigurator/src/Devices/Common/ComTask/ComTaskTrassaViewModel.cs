@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using Dalmemex.Common;
-using Dalmemex.Configurator.Contracts.DataPointSource;
-using Dalmemex.Configurator.Options;
 
 namespace Dalmemex.Configurator.Devices.Common.ComTask
 {

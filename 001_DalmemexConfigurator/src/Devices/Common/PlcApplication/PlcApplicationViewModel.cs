@@ -359,7 +359,7 @@ namespace Dalmemex.Configurator.Devices.Common.PlcApplication
             this.watcher.EnableRaisingEvents = true;
 
             // Локально оповещаем сатальных наблюдателей об обновлении тегов
-            eventAggregator.PublishOnUIThread(new OnPlcAppTagListUpdatedMessage(this.IsaTagCollection));
+            eventAggregator.PublishOnUIThreadAsync(new OnPlcAppTagListUpdatedMessage(this.IsaTagCollection));
 
             return true;
         }
@@ -583,33 +583,6 @@ namespace Dalmemex.Configurator.Devices.Common.PlcApplication
         }
     }
 #pragma warning disable CS1591
-    public enum TagIsaType : byte
-    {
-        /// <summary>
-        /// Тип тега неизвестен
-        /// </summary>
-        Unknown = 0,
-
-        /// <summary>
-        /// Тип тега - Дискретный
-        /// </summary>
-        Boolean = 1,
-
-        /// <summary>
-        /// Тип тега - Аналоговый
-        /// </summary>
-        Analog = 2,
-
-        /// <summary>
-        /// Тип тега - Таймер
-        /// </summary>
-        Timer = 3,
-
-        /// <summary>
-        /// Тип тега - Сообщения
-        /// </summary>
-        Message = 4
-    }
     public class IsaVariable : IEquatable<IsaVariable>
     {
         public ushort Address { get; set; }

@@ -1,7 +1,9 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
+using Dalmemex.Common;
 using Dalmemex.Configurator.Common.UserControls;
+using Dalmemex.Configurator.Devices.Common;
 
 namespace Dalmemex.Configurator.Devices.GW2.GW2
 {
@@ -27,6 +29,31 @@ namespace Dalmemex.Configurator.Devices.GW2.GW2
                 // IsInEditModeProperty in place.
                 edit.SetCurrentValue(EditableTextBlock.IsInEditModeProperty, true);
             }
+        }
+
+        /// <summary>
+        /// The gateway makes every new slave a Modbus device, whatever type it is given.
+        /// </summary>
+        private void AddDevice_Click(object sender, RoutedEventArgs e)
+        {
+            ((GW2ViewModel)DataContext).AddNewDeviceCmd(DeviceType.None);
+        }
+
+        private void CloneDevice_Click(object sender, RoutedEventArgs e)
+        {
+            GW2ViewModel gw2 = (GW2ViewModel)DataContext;
+            if (gw2.SelectedDevice != null)
+            {
+                gw2.CloneDeviceCmd(gw2.SelectedDevice);
+            }
+        }
+
+        /// <summary>
+        /// The button's Tag holds the type of the group to add.
+        /// </summary>
+        private void AddGroup_Click(object sender, RoutedEventArgs e)
+        {
+            ((GW2ViewModel)DataContext).AddNewGroupCmd((RegisterGroupType)((FrameworkElement)sender).Tag);
         }
     }
 }

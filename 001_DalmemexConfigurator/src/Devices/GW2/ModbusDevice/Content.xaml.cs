@@ -1,6 +1,8 @@
+using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using Dalmemex.Configurator.Common.UserControls;
+using Dalmemex.Configurator.Devices.GW2.Register;
 
 namespace Dalmemex.Configurator.Devices.GW2.ModbusDevice
 {
@@ -22,6 +24,25 @@ namespace Dalmemex.Configurator.Devices.GW2.ModbusDevice
             {
                 // SetCurrentValue is used so a binding on IsInEditMode is not replaced.
                 edit.SetCurrentValue(EditableTextBlock.IsInEditModeProperty, true);
+            }
+        }
+
+        /// <summary>
+        /// The button's Tag is the command name the model turns into a command code.
+        /// </summary>
+        private void ExecCmd_Click(object sender, RoutedEventArgs e)
+        {
+            ((ModbusDeviceViewModel)DataContext).ExecCmd((string)((FrameworkElement)sender).Tag);
+        }
+
+        /// <summary>
+        /// The button's Tag is the grid whose selected register is removed.
+        /// </summary>
+        private void RemoveRegister_Click(object sender, RoutedEventArgs e)
+        {
+            if (((DataGrid)((FrameworkElement)sender).Tag).SelectedItem is RegisterGW2ViewModel register)
+            {
+                ((ModbusDeviceViewModel)DataContext).RemoveRegisterCmd(register);
             }
         }
     }

@@ -1,9 +1,7 @@
 using Caliburn.Micro;
 using System;
 using System.ComponentModel.DataAnnotations;
-using Dalmemex.Common.Contracts;
 using Dalmemex.Configurator.Common;
-using Dalmemex.Configurator.Common.Contracts;
 using Dalmemex.Configurator.Contracts;
 
 namespace Dalmemex.Configurator.Devices.GW2.Register

@@ -1,5 +1,4 @@
 using Dalmemex.Common;
-using Dalmemex.Configurator.Devices.CPU2.BIO;
 using Dalmemex.Configurator.Devices.CPU2.ViewModels;
 using Dalmemex.Configurator.Devices.Common.CP;
 using Dalmemex.Configurator.Devices.Common.ComTask;

@@ -1,11 +1,8 @@
 using System.Collections.Generic;
 using Dalmemex.Common;
-using Dalmemex.Configurator.DataManagers;
 using Dalmemex.Configurator.Devices.Common;
-using Dalmemex.Configurator.Resources.Strings;
 using Dalmemex.Modbus;
 
-using static Dalmemex.Configurator.Resources.ErrorCode;
 
 namespace Dalmemex.Configurator.Devices.CellularDevice.Cell.Channel
 {

@@ -5,11 +5,8 @@ using System.ComponentModel;
 using System.Windows;
 using Dalmemex.Common;
 using Dalmemex.Configurator.Core;
-using Dalmemex.Configurator.DataManagers;
 using Dalmemex.Configurator.Devices.Common;
-using Dalmemex.Configurator.Resources.Strings;
 using Dalmemex.Modbus;
-using static Dalmemex.Configurator.Resources.ErrorCode;
 
 namespace Dalmemex.Configurator.Devices.CellularDevice.Cell.Channel
 {
@@ -131,7 +128,7 @@ namespace Dalmemex.Configurator.Devices.CellularDevice.Cell.Channel
 
         public void CloseWizard()
         {
-            TryClose(true);
+            TryCloseAsync(true);
         }
 
         private bool StartCalibration0()

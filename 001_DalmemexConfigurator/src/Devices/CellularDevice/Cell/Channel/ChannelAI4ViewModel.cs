@@ -2,7 +2,6 @@ using System;
 using System.ComponentModel.DataAnnotations;
 using System.Windows;
 using Dalmemex.Configurator.Devices.Common;
-using Dalmemex.Configurator.Resources.Languages;
 using Dalmemex.Common;
 using System.Collections.Generic;
 using Caliburn.Micro;
@@ -381,7 +380,7 @@ namespace Dalmemex.Configurator.Devices.CellularDevice.Cell.Channel
 
         public void CloseWizard()
         {
-            this.TryClose(true);
+            this.TryCloseAsync(true);
         }
 
         private bool StartCalibration0()

@@ -278,7 +278,7 @@ namespace Dalmemex.Configurator.Devices.CellularDevice.Cell.Channel
 
 		public void CloseWizard()
 		{
-			TryClose(true);
+			TryCloseAsync(true);
 		}
 
 		/// <summary>

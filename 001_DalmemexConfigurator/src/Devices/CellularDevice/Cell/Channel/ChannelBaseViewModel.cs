@@ -19,6 +19,16 @@ namespace Dalmemex.Configurator.Devices.CellularDevice.Cell.Channel
 		public byte ChannelNum { get; private set; }
 
 		/// <summary>
+		/// Channel number under the name the row template selector reads.
+		/// </summary>
+		public byte Id { get { return ChannelNum; } }
+
+		/// <summary>
+		/// IEC 60870 type code (IEC60870DataType) the channel is shown as; 0 is undefined.
+		/// </summary>
+		public byte DataType { get; set; }
+
+		/// <summary>
 		/// Routes to the subclass's GetData/SetData, so bindings to Data see each channel's own
 		/// value type: float, bool or int.
 		/// </summary>

@@ -1,11 +1,7 @@
 using Caliburn.Micro;
 using System.Windows;
 using System.Windows.Controls;
-using Dalmemex.Common.CaliburnMicro;
-using Dalmemex.Common.Interface;
 using Dalmemex.Common.Wpf;
-using Dalmemex.Configurator.Messages;
-using Dalmemex.Configurator.Resources;
 
 namespace Dalmemex.Configurator.Devices.CellularDevice.Cell.Channel.ChannelAI4
 {

@@ -1,9 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using Dalmemex.Configurator.Devices.CellularDevice.Cell.Command;
-using Dalmemex.Configurator.Devices.CellularDevice.Cell.Command.DiagnosticsCommand;
-using Dalmemex.Configurator.Model;
-using Dalmemex.Interfaces.Configuration;
 
 namespace Dalmemex.Configurator.Devices.CellularDevice.Cell.Channel.ChannelAO
 {

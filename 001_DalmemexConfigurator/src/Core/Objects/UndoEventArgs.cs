@@ -1,0 +1,8 @@
+namespace Dalmemex.Configurator.Core.Objects
+{
+    using System;
+
+    public class UndoEventArgs : EventArgs
+    {
+    }
+}

@@ -1,0 +1,12 @@
+using System.Windows.Controls;
+
+namespace Dalmemex.Configurator.Devices.CPU2.Views.CPU2.Config
+{
+    public partial class General : UserControl
+    {
+        public General()
+        {
+            InitializeComponent();
+        }
+    }
+}

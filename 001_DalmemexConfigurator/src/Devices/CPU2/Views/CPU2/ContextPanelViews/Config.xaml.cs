@@ -1,0 +1,12 @@
+using System.Windows.Controls;
+
+namespace Dalmemex.Configurator.Devices.CPU2.Views.CPU2.ContextPanelViews
+{
+    public partial class Config : UserControl
+    {
+        public Config()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,55 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Xml;
+using Dalmemex.Configurator.Devices.Common;
+using Dalmemex.Configurator.Devices.GW2;
+
+namespace Dalmemex.Configurator.Devices.RemoteGW2
+{
+    /// <summary>
+    /// A GW2 gateway working as a remote I/O station of a CPU2 remote IO task; the task holds it
+    /// as a data point source and writes it into the project.
+    /// </summary>
+    internal class RemoteGW2ViewModel : GW2ViewModel, IDataPointSource
+    {
+        public ObservableCollection<DataPointMy> DataPointList { get; } = new ObservableCollection<DataPointMy>();
+
+        public List<IDataPointSource> DataPointSourceList { get; } = new List<IDataPointSource>();
+
+        public List<IDataPoint> GetDataPointList()
+        {
+            List<IDataPoint> list = new List<IDataPoint>();
+
+            foreach (IDataPointSource source in DataPointSourceList)
+            {
+                list.AddRange(source.GetDataPointList());
+            }
+
+            return list;
+        }
+
+        /// <summary>
+        /// The binary blob is the gateway configuration as Serialize writes it.
+        /// </summary>
+        public override XmlNode SerializeXml(XmlDocument document)
+        {
+            XmlNode deviceNode = document.CreateElement("Device");
+
+            XmlAttribute nameAtr = document.CreateAttribute("Name");
+            deviceNode.Attributes.Append(nameAtr);
+            nameAtr.Value = this.Name;
+
+            XmlAttribute typeAtr = document.CreateAttribute("Type");
+            deviceNode.Attributes.Append(typeAtr);
+            typeAtr.Value = this.Type.ToString();
+
+            XmlNode configNode = document.CreateElement("Config");
+            deviceNode.AppendChild(configNode);
+            configNode.AppendChild(CreateXmlNode(document, "Binary", Convert.ToBase64String(Serialize())));
+            configNode.AppendChild(CreateXmlNode(document, "Address", Address));
+
+            return deviceNode;
+        }
+    }
+}

@@ -1,0 +1,12 @@
+using System.Windows.Controls;
+
+namespace Dalmemex.Configurator.Workspace.Views
+{
+    public partial class AboutView : UserControl
+    {
+        public AboutView()
+        {
+            InitializeComponent();
+        }
+    }
+}
