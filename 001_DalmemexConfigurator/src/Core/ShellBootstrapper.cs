@@ -37,17 +37,30 @@ namespace Dalmemex.Configurator.Core
             }
             catch (ReflectionTypeLoadException ex)
             {
-                // Where WPF is missing (Mono), view types don't load; the modules do.
+                // Where WPF is missing (Mono), the view types don't load; the modules do.
                 types = ex.Types;
             }
             List<IModule> modules = types
-                .Where(t => t != null && t.IsClass && !t.IsAbstract && typeof(IModule).IsAssignableFrom(t))
+                .Where(IsModule)
                 .Select(t => (IModule)Activator.CreateInstance(t, Container))
                 .ToList();
             foreach (IModule module in modules)
                 module.Initialize();
 
             return Container;
+        }
+
+        static bool IsModule(Type type)
+        {
+            try
+            {
+                return type != null && type.IsClass && !type.IsAbstract && typeof(IModule).IsAssignableFrom(type);
+            }
+            catch (TypeLoadException)
+            {
+                // A type whose WPF base doesn't load (Mono) is no module.
+                return false;
+            }
         }
     }
 }

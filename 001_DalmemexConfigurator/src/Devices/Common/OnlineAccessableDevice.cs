@@ -23,6 +23,9 @@ namespace Dalmemex.Configurator.Devices.Common
 
         public bool OverHost { get; set; }
 
+        // For the XML serialiser of the recent-device setting.
+        public OnlineAccessableDevice() { }
+
         public OnlineAccessableDevice(DeviceType type, byte address, bool overHost)
         {
             this.Type = type;
