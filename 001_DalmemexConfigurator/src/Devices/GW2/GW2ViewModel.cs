@@ -429,6 +429,14 @@ namespace Dalmemex.Configurator.Devices.GW2
         {
         }
 
+        /// <summary>
+        /// The configuration is read as on connecting: the info items and the config parts.
+        /// </summary>
+        public override bool ReadConfigFromDevice(IConnection connection)
+        {
+            return this.Connect(connection);
+        }
+
         public override bool ReadData()
         {
             var conn = shell.Connection;
@@ -653,6 +661,14 @@ namespace Dalmemex.Configurator.Devices.GW2
             this.DevicePortCollection.Remove(device);
         }
 
+        /// <summary>
+        /// A slave's own "Удалить устройство" removes the device port that holds it.
+        /// </summary>
+        public override void RemoveSlaveDevice(IDevice slaveDevice)
+        {
+            this.RemoveDeviceCmd(this.DevicePortCollection.FirstOrDefault(p => p.Device == slaveDevice));
+        }
+
         private void AddDevicePort(IDevice usoModule, string port)
         {
             this.DevicePortCollection.Add(new DevicePort(this, usoModule, port));
@@ -667,8 +683,12 @@ namespace Dalmemex.Configurator.Devices.GW2
             // The layout is a fixed header followed by slave records: 1 byte address, 5 task
             // bytes, 5 four-byte baud rates, 5 four-byte port parameters, 1 byte slave count, 2
             // bytes slave-block CRC and 2 bytes header CRC. The order must match Serialize and
-            // GWConfig byte for byte. Devices already in the list are kept, and loaded devices are
-            // appended after them.
+            // GWConfig byte for byte. The loaded devices replace those already in the list.
+            while (this.DevicePortCollection.Count > 0)
+            {
+                this.RemoveDeviceCmd(this.DevicePortCollection[0]);
+            }
+
             using (var ms = new MemoryStream(gwCfg))
             {
                 using (var br = new BinaryReader(ms))

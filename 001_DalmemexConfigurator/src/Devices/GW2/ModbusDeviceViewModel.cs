@@ -83,34 +83,7 @@ namespace Dalmemex.Configurator.Devices.GW2
             this.host = host ?? throw new System.ArgumentNullException();
             Name = "Mb Slave Device";
 
-            using (MemoryStream ms = (new MemoryStream(cfg)))
-            using (BinaryReader reader = new BinaryReader(ms))
-            {
-                Address = reader.ReadByte();
-                reader.ReadByte();
-                DevDeactivated = System.Convert.ToBoolean(reader.ReadByte());
-                byte numOfReadReg = reader.ReadByte();
-                for (int i = 0; i < numOfReadReg; i++)
-                {
-                    ushort val = reader.ReadUInt16();
-                    RegisterGW2ViewModel reg = new RegisterGW2ViewModel();
-                    // Register addresses are stored with their bytes swapped, so they are reversed
-                    // on load.
-                    reg.Address = Utility.ReverseBytes(val);
-                    RegisterReadCollection.Add(reg);
-                }
-
-                // Bit 7 of the write count is only a marker and is masked off; the count is the
-                // low 7 bits.
-                byte numOfWriteReg = (byte)(reader.ReadByte() & 0x7F);
-                for (int i = 0; i < numOfWriteReg; i++)
-                {
-                    ushort val = reader.ReadUInt16();
-                    RegisterGW2ViewModel reg = new RegisterGW2ViewModel();
-                    reg.Address = Utility.ReverseBytes(val);
-                    RegisterWriteCollection.Add(reg);
-                }
-            }
+            Deserialize(cfg);
 
             // The handler is attached after loading, so the loaded address does not trigger a
             // recalculation here. Address is then set to 1, which overwrites the loaded address
@@ -296,9 +269,43 @@ namespace Dalmemex.Configurator.Devices.GW2
             }
         }
 
+        /// <summary>
+        /// Rebuilds the registers from a record in the layout the ctor(host, cfg) takes.
+        /// </summary>
         public override void Deserialize(byte[] data)
         {
-            base.Deserialize(data);
+            RegisterReadCollection.Clear();
+            RegisterWriteCollection.Clear();
+            using (MemoryStream ms = (new MemoryStream(data)))
+            using (BinaryReader reader = new BinaryReader(ms))
+            {
+                Address = reader.ReadByte();
+                reader.ReadByte();
+                DevDeactivated = System.Convert.ToBoolean(reader.ReadByte());
+                byte numOfReadReg = reader.ReadByte();
+                for (int i = 0; i < numOfReadReg; i++)
+                {
+                    ushort val = reader.ReadUInt16();
+                    RegisterGW2ViewModel reg = new RegisterGW2ViewModel();
+                    // Register addresses are stored with their bytes swapped, so they are reversed
+                    // on load.
+                    reg.Address = Utility.ReverseBytes(val);
+                    RegisterReadCollection.Add(reg);
+                }
+
+                // Bit 7 of the write count is only a marker and is masked off; the count is the
+                // low 7 bits.
+                byte numOfWriteReg = (byte)(reader.ReadByte() & 0x7F);
+                for (int i = 0; i < numOfWriteReg; i++)
+                {
+                    ushort val = reader.ReadUInt16();
+                    RegisterGW2ViewModel reg = new RegisterGW2ViewModel();
+                    reg.Address = Utility.ReverseBytes(val);
+                    RegisterWriteCollection.Add(reg);
+                }
+            }
+
+            RefreshRegGroups();
         }
 
         #region Properties
