@@ -657,9 +657,9 @@ namespace Dalmemex.Configurator.Devices.TADIO3
                         }
                     }
                     byte modCount = reader.ReadByte();
+                    modules.Clear();
                     for (int i = 0; i < modCount; i++)
                     {
-                        // modules is appended to without being cleared here.
                         modules.Add(reader.ReadUInt16());
                     }
                 }
@@ -776,11 +776,11 @@ namespace Dalmemex.Configurator.Devices.TADIO3
                         IConnection connection = shell.Connection;
 
                         // For AI4, the start and stop steps write the configuration and read it
-                        // back instead of sending a calibration command. clbData stays null for
-                        // those steps and for Start100.
+                        // back instead of sending a calibration command; Start100 needs nothing.
+                        // clbData stays null for those steps, so no SetCalibr is sent for them.
                         if (clbType == CalibrationType.Start0)
                         {
-                            WriteConfigToDevice(connection);
+                            if (WriteConfigToDevice(connection)) res = "OK";
                             ReadConfigFromDevice(connection);
                         }
                         else if (clbType == CalibrationType.Finish0)
@@ -792,6 +792,7 @@ namespace Dalmemex.Configurator.Devices.TADIO3
                         }
                         else if (clbType == CalibrationType.Start100)
                         {
+                            res = "OK";
                         }
                         else if (clbType == CalibrationType.Finish100)
                         {
@@ -803,7 +804,7 @@ namespace Dalmemex.Configurator.Devices.TADIO3
                         else if (clbType == CalibrationType.Stop)
                         {
                             // Вернуть конфигурацию под управление панели отладки
-                            WriteConfigToDevice(connection);
+                            if (WriteConfigToDevice(connection)) res = "OK";
                             ReadConfigFromDevice(connection);
                         }
                     }
@@ -818,17 +819,18 @@ namespace Dalmemex.Configurator.Devices.TADIO3
                 }
                 try
                 {
-                    shell.Connection.SetCalibr(shell.Connection.ModbusAddress, clbData);
-                    res = "OK";
+                    if (clbData != null)
+                    {
+                        shell.Connection.SetCalibr(shell.Connection.ModbusAddress, clbData);
+                        res = "OK";
+                    }
                 }
                 catch (ModbusException)
                 {
                 }
             }
-            // The result of this comparison is discarded, and the method always returns true,
-            // including after a Modbus failure.
-            res.Equals("OK");
-            return true;
+            // The device's answer: false after a Modbus failure.
+            return res.Equals("OK");
         }
 
         private bool ChannelPutConfig(object channel, byte[] cfg)
@@ -866,8 +868,7 @@ namespace Dalmemex.Configurator.Devices.TADIO3
                 {
                 }
             }
-            res.Equals("OK");
-            return true;
+            return res.Equals("OK");
         }
 
         /// <summary>
@@ -961,7 +962,7 @@ namespace Dalmemex.Configurator.Devices.TADIO3
                 }
 
                 // Detaches the old cell's channels so they no longer trigger device commands. The
-                // new cell's channels are not subscribed here.
+                // new cell's channels are subscribed when the configuration is next read.
                 foreach (ChannelBaseViewModel channel in cell.ChannelList)
                 {
                     channel.PutChannelConfigEvent -= ChannelPutChannelConfigEventHandler;
@@ -977,6 +978,7 @@ namespace Dalmemex.Configurator.Devices.TADIO3
 
                 cell.ParameterChanged -= Component_ParameterChanged;
                 ComponentList[cellIndex] = CellBaseViewModel.Create(newCellType, (byte)cellIndex, 0, this.Type, true);
+                ((CellBaseViewModel)ComponentList[cellIndex]).ParameterChanged += Component_ParameterChanged;
             }
 
             this.DataPointList.Clear();

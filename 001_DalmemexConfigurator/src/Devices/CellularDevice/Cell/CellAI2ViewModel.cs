@@ -59,5 +59,11 @@ namespace Dalmemex.Configurator.Devices.CellularDevice.Cell
                 ChannelList.Add(newChannel);
             }
         }
+
+        /// <summary> Плата ввода: в обмен данных ничего не добавляет </summary>
+        public override byte[] GetData()
+        {
+            return null;
+        }
     }
 }

@@ -72,5 +72,11 @@ namespace Dalmemex.Configurator.Devices.CellularDevice.Cell
                 }
             }
         }
+
+        /// <summary> Плата ввода: в обмен данных ничего не добавляет </summary>
+        public override byte[] GetData()
+        {
+            return null;
+        }
     }
 }

@@ -49,9 +49,9 @@ namespace Dalmemex.Configurator.Devices.CellularDevice.Cell
                     viewModel = new CellAI3ViewModel(cellNum, firstChannelNum);
                     break;
                 case CellType.CELL_TYPE_DI2:
-                    // On PND_X396 the DI2 slot is shown as DI5, and likewise DO2 as DO6 at line
-                    // 424. These subclasses keep the parent's CellType.
-                    if (deviceType == DeviceType.PND_X396)
+                    // On PND_X396 and the TADIO3 cellular module the DI2 slot is shown as DI5, and
+                    // likewise DO2 as DO6. These subclasses keep the parent's CellType.
+                    if (deviceType == DeviceType.PND_X396 || deviceType == DeviceType.TADIO3)
                         viewModel = new CellDI5ViewModel(cellNum, firstChannelNum, cpu2);
                     else
                         viewModel = new CellDI2ViewModel(cellNum, firstChannelNum, cpu2);
@@ -77,7 +77,7 @@ namespace Dalmemex.Configurator.Devices.CellularDevice.Cell
                     viewModel = new CellDO8ViewModel(cellNum, firstChannelNum);
                     break;
                 case CellType.CELL_TYPE_DO2:
-                    if (deviceType == DeviceType.PND_X396)
+                    if (deviceType == DeviceType.PND_X396 || deviceType == DeviceType.TADIO3)
                         viewModel = new CellDO6ViewModel(cellNum, firstChannelNum, cpu2);
                     else
                         viewModel = new CellDO2ViewModel(cellNum, firstChannelNum, cpu2);
@@ -121,8 +121,8 @@ namespace Dalmemex.Configurator.Devices.CellularDevice.Cell
         public virtual byte[] GetData()
         {
             // Boards that do not override GetData or SetData throw when live data is exchanged.
-            // These include AI2, AI3, AI8, DI8, DO0, DO8 and TC8, whose overrides are not in this
-            // code.
+            // GetData: DO0 and DO8; SetData: AI2, AI3, AI8, DI8, DO0, DO8, TC8 and TR8, whose
+            // overrides are not in this code.
             throw new NotImplementedException();
         }
 

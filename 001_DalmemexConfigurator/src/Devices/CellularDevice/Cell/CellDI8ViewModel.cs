@@ -17,7 +17,7 @@ namespace Dalmemex.Configurator.Devices.CellularDevice.Cell
         {
             Name = $"DI8";
 
-            // Eight channels are created with no data points and no data exchange override.
+            // Eight channels are created with no data points; inputs are not read (no SetData).
             for (byte i = 0; i < 8; i++)
             {
                 Channel.ChannelDIViewModel ch = new Channel.ChannelDIViewModel(
@@ -25,6 +25,12 @@ namespace Dalmemex.Configurator.Devices.CellularDevice.Cell
                 ch.ParameterChanged += Ch_ParameterChanged;
                 ChannelList.Add(ch);
             }
+        }
+
+        /// <summary> Плата ввода: в обмен данных ничего не добавляет </summary>
+        public override byte[] GetData()
+        {
+            return null;
         }
     }
 }

@@ -48,5 +48,11 @@ namespace Dalmemex.Configurator.Devices.CellularDevice.Cell
             ch1.ParameterChanged += Ch_ParameterChanged;
             ChannelList.Add(ch1);
         }
+
+        /// <summary> Плата ввода: в обмен данных ничего не добавляет </summary>
+        public override byte[] GetData()
+        {
+            return null;
+        }
     }
 }

@@ -60,5 +60,11 @@ namespace Dalmemex.Configurator.Devices.CellularDevice.Cell
             #endregion
         }
         #endregion — Constructors —
+
+        /// <summary> Плата ввода: в обмен данных ничего не добавляет </summary>
+        public override byte[] GetData()
+        {
+            return null;
+        }
     }
 }

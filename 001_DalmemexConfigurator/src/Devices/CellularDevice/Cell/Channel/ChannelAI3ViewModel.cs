@@ -172,8 +172,8 @@ namespace Dalmemex.Configurator.Devices.CellularDevice.Cell.Channel
 
         /// <summary>
         /// Each step confirms the device action for the page being left before advancing. Leaving
-        /// page 0 starts zero calibration, page 1 finishes it, and page 2 finishes full scale.
-        /// Start100 is never sent here. On failure Stop is sent and the page does not change.
+        /// page 0 starts zero calibration, page 1 finishes it and starts full scale, and page 2
+        /// finishes full scale. On failure Stop is sent and the page does not change.
         /// </summary>
         public void NextPage()
         {
@@ -193,6 +193,12 @@ namespace Dalmemex.Configurator.Devices.CellularDevice.Cell.Channel
                     if (!FinishCalibration0())
                     {
                         MessageBox.Show("Ошибка завершения калибровки 0", "Калибровка", MessageBoxButton.OK, MessageBoxImage.Hand);
+                        CalibrationStop();
+                        return;
+                    }
+                    if (!StartCalibration100())
+                    {
+                        MessageBox.Show("Ошибка начала калибровки 100", "Калибровка", MessageBoxButton.OK, MessageBoxImage.Hand);
                         CalibrationStop();
                         return;
                     }

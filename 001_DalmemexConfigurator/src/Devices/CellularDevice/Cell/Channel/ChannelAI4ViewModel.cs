@@ -432,8 +432,8 @@ namespace Dalmemex.Configurator.Devices.CellularDevice.Cell.Channel
         {
             if (CanNextPage)
             {
-                // Page 0 starts zero calibration, page 1 finishes it, page 2 finishes full-scale
-                // calibration; StartCalibration100 is not called from here.
+                // Page 0 starts zero calibration, page 1 finishes it and starts full-scale
+                // calibration, page 2 finishes full-scale calibration.
                 if (page == 0)
                 {
                     if (!StartCalibration0())
@@ -456,6 +456,17 @@ namespace Dalmemex.Configurator.Devices.CellularDevice.Cell.Channel
                     {                    
                         MessageBox.Show(
                             "Ошибка завершения калибровки 0",
+                            "Калибровка",
+                            MessageBoxButton.OK,
+                            MessageBoxImage.Error);
+
+                        CalibrationStop();
+                        return;
+                    }
+                    if (!StartCalibration100())
+                    {
+                        MessageBox.Show(
+                            "Ошибка начала калибровки 100",
                             "Калибровка",
                             MessageBoxButton.OK,
                             MessageBoxImage.Error);
