@@ -266,9 +266,10 @@ namespace Dalmemex.Configurator.Devices.TADIO3
                 {
                     // Begin and Stop both push the current configuration and then read it back, so
                     // the view shows what the device actually holds.
+                    // The step succeeds when both the write and the read-back succeed.
                     case CalibrationType.Begin:
-                        WriteConfigToDevice(connection);
-                        ReadConfigFromDevice(connection);
+                        if (WriteConfigToDevice(connection) & ReadConfigFromDevice(connection))
+                            result = "OK";
                         break;
                     case CalibrationType.Finish0:
                         {
@@ -286,7 +287,9 @@ namespace Dalmemex.Configurator.Devices.TADIO3
                             { }                                
                             break;
                         }
+                    // Nothing is sent before the full-scale point, so this step cannot fail.
                     case CalibrationType.Start100:
+                        result = "OK";
                     break;
                     case CalibrationType.Finish100:
                         {
@@ -302,8 +305,8 @@ namespace Dalmemex.Configurator.Devices.TADIO3
                             break;
                         }
                     case CalibrationType.Stop:
-                        WriteConfigToDevice(connection);
-                        ReadConfigFromDevice(connection);
+                        if (WriteConfigToDevice(connection) & ReadConfigFromDevice(connection))
+                            result = "OK";
                         break;
                     default:
                         break;
@@ -315,7 +318,7 @@ namespace Dalmemex.Configurator.Devices.TADIO3
             }
             else
             {
-                return true;
+                return false;
             }
         }
         private void ChannelCalibrateOffsetEventHandler(object sender, CalibrateEventArgs e)

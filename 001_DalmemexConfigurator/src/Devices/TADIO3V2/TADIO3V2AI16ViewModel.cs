@@ -79,6 +79,7 @@ namespace Dalmemex.Configurator.Devices.TADIO3V2
                     // the handlers at the end of this class.
                     channel.CalibrateOffsetEvent += ChannelCalibrateOffsetEventHandler;
                     channel.CalibrateGainEvent += ChannelCalibrateGainEventHandler;
+                    channel.ParameterChanged += Component_ParameterChangedAsync;
                 }
                 ComponentList.Add(channel);
             }
@@ -369,7 +370,7 @@ namespace Dalmemex.Configurator.Devices.TADIO3V2
         }
         /// <summary>
         /// Writing 0x00 to the channel's command index triggers zero-point calibration. The result
-        /// is only logged.
+        /// is logged and handed back to the wizard.
         /// </summary>
         private void ChannelCalibrateOffsetEventHandler(object sender, CalibrateEventArgs e)
         {
@@ -384,6 +385,7 @@ namespace Dalmemex.Configurator.Devices.TADIO3V2
             }
 
             shell.Logger.Info((sender as ChannelAI3ViewModel).Name + ": Калибровка 0 => " + status);
+            e.Result = status == "OK";
         }
         /// <summary>
         /// Writing 0x01 to the same command index triggers full-scale calibration.
@@ -401,6 +403,7 @@ namespace Dalmemex.Configurator.Devices.TADIO3V2
             }
 
             shell.Logger.Info((sender as ChannelAI3ViewModel).Name + ": Калибровка 100 => " + status);
+            e.Result = status == "OK";
         }
 
     }

@@ -111,10 +111,16 @@ namespace Dalmemex.Configurator.Devices.TADIO3V2
 
         /// <summary>
         /// A channel parameter change is written to the module and then read back, so the view
-        /// shows what the module now holds.
+        /// shows what the module now holds. Without a ZBus link (design mode) the change stays in
+        /// the view model.
         /// </summary>
         protected async void Component_ParameterChangedAsync(object sender, EventArgs e)
         {
+            if (shell.Connection.ZBusMaster == null)
+            {
+                return;
+            }
+
             WriteConfigToDevice(shell.Connection);
             await ReadConfigFromDeviceAsync(shell.Connection);
         }

@@ -98,11 +98,15 @@ namespace Dalmemex.Configurator.Devices.Common.ZBus
             return list;
         }
 
+        /// <summary>
+        /// Reads the slave's parameters, then hands the master its I/O configuration: the master
+        /// sizes the input and output images from it, and exchanges no data without it.
+        /// </summary>
         public override bool Connect(IConnection connection)
         {
             Address = connection.ModbusAddress;
 
-            return ReadConfigFromDevice(connection);
+            return ReadConfigFromDevice(connection) && connection.ZBusMaster.SetSlaveCfg(Address, SerializeCfg());
         }
 
         public override void Disconnect()
