@@ -292,7 +292,9 @@ namespace Dalmemex.Configurator.Project
                             // Points the project at the temporary Configuration folder, not a user
                             // folder, so a later Save writes there.
                             proj.ProjectDirectory = Path.GetDirectoryName(tempPath + @"\" + projectFileName);
-                            proj.LoadFromPlc(connection);
+                            // A project whose files did not all arrive is not opened.
+                            if (!proj.LoadFromPlc(connection))
+                                return null;
                             return proj;
                         }
                         catch

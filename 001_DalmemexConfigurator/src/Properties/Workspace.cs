@@ -16,5 +16,26 @@ namespace Dalmemex.Configurator.Properties
             get { return (List<string>)this["RecentFileList"]; }
             set { this["RecentFileList"] = value; }
         }
+
+        [UserScopedSetting, DefaultSettingValue("True")]
+        public bool ExplorerPanelVisibility
+        {
+            get { return (bool)this["ExplorerPanelVisibility"]; }
+            set { this["ExplorerPanelVisibility"] = value; }
+        }
+
+        [UserScopedSetting, DefaultSettingValue("True")]
+        public bool LogPanelVisibility
+        {
+            get { return (bool)this["LogPanelVisibility"]; }
+            set { this["LogPanelVisibility"] = value; }
+        }
+
+        [UserScopedSetting, DefaultSettingValue("True")]
+        public bool ContextPanelVisibility
+        {
+            get { return (bool)this["ContextPanelVisibility"]; }
+            set { this["ContextPanelVisibility"] = value; }
+        }
     }
 }

@@ -26,6 +26,8 @@ namespace Dalmemex.Configurator.Devices.CPU2
             ProjectBaseViewModel.RegisterProjectType(new ProjectType { Name = "БЦП2", GUID = guidAttribute.Value, Type = typeof(ProjectViewModel) });
 
             OnlineAccessableDevice.Add(DeviceType.CPU2);
+            // "Open project from PLC" looks for a SER_WL1.
+            OnlineAccessableDevice.Add(DeviceType.SER_WL1);
         }
 
         public void Initialize() { }

@@ -473,8 +473,8 @@ namespace Dalmemex.Configurator.Workspace.ViewModels
         }
 
         /// <summary>
-        /// Connects to a PLC at IPAddress with rack 0 and slot 0, and reads CPU info. The listening
-        /// loop that follows still uses connection.ZBusMaster, just like the ZBus search.
+        /// Connects to a PLC at IPAddress with rack 0 and slot 0, and reads CPU info. It returns
+        /// true when the PLC answers; the ZBus listening loop below is not for this path.
         /// </summary>
         private Task<bool> SearchAccessibleDevicesS7()
         {
@@ -492,6 +492,7 @@ namespace Dalmemex.Configurator.Workspace.ViewModels
                 }
                 S7Client.S7CpuInfo info = new S7Client.S7CpuInfo();
                 connection.S7Client.GetCpuInfo(ref info);
+                return true;
                 EventHandler<ZBusMasterSlaveLiveListChangedEventArgs> slaveLiveListChanged = (sender, args) =>
                 {
                     Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new System.Action(() =>
@@ -652,7 +653,15 @@ namespace Dalmemex.Configurator.Workspace.ViewModels
             }
             else if (Type == ConnectionType.Serial)
             {
-                await SearchAccessibleDevicesS7Async();
+                // A PLC has no device type to list, so one that answers is reported in the log.
+                if (await SearchAccessibleDevicesS7Async())
+                {
+                    WriteToLog(string.Format(ResManager.Instance.GetResourceString("ConnectionView_DeviceFound", CultureManager.Instance.UICulture), IPAddress));
+                    WriteToLog("Поиск устройств завершён.");
+                    ParamAvailable = true;
+                    IsWaiting = false;
+                    return;
+                }
             }
             else if (Type == ConnectionType.ModbusRTU)
             {

@@ -69,11 +69,16 @@ namespace Dalmemex.Configurator.Workspace.ViewModels
                     // Every mode change resets advanced mode, which also raises
                     // AdvancedModeChangedEvent if it was on.
                     AdvancedMode = false;
-                    // These properties are computed from Mode, so the bindings must be told
-                    // explicitly that they changed.
+                    // These properties are computed from Mode (or from Project and Device, which
+                    // change with it), so the bindings must be told explicitly that they changed.
                     NotifyOfPropertyChange("CanStartDebugging");
                     NotifyOfPropertyChange("CanStopDebugging");
-                    NotifyOfPropertyChange("ShowAdvancedModeOn");
+                    NotifyOfPropertyChange("CanShowAdvancedModeOn");
+                    NotifyOfPropertyChange("CanUploadConfigFromDeviceCmd");
+                    NotifyOfPropertyChange("CanDownloadConfigToDeviceCmd");
+                    NotifyOfPropertyChange("CanBuild");
+                    NotifyOfPropertyChange("CanSaveProjectCmd");
+                    NotifyOfPropertyChange("CanCloseProjectCmd");
                 }
             }
         }
@@ -272,6 +277,7 @@ namespace Dalmemex.Configurator.Workspace.ViewModels
         public void ChangeExplorerPanelVisibility()
         {
             WorkspaceInfo.ExplorerPanelVisibility = !WorkspaceInfo.ExplorerPanelVisibility;
+            SaveWorkspaceSettings();
         }
 
         /// <summary>
@@ -280,6 +286,7 @@ namespace Dalmemex.Configurator.Workspace.ViewModels
         public void ChangeLogPanelVisibility()
         {
             WorkspaceInfo.LogPanelVisibility = !WorkspaceInfo.LogPanelVisibility;
+            SaveWorkspaceSettings();
         }
 
         /// <summary>
@@ -288,6 +295,7 @@ namespace Dalmemex.Configurator.Workspace.ViewModels
         public void ChangeContextPanelVisibility()
         {
             WorkspaceInfo.ContextPanelVisibility = !WorkspaceInfo.ContextPanelVisibility;
+            SaveWorkspaceSettings();
         }
 
         /// <summary>
@@ -762,7 +770,17 @@ namespace Dalmemex.Configurator.Workspace.ViewModels
         }
 
         public void ShowOptionsViewCmd()
-        { }
+        {
+            OptionsViewModel vm = new OptionsViewModel();
+            IWindowManager manager = ShellBootstrapper.Container.GetInstance<IWindowManager>();
+
+            dynamic settings = new System.Dynamic.ExpandoObject();
+            settings.WindowStartupLocation = WindowStartupLocation.CenterOwner;
+            settings.Title = "Параметры";
+            settings.ResizeMode = ResizeMode.NoResize;
+
+            manager.ShowDialog(vm, null, settings);
+        }
 
         public void RemoveExplorerItem(IExplorerItem item)
         {
@@ -927,6 +945,8 @@ namespace Dalmemex.Configurator.Workspace.ViewModels
         {
             WaitDoneReadData();
             SetStartPageMode();
+            // Also releases the ZBus port, which SetStartPageMode leaves open.
+            Connection.Disconnect();
         }
 
         void StartReadData()

@@ -18,6 +18,7 @@ using Dalmemex.Configurator.Devices.CPU2.ComTask.ViewModels;
 using Dalmemex.Configurator.Devices.Common;
 using Dalmemex.Configurator.Devices.Common.CP;
 using Dalmemex.Configurator.Devices.Common.ComTask;
+using Dalmemex.Configurator.Devices.Common.PlcApplication;
 using Dalmemex.Configurator.Workspace.ViewModels;
 using Dalmemex.Modbus;
 using Dalmemex.Modbus.Device;
@@ -404,6 +405,13 @@ namespace Dalmemex.Configurator.Devices.CPU2.ViewModels
 
 		public ObservableCollection<OptionExplorerItem> OptionExplorerItems { get; } = new ObservableCollection<OptionExplorerItem>();
 
+		private PlcApplicationViewModel plcApplication;
+
+		/// <summary>
+		/// The PLC application (ISaGRAF tags) the "ТПП" option shows; made when its view first asks for it.
+		/// </summary>
+		public PlcApplicationViewModel PlcApplication => plcApplication ?? (plcApplication = new PlcApplicationViewModel());
+
 #endregion
 
 		public CPU2ViewModel() : base()
@@ -743,6 +751,20 @@ namespace Dalmemex.Configurator.Devices.CPU2.ViewModels
 		public override void Disconnect()
 		{
 		}
+
+		/// <summary>
+		/// Reads the configuration the way Connect does (versions, application, config.dat and
+		/// cpdevconf.dat by TFTP); the com tasks read before give way to those read now.
+		/// </summary>
+		public override bool ReadConfigFromDevice(IConnection connection)
+		{
+			foreach (var comTask in ComTaskCollection.ToList())
+			{
+				Shell_ExplorerItemRemovedEvent(this, new ExplorerItemRemovedEventArgs((IExplorerItem)comTask));
+			}
+
+			return Connect(connection);
+		}
 #endregion
 
 		public DeviceBaseViewModel GetUSOModuleByAddress(byte addr)
@@ -908,7 +930,7 @@ namespace Dalmemex.Configurator.Devices.CPU2.ViewModels
 							}
 						}
 						lenTotal = 0;
-						indexBegin = i;
+						indexBegin = i + 1;
 						countPoints = 0;
 					}
 				}
@@ -976,6 +998,7 @@ namespace Dalmemex.Configurator.Devices.CPU2.ViewModels
 
 						if (comTask.Type == ComTaskType.MdbServer)
 						{
+							((ComTaskMdbServerViewModel)comTask).ComPortA = serialPortCollection[i];
 							((ComTaskMdbServerViewModel)comTask).BaudrateCode = (BaudrateCodes)item.FlowSpeed;
 						}
 						else if (comTask.Type == ComTaskType.UserDef)
@@ -1144,6 +1167,16 @@ namespace Dalmemex.Configurator.Devices.CPU2.ViewModels
 			}
 
 			return false;
+		}
+
+		/// <summary>
+		/// Builds the configuration files (Compile, Build2) into a new temporary folder, as
+		/// WriteConfigToDevice does before sending them.
+		/// </summary>
+		public override bool Build()
+		{
+			return SaveConfig2(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + @"\Temp\"
+									+ Path.GetRandomFileName());
 		}
 
 		private bool Compile(bool checkConfig)

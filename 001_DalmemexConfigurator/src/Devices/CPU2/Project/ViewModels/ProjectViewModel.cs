@@ -153,6 +153,31 @@ namespace Dalmemex.Configurator.Devices.CPU2.Project.ViewModels
             }
         }
 
+        /// <summary>
+        /// The project file is already in ProjectDirectory (LoadFromPlcS): the files it lists are
+        /// downloaded next to it by TFTP, and the folder is then loaded as Load does.
+        /// </summary>
+        public override bool LoadFromPlc(IConnection connection)
+        {
+            ThrowIf.Argument.IsNull(connection, "connection");
+
+            var xmlDocument = new XmlDocument();
+            xmlDocument.XmlResolver = null;
+            xmlDocument.Load(this.ProjectDirectory + "\\" + ProjectFileName);
+
+            foreach (XmlNode FileNode in xmlDocument.DocumentElement.SelectNodes("/Project/ProjectFiles/File"))
+            {
+                var name = FileNode.Attributes["Name"].InnerText;
+                if (TftpClient.Download(IPAddress.Parse(connection.IPAddress), "c:\\" + name, this.ProjectDirectory + "\\" + name) != 0)
+                {
+                    return false;
+                }
+            }
+
+            this.Load();
+            return true;
+        }
+
         #endregion
 
         /// <summary>
