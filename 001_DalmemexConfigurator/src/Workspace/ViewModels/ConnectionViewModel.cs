@@ -940,6 +940,7 @@ namespace Dalmemex.Configurator.Workspace.ViewModels
                 connection.ModbusMaster = ModbusMasterRtu.Create(mbTransportModbus);
                 connection.ModbusAddress = SelectedAccessibleDevice.Address;
                 connection.DeviceType = SelectedAccessibleDevice.Type;
+                connection.OverHost = SelectedAccessibleDevice.OverHost;
                 return true;
             }
             else if (Type == ConnectionType.ModbusASCII)
@@ -957,6 +958,7 @@ namespace Dalmemex.Configurator.Workspace.ViewModels
                 connection.ModbusMaster = ModbusMasterRtu.Create(mbTransportModbus);
                 connection.ModbusAddress = SelectedAccessibleDevice.Address;
                 connection.DeviceType = SelectedAccessibleDevice.Type;
+                connection.OverHost = SelectedAccessibleDevice.OverHost;
                 return true;
             }
             else if (Type == ConnectionType.Ethernet)
