@@ -66,17 +66,22 @@ namespace Dalmemex.Tests.CPU2
                 plc.Points = Enumerable.Range(0, 60).Select(i => BitConverter.GetBytes(i * 10)).ToList();
                 for (uint id = 1; id <= 60; id++)
                     cpu.DataPointList.Add(new DataPointCPU2(id, DataTypes.kDataTypeInt32, 0));
-                cpu.DataPointList[3].Force = true;
-                cpu.DataPointList[3].ForceValue = 777;
+                // Forcing point 3 and the last 30 points takes two force batches.
+                foreach (var point in cpu.DataPointList.Skip(30).Concat(new[] { cpu.DataPointList[3] }))
+                {
+                    point.Force = true;
+                    point.ForceValue = 777;
+                }
 
                 Assert.True(cpu.ReadData());
 
                 Assert.Equal(777, BitConverter.ToInt32(plc.Points[3], 0));
-                Assert.Contains(3, plc.ForcedPoints);
+                Assert.Equal(777, BitConverter.ToInt32(plc.Points[59], 0));
+                Assert.Equal(31, plc.ForcedPoints.Count);
                 Assert.True(cpu.DataPointList[3].IsForced);
                 Assert.Equal(777, cpu.DataPointList[3].ResultValue);
-                Assert.Equal(470, cpu.DataPointList[47].ResultValue);
-                Assert.Equal(590, cpu.DataPointList[59].ResultValue);
+                Assert.Equal(290, cpu.DataPointList[29].ResultValue);
+                Assert.Equal(777, cpu.DataPointList[59].ResultValue);
 
                 cpu.DataPointList[3].Force = false;
                 Assert.True(cpu.ReadData());

@@ -840,6 +840,7 @@ namespace Dalmemex.Configurator.Workspace.ViewModels
                 await Project.Debug(Connection);
                 Device = Project.Device;
 
+                readErrorCount = 0;
                 StartReadData();                
             }
             catch (Exception ex)
@@ -924,6 +925,7 @@ namespace Dalmemex.Configurator.Workspace.ViewModels
                 {
                     // Polling begins before Device is assigned; until the caller stores the
                     // result, ReadDataAsync sees Device as null and skips the read.
+                    readErrorCount = 0;
                     StartReadData();
                     return dev;
                 }

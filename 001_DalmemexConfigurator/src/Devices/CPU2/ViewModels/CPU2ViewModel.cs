@@ -875,6 +875,9 @@ namespace Dalmemex.Configurator.Devices.CPU2.ViewModels
 
 						buf = master.CmdDataPoint(1, ms.ToArray());
 						ms.SetLength(0);
+						// The next batch starts with its own command and count bytes.
+						writer.Write((byte)1);
+						writer.Write((byte)0);
 						if (buf != null)
 						{
 							indexBegin = i;
