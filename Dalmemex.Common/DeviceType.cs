@@ -46,7 +46,6 @@ namespace Dalmemex.Common
             {
                 case DeviceType.CPU2: return "БЦП2";
                 case DeviceType.GW2: return "БШ-2";
-                case DeviceType.TADIO3: return "TADIO3";
                 case DeviceType.TADIO3AI16: return "TADIO3-AI16";
                 case DeviceType.TADIO3DI32: return "TADIO3-DI32";
                 case DeviceType.TADIO3DO32: return "TADIO3-DO32";
@@ -54,13 +53,6 @@ namespace Dalmemex.Common
                 case DeviceType.TADIO3V2_DI32: return "T-DI32";
                 case DeviceType.TADIO3V2_DO32: return "T-DO32";
                 case DeviceType.SER_WL1: return "SER-WL1";
-                case DeviceType.PND_X396: return "PND-X396";
-                case DeviceType.kDeviceTypeO4DO08R1: return "O4DO08R1";
-                case DeviceType.kDeviceTypeO6DO12R1: return "O6DO12R1";
-                case DeviceType.kDeviceTypeR24A8: return "R24A8";
-                case DeviceType.kDeviceTypeR28A8: return "R28A8";
-                case DeviceType.None: return "Нет";
-                case DeviceType.Unknown: return "Неизвестное устройство";
                 default: return type.ToString();
             }
         }

@@ -69,7 +69,8 @@ namespace Dalmemex.Common
         /// Physical range of a signal: [0, 0] is the value at 0 %, [0, 1] the value at 100 %.
         /// Ranges with numbers in the name take them (m20_4 runs from 20 down to 4). Sensor inputs
         /// (Al_*, Ro_Cu and their variants) take the span of their input as the calibration tables
-        /// give it; thermocouples and resistance thermometers take their temperature range in °C.
+        /// give it. The thermocouple and resistance thermometer channels show no value, so their
+        /// ranges have none.
         /// </summary>
         public static float[,] GetRange(this MeasuringRange r)
         {
@@ -135,13 +136,6 @@ namespace Dalmemex.Common
                 case MeasuringRange.Ro_Cu_M200p:
                 case MeasuringRange.Ro_Cu_P50p:
                     return Range(0, 4000);
-                case MeasuringRange.TypeT:
-                    return Range(-200, 400);
-                case MeasuringRange.TypeJ:
-                    return Range(-200, 1200);
-                case MeasuringRange.m50:
-                case MeasuringRange.m100:
-                    return Range(-50, 200);
                 default:
                     throw new ArgumentOutOfRangeException("r");
             }

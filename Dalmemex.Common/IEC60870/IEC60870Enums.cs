@@ -25,7 +25,6 @@ namespace Dalmemex.Common.IEC60870
     /// </summary>
     public enum DataSourceType
     {
-        USOModule = 0,
         Register = 1
     }
 }

@@ -16,7 +16,6 @@ namespace Dalmemex.Common.Wpf
 
         public RelayCommand(Action<object> execute, Predicate<object> canExecute)
         {
-            ThrowIf.Argument.IsNull(execute, "execute");
             this.execute = execute;
             this.canExecute = canExecute;
         }

@@ -18,6 +18,6 @@ namespace Caliburn.Micro
         /// <summary>
         /// Shows the view of <paramref name="rootModel"/> in a non-modal window.
         /// </summary>
-        void ShowWindow(object rootModel, object context = null, IDictionary<string, object> settings = null);
+        void ShowWindow(object rootModel);
     }
 }

@@ -1,6 +1,6 @@
 // Stands in for Caliburn.Micro's Message.Attach (WPF platform part, not served), for a plain method name:
 // cal:Message.Attach="BrowsePath" calls the DataContext's public parameterless method BrowsePath
-// on the element's default event (Click for buttons and menu items, Loaded otherwise).
+// when the button or menu item is clicked.
 using System;
 using System.Reflection;
 using System.Windows;
@@ -23,9 +23,7 @@ namespace Caliburn.Micro
             // The handler reads the method name when the event comes, so it is hooked once.
             if (e.OldValue != null || !(d is FrameworkElement element))
                 return;
-            RoutedEvent routedEvent = element is ButtonBase ? ButtonBase.ClickEvent
-                : element is MenuItem ? MenuItem.ClickEvent
-                : FrameworkElement.LoadedEvent;
+            RoutedEvent routedEvent = element is MenuItem ? MenuItem.ClickEvent : ButtonBase.ClickEvent;
             element.AddHandler(routedEvent, new RoutedEventHandler(Invoke));
         }
 

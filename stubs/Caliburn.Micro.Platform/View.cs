@@ -40,10 +40,7 @@ namespace Caliburn.Micro
                 view = ViewLocator.LocateForModel(model, context);
                 ViewLocator.Bind(model, view, context);
             }
-            if (d is ContentControl contentControl)
-                contentControl.Content = view;
-            else if (d is ContentPresenter contentPresenter)
-                contentPresenter.Content = view;
+            ((ContentControl)d).Content = view;
         }
     }
 }

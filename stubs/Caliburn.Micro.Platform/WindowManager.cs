@@ -14,23 +14,22 @@ namespace Caliburn.Micro
 {
     public class WindowManager : IWindowManager
     {
-        public virtual bool? ShowDialog(object rootModel, object context = null, IDictionary<string, object> settings = null)
+        public bool? ShowDialog(object rootModel, object context = null, IDictionary<string, object> settings = null)
         {
             return CreateWindow(rootModel, true, context, settings).ShowDialog();
         }
 
-        public virtual void ShowWindow(object rootModel, object context = null, IDictionary<string, object> settings = null)
+        public void ShowWindow(object rootModel)
         {
-            CreateWindow(rootModel, false, context, settings).Show();
+            CreateWindow(rootModel, false, null, null).Show();
         }
 
         /// <summary>
         /// Makes the window of a model: its view (in a new window when the view is not one), bound to the
         /// model, owned by the active window for a dialog, with the settings set on it by name.
         /// </summary>
-        protected virtual Window CreateWindow(object rootModel, bool isDialog, object context, IDictionary<string, object> settings)
+        private static Window CreateWindow(object rootModel, bool isDialog, object context, IDictionary<string, object> settings)
         {
-            XamlPlatformProvider.EnsureCurrent();
             UIElement view = ViewLocator.LocateForModel(rootModel, context);
             Window window = view as Window;
             if (window == null)
@@ -60,8 +59,6 @@ namespace Caliburn.Micro
         private static Window InferOwnerOf(Window window)
         {
             Application application = Application.Current;
-            if (application == null)
-                return null;
             Window active = application.Windows.OfType<Window>().FirstOrDefault(x => x.IsActive)
                 ?? (application.MainWindow != null && application.MainWindow.IsVisible ? application.MainWindow : null);
             return active == window ? null : active;

@@ -18,25 +18,16 @@ namespace Caliburn.Micro
 
         public XamlPlatformProvider()
         {
-            dispatcher = Application.Current != null ? Application.Current.Dispatcher : Dispatcher.CurrentDispatcher;
+            dispatcher = Application.Current.Dispatcher;
         }
 
-        /// <summary>
-        /// Makes this provider the current one unless one of its kind is already.
-        /// </summary>
-        internal static void EnsureCurrent()
-        {
-            if (!(PlatformProvider.Current is XamlPlatformProvider))
-                PlatformProvider.Current = new XamlPlatformProvider();
-        }
+        public bool InDesignMode => DesignerProperties.GetIsInDesignMode(new DependencyObject());
 
-        public virtual bool InDesignMode => DesignerProperties.GetIsInDesignMode(new DependencyObject());
+        public bool PropertyChangeNotificationsOnUIThread => true;
 
-        public virtual bool PropertyChangeNotificationsOnUIThread => true;
+        public void BeginOnUIThread(Action action) => dispatcher.BeginInvoke(action);
 
-        public virtual void BeginOnUIThread(Action action) => dispatcher.BeginInvoke(action);
-
-        public virtual void OnUIThread(Action action)
+        public void OnUIThread(Action action)
         {
             if (dispatcher.CheckAccess())
                 action();
@@ -44,21 +35,21 @@ namespace Caliburn.Micro
                 dispatcher.Invoke(action);
         }
 
-        public virtual Task OnUIThreadAsync(Func<Task> action)
+        public Task OnUIThreadAsync(Func<Task> action)
         {
             if (dispatcher.CheckAccess())
                 return action();
             return dispatcher.InvokeAsync(action).Task.Unwrap();
         }
 
-        public virtual object GetFirstNonGeneratedView(object view)
+        public object GetFirstNonGeneratedView(object view)
         {
             if (view is ContentControl contentControl && (bool)contentControl.GetValue(View.IsGeneratedProperty))
                 return contentControl.Content;
             return view;
         }
 
-        public virtual void ExecuteOnFirstLoad(object view, Action<object> handler)
+        public void ExecuteOnFirstLoad(object view, Action<object> handler)
         {
             if (!(view is FrameworkElement element))
                 return;
@@ -76,7 +67,7 @@ namespace Caliburn.Micro
             element.Loaded += loaded;
         }
 
-        public virtual void ExecuteOnLayoutUpdated(object view, Action<object> handler)
+        public void ExecuteOnLayoutUpdated(object view, Action<object> handler)
         {
             if (!(view is FrameworkElement element))
                 return;
@@ -93,7 +84,7 @@ namespace Caliburn.Micro
         /// Closes the open window among the model's views, with the dialog result when one is given
         /// (Screen.TryCloseAsync comes here when the model has no conductor).
         /// </summary>
-        public virtual Func<CancellationToken, Task> GetViewCloseAction(object viewModel, ICollection<object> views, bool? dialogResult)
+        public Func<CancellationToken, Task> GetViewCloseAction(object viewModel, ICollection<object> views, bool? dialogResult)
         {
             return cancellationToken =>
             {

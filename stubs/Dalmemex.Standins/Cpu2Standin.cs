@@ -16,6 +16,9 @@ namespace Dalmemex.Standins
         private readonly RtuUdpServer udp;
         private readonly TftpServer tftp;
 
+        // Progress of the bus rescan: DetectExStart sets 0, each DetectExPoll adds 50 up to 100.
+        private byte detectProgress = 100;
+
         /// <param name="udpPort">Modbus UDP port on 127.0.0.1 (0 = a free one, see UdpPort).</param>
         /// <param name="tftpPort">TFTP port on 127.0.0.1 (0 = a free one, see TftpPort).</param>
         public Cpu2Standin(DeviceType type, int udpPort, int tftpPort)
@@ -58,8 +61,6 @@ namespace Dalmemex.Standins
         /// <summary>The modules on the internal bus by address (GetIDs, IXL routing).</summary>
         public Dictionary<byte, Clp2ModuleStandin> Modules { get; } = new Dictionary<byte, Clp2ModuleStandin>();
 
-        /// <summary>Progress of the bus rescan (DetectExStart sets 0, each DetectExPoll adds 50 up to 100).</summary>
-        public byte DetectProgress { get; private set; } = 100;
 
         protected override byte[] AnswerFunction(byte function, byte[] data)
         {
@@ -92,11 +93,11 @@ namespace Dalmemex.Standins
                             ids.AddRange(new[] { module.Address, module.Family });
                     return ids.ToArray();
                 case ModbusServiceCodes.DetectStart:
-                    DetectProgress = 0;
+                    detectProgress = 0;
                     return new byte[0];
                 case ModbusServiceCodes.DetectPoll:
-                    DetectProgress = (byte)Math.Min(100, DetectProgress + 50);
-                    return new[] { DetectProgress };
+                    detectProgress = (byte)Math.Min(100, detectProgress + 50);
+                    return new[] { detectProgress };
                 case ModbusServiceCodes.FindItself:
                     if (!Modules.TryGetValue(payload[0], out var target))
                         return null;

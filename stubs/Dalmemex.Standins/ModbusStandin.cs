@@ -38,7 +38,7 @@ namespace Dalmemex.Standins
             set => clockOffset = value - DateTime.Now;
         }
 
-        public virtual bool Serves(byte address) => address == Address || address == ModbusServiceCodes.HostAddress;
+        public bool Serves(byte address) => address == Address || address == ModbusServiceCodes.HostAddress;
 
         /// <summary>A whole ADU in; the reply ADU, or null when the frame is bad or not for this device.</summary>
         public byte[] Process(byte[] adu)
@@ -123,7 +123,7 @@ namespace Dalmemex.Standins
         }
 
         /// <summary>Reply PDU of a function other than the service function, or null for an unknown one.</summary>
-        protected virtual byte[] AnswerFunction(byte function, byte[] data) => null;
+        protected abstract byte[] AnswerFunction(byte function, byte[] data);
 
         /// <summary>The two type bytes of GetVer: [code][0] for a code below 256 (the Ethernet search
         /// reads [0] alone), else [hi][lo].</summary>

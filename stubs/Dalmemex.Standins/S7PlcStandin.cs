@@ -1,6 +1,6 @@
 // Stands in for a Siemens S7 PLC on ISO-on-TCP, for the S7 search of the connection dialog: on 127.0.0.1
 // it confirms the COTP connection request, answers the S7 setup communication and the SZL read 0x001C
-// (component identification) from the names it holds.
+// (component identification) with the module type name it holds.
 using System;
 using System.IO;
 using System.Net;
@@ -26,14 +26,6 @@ namespace Dalmemex.Standins
         }
 
         public int Port { get; }
-
-        public string ASName { get; set; } = "";
-
-        public string ModuleName { get; set; } = "";
-
-        public string Copyright { get; set; } = "";
-
-        public string SerialNumber { get; set; } = "";
 
         public string ModuleTypeName { get; set; } = "";
 
@@ -110,41 +102,25 @@ namespace Dalmemex.Standins
         }
 
         /// <summary>
-        /// SZL 0x001C gives a record per held name (index 1 AS name, 2 module name, 4 copyright, 5 serial
-        /// number, 7 module type name); another SZL id is answered "object does not exist".
+        /// SZL 0x001C: one record, index 7, the module type name.
         /// </summary>
         private byte[] ReadSzl(byte[] tpdu, int s7)
         {
             int data = s7 + 10 + Word(tpdu, s7 + 6);
-            int szlId = Word(tpdu, data + 4);
-            string[] names = szlId == 0x001C ? new[] { ASName, ModuleName, null, Copyright, SerialNumber, null, ModuleTypeName } : new string[0];
-            int count = 0;
-            foreach (string name in names)
-                if (name != null)
-                    count++;
-            byte[] reply = new byte[10 + 12 + 12 + count * SzlRecordLength];
+            byte[] reply = new byte[22 + 12 + SzlRecordLength];
             byte[] head = { 0x32, 0x07, 0x00, 0x00, tpdu[s7 + 4], tpdu[s7 + 5], 0x00, 12, 0, 0, 0x00, 0x01, 0x12, 0x08, 0x12, 0x84, 0x01, tpdu[s7 + 17], 0x00, 0x00, 0x00, 0x00 };
             Buffer.BlockCopy(head, 0, reply, 0, head.Length);
-            int dataLength = szlId == 0x001C ? 12 + count * SzlRecordLength : 4;
-            SetWord(reply, 8, dataLength);
-            reply[22] = (byte)(szlId == 0x001C ? 0xFF : 0x0A);
+            SetWord(reply, 8, 12 + SzlRecordLength);
+            reply[22] = 0xFF;
             reply[23] = 0x09;
-            SetWord(reply, 24, dataLength - 4);
-            SetWord(reply, 26, szlId);
+            SetWord(reply, 24, 8 + SzlRecordLength);
+            SetWord(reply, 26, Word(tpdu, data + 4));
             SetWord(reply, 28, Word(tpdu, data + 6));
             SetWord(reply, 30, SzlRecordLength);
-            SetWord(reply, 32, count);
-            int record = 34;
-            for (int i = 0; i < names.Length; i++)
-            {
-                if (names[i] == null)
-                    continue;
-                SetWord(reply, record, i + 1);
-                byte[] text = Encoding.ASCII.GetBytes(names[i]);
-                Buffer.BlockCopy(text, 0, reply, record + 2, Math.Min(text.Length, SzlRecordLength - 2));
-                record += SzlRecordLength;
-            }
-            Array.Resize(ref reply, 22 + dataLength);
+            SetWord(reply, 32, 1);
+            SetWord(reply, 34, 7);
+            byte[] text = Encoding.ASCII.GetBytes(ModuleTypeName);
+            Buffer.BlockCopy(text, 0, reply, 36, Math.Min(text.Length, SzlRecordLength - 2));
             return Data(reply);
         }
 
@@ -169,7 +145,7 @@ namespace Dalmemex.Standins
 
         private static byte[] ReadExactly(Stream stream, int count)
         {
-            byte[] buffer = new byte[Math.Max(count, 0)];
+            byte[] buffer = new byte[count];
             int offset = 0;
             while (offset < buffer.Length)
             {

@@ -1,5 +1,5 @@
 // Stands in for the TFTP server of the CPU2 controller (and SER_WL1): RFC 1350, read and write
-// requests, octet mode (netascii is carried the same way), 512-byte blocks, each transfer on its
+// requests, octet mode, 512-byte blocks, each transfer on its
 // own port (TID), on 127.0.0.1. Files are held by the name the client sends, e.g. c:\config.dat.
 using System;
 using System.Collections.Generic;
@@ -13,7 +13,7 @@ namespace Dalmemex.Standins
 {
     public sealed class TftpServer : IDisposable
     {
-        private const ushort RRQ = 1, WRQ = 2, DATA = 3, ACK = 4, ERROR = 5;
+        private const ushort RRQ = 1, DATA = 3, ACK = 4, ERROR = 5;
         private const int BlockSize = 512, Timeout = 1000, Retries = 5;
 
         private readonly UdpClient socket;
@@ -53,14 +53,11 @@ namespace Dalmemex.Standins
                 peer.Client.ReceiveTimeout = Timeout;
                 try
                 {
-                    var op = Word(request, 0);
-                    var name = request.Length > 2 ? Encoding.ASCII.GetString(request, 2, Math.Max(0, Array.IndexOf(request, (byte)0, 2) - 2)) : "";
-                    if (op == RRQ)
+                    var name = Encoding.ASCII.GetString(request, 2, Array.IndexOf(request, (byte)0, 2) - 2);
+                    if (Word(request, 0) == RRQ)
                         SendFile(peer, remote, name);
-                    else if (op == WRQ)
-                        ReceiveFile(peer, remote, name);
                     else
-                        Error(peer, remote, 4, "Illegal TFTP operation");
+                        ReceiveFile(peer, remote, name);
                 }
                 catch (SocketException) { }
             }
@@ -130,8 +127,6 @@ namespace Dalmemex.Standins
                         var reply = peer.Receive(ref from);
                         if (from.Port != remote.Port || reply.Length < 4)
                             continue;
-                        if (Word(reply, 0) == ERROR)
-                            return false;
                         if (expected(reply))
                             return true;
                     }
@@ -151,7 +146,7 @@ namespace Dalmemex.Standins
             peer.Send(packet, packet.Length, remote);
         }
 
-        private static ushort Word(byte[] p, int i) => p.Length < i + 2 ? (ushort)0 : (ushort)(p[i] << 8 | p[i + 1]);
+        private static ushort Word(byte[] p, int i) => (ushort)(p[i] << 8 | p[i + 1]);
 
         private static void SetWord(byte[] p, int i, ushort v)
         {

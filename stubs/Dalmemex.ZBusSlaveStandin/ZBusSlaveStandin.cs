@@ -1,4 +1,4 @@
-// Stand-in for a ZBus slave device (a TADIO3V2 I/O module as Dalmemex.ZBUS.Device.ZBusMaster meets it on the
+// Stands in for a ZBus slave device (a TADIO3V2 I/O module as Dalmemex.ZBUS.Device.ZBusMaster meets it on the
 // line). Runs on one end of a pseudo-terminal pair (socat), 8E1. Answers only frames addressed to its own
 // address: the FDL status probe (SD1), ReadDiagData (ident in diag bytes 5-6), SetPrm/CheckCfg (stored; the
 // input/output images are sized from the cfg descriptors), GetPrm/GetCfg (stored), data exchange and slot

@@ -16,7 +16,6 @@ namespace Sharp7
         private const int errTCPData = 0x0002;
         private const int errIsoConnect = 0x0003;
         private const int errNegotiatingPDU = 0x0004;
-        private const int errNotConnected = 0x0005;
         private const int errInvalidPlcAnswer = 0x0006;
 
         private const int ConnectTimeout = 2000;
@@ -40,10 +39,6 @@ namespace Sharp7
         public struct S7CpuInfo
         {
             public string ModuleTypeName;
-            public string SerialNumber;
-            public string ASName;
-            public string Copyright;
-            public string ModuleName;
         }
 
         public int SetConnectionType(ushort connectionType)
@@ -92,12 +87,10 @@ namespace Sharp7
         }
 
         /// <summary>
-        /// Reads SZL 0x001C (component identification) and fills the names found in its records.
+        /// Reads SZL 0x001C (component identification) and takes the module type name from its records.
         /// </summary>
         public int GetCpuInfo(ref S7CpuInfo info)
         {
-            if (stream == null)
-                return errNotConnected;
             byte[] request =
             {
                 0x32, 0x07, 0x00, 0x00, 0x00, 0x00, 0x00, 0x08, 0x00, 0x08,
@@ -123,15 +116,8 @@ namespace Sharp7
                 return errInvalidPlcAnswer;
             for (int i = 0; i < recordCount; i++, record += recordLength)
             {
-                string text = Encoding.ASCII.GetString(answer, record + 2, recordLength - 2).TrimEnd('\0', ' ');
-                switch (Word(answer, record))
-                {
-                    case 1: info.ASName = text; break;
-                    case 2: info.ModuleName = text; break;
-                    case 4: info.Copyright = text; break;
-                    case 5: info.SerialNumber = text; break;
-                    case 7: info.ModuleTypeName = text; break;
-                }
+                if (Word(answer, record) == 7)
+                    info.ModuleTypeName = Encoding.ASCII.GetString(answer, record + 2, recordLength - 2).TrimEnd('\0', ' ');
             }
             return 0;
         }
@@ -230,7 +216,7 @@ namespace Sharp7
 
         private byte[] ReadExactly(int count)
         {
-            byte[] buffer = new byte[Math.Max(count, 0)];
+            byte[] buffer = new byte[count];
             int offset = 0;
             while (offset < buffer.Length)
             {

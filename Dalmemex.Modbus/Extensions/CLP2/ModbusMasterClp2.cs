@@ -61,7 +61,6 @@ namespace Dalmemex.Modbus.Extensions.CLP2
         /// </summary>
         internal static byte[] CellConfig(byte cellId, byte cfgType, byte[] cfgData)
         {
-            cfgData = cfgData ?? new byte[0];
             var payload = new byte[cfgData.Length + 2];
             payload[0] = cellId;
             payload[1] = cfgType;

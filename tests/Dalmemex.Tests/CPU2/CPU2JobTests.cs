@@ -12,8 +12,6 @@ using Dalmemex.Configurator.Devices.Common.ComTask;
 using Dalmemex.Configurator.Devices.Common.CP;
 using Dalmemex.Configurator.Devices.CPU2.ComTask.ViewModels;
 using Dalmemex.Configurator.Devices.CPU2.ViewModels;
-using Dalmemex.Modbus.Device;
-using Dalmemex.Modbus.Transport;
 using Dalmemex.Standins;
 using Xunit;
 
@@ -137,7 +135,7 @@ namespace Dalmemex.Tests.CPU2
                 plc.AppName = "PUMPS";
                 var cpu = NewCpu2();
 
-                Assert.True(cpu.Connect(Connect(plc)));
+                Assert.True(cpu.Connect(Wiring.Connect(plc)));
 
                 Assert.Equal("2.7", cpu.FwVersionCPU);
                 Assert.Equal("3.1", cpu.FwVersionCCPU);
@@ -199,19 +197,6 @@ namespace Dalmemex.Tests.CPU2
             plc.Files[@"c:\config.dat"] = File.ReadAllBytes(Path.Combine(dir, "config.dat"));
             plc.Files[@"c:\cpdevconf.dat"] = File.ReadAllBytes(Path.Combine(dir, "cpdevconf.dat"));
             return plc;
-        }
-
-        /// <summary>The program's connection, pointed at the stand-in as the connection dialog points it at an Ethernet CPU2.</summary>
-        internal static IConnection Connect(Cpu2Standin plc)
-        {
-            var conn = Wiring.Container.GetInstance<IConnection>();
-            var transport = new ModbusTransportUdp { ReadTimeout = 500 };
-            transport.OpenSocket("127.0.0.1", (ushort)plc.UdpPort);
-            conn.ModbusMaster = ModbusMasterRtu.Create(transport);
-            conn.ModbusAddress = 1;
-            conn.IPAddress = "127.0.0.1";
-            TftpClient.Port = plc.TftpPort;
-            return conn;
         }
     }
 }

@@ -22,7 +22,7 @@ namespace Dalmemex.Tests.CPU2
         [Fact]
         public void P9_IsagrafSignalTable_RoundTrips()
         {
-            Assert.NotNull(CPU2JobTests.NewCpu2());
+            _ = Wiring.Container;
             var link = new LinkIsagrafViewModel();
             var regs = Registers(link);
             var signal = (IIsagrafSignal)regs[1].SignalList.Single();
@@ -42,7 +42,7 @@ namespace Dalmemex.Tests.CPU2
         [Fact]
         public void P9_RegisterOfUnknownType_GetsNoSignal()
         {
-            Assert.NotNull(CPU2JobTests.NewCpu2());
+            _ = Wiring.Container;
             var reg = new RegisterViewModel(1, 9);
             Assert.Throws<ArgumentException>(() => reg.AddSignal(new LinkIsagrafViewModel()));
             Assert.Empty(reg.SignalList);
@@ -56,7 +56,7 @@ namespace Dalmemex.Tests.CPU2
         [InlineData(0x1003, "FAN", false)]
         public void P10_TagListUpdate_KeepsTheSelectedTagByNameAndType(int address, string name, bool kept)
         {
-            Assert.NotNull(CPU2JobTests.NewCpu2());
+            _ = Wiring.Container;
             var point = new DataPointMy("p", DataAreaType.Input_Write, 0u, 0) { SelectedTag = new IsaVariable(0x1001, "PUMP") };
             var tag = new IsaVariable((ushort)address, name);
 

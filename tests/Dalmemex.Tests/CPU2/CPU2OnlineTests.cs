@@ -18,7 +18,7 @@ namespace Dalmemex.Tests.CPU2
         {
             using (var plc = Standin(NewCpu2()))
             {
-                var conn = Connect(plc);
+                var conn = Wiring.Connect(plc);
                 var cpu = NewCpu2();
                 Assert.True(cpu.Connect(conn));
                 var other = NewCpu2();
@@ -42,7 +42,7 @@ namespace Dalmemex.Tests.CPU2
             cpu.UseRedund = true;
             using (var plc = new Dalmemex.Standins.Cpu2Standin(DeviceType.CPU2, 0, 0))
             {
-                var conn = Connect(plc);
+                var conn = Wiring.Connect(plc);
 
                 Assert.True(cpu.WriteConfigToDevice(conn));
 
@@ -61,7 +61,7 @@ namespace Dalmemex.Tests.CPU2
             using (var plc = Standin(NewCpu2()))
             {
                 var cpu = NewCpu2();
-                Assert.True(cpu.Connect(Connect(plc)));
+                Assert.True(cpu.Connect(Wiring.Connect(plc)));
                 // 60 Int32 points take two read batches.
                 plc.Points = Enumerable.Range(0, 60).Select(i => BitConverter.GetBytes(i * 10)).ToList();
                 for (uint id = 1; id <= 60; id++)
@@ -95,7 +95,7 @@ namespace Dalmemex.Tests.CPU2
         {
             var plc = Standin(NewCpu2());
             var cpu = NewCpu2();
-            Assert.True(cpu.Connect(Connect(plc)));
+            Assert.True(cpu.Connect(Wiring.Connect(plc)));
             plc.Dispose();
 
             Assert.False(cpu.ReadData());

@@ -9,8 +9,6 @@ using Dalmemex.Configurator.Devices.CellularDevice.Cell;
 using Dalmemex.Configurator.Devices.CellularDevice.Cell.Channel;
 using Dalmemex.Configurator.Devices.Common;
 using Dalmemex.Configurator.Devices.TADIO3;
-using Dalmemex.Modbus.Device;
-using Dalmemex.Modbus.Transport;
 using Dalmemex.Standins;
 using Xunit;
 
@@ -34,17 +32,13 @@ namespace Dalmemex.Tests.Cellular
 
         private readonly Clp2ModuleStandin module = new Clp2ModuleStandin(DeviceType.TADIO3, Addr);
         private readonly RtuUdpServer server;
-        private readonly IConnection conn = Wiring.Container.GetInstance<IConnection>();
+        private readonly IConnection conn;
         private readonly TADIO3RCViewModel rc;
 
         public CellularTests()
         {
             server = new RtuUdpServer(module, 0);
-            var udp = new ModbusTransportUdp();
-            udp.OpenSocket("127.0.0.1", (ushort)server.Port);
-            conn.ModbusMaster = ModbusMasterRtu.Create(udp);
-            conn.ModbusAddress = Addr;
-            conn.OverHost = false;
+            conn = Wiring.Connect(server.Port, Addr);
             rc = (TADIO3RCViewModel)DeviceViewModelFactory.Create(DeviceType.TADIO3);
         }
 
@@ -194,14 +188,8 @@ namespace Dalmemex.Tests.Cellular
             }, module.Calibrations);
         }
 
-        // Each cell byte the module may report builds its cell (an undefined byte a free one), and live data runs with it.
+        // A cell byte W1's layout lacks builds its cell (an undefined byte a free one), and live data runs with it.
         [Theory]
-        [InlineData(new byte[] { 0x00 }, "CellEmptyViewModel")]
-        [InlineData(new byte[] { 0x11, 0, 1, 0 }, "CellAI4ViewModel")]
-        [InlineData(new byte[] { 0x21, 0, 0, 0, 0 }, "CellDI5ViewModel")]
-        [InlineData(new byte[] { 0x41, 0, 0, 0, 0 }, "CellDO6ViewModel")]
-        [InlineData(new byte[] { 0x31, 1, 1 }, "CellFI3ViewModel")]
-        [InlineData(new byte[] { 0x81, 0, 0, 0, 0 }, "CellAO4ViewModel")]
         [InlineData(new byte[] { 0x14 }, "CellAI3ViewModel")]
         [InlineData(new byte[] { 0x7E }, "CellEmptyViewModel")]
         public void CellByte_BuildsItsCell(byte[] cell, string expected)

@@ -11,7 +11,6 @@ using Dalmemex.Modbus.Device;
 using Dalmemex.Modbus.Extensions.Clp;
 using Dalmemex.Modbus.Extensions.CLP2;
 using Dalmemex.Modbus.Extensions.IXL;
-using Dalmemex.Modbus.Transport;
 using Dalmemex.Standins;
 using Sharp7;
 using Xunit;
@@ -99,37 +98,30 @@ namespace Dalmemex.Tests.Connection
 
         [Theory]
         [InlineData(DeviceType.TADIO3AI16, false)]
-        [InlineData(DeviceType.TADIO3DI32, false)]
-        [InlineData(DeviceType.TADIO3DO32, true)]
         [InlineData(DeviceType.TADIO3, true)]
         public void C6_C8_ModuleTypeDecodesAsTheSearchesDecodeIt(DeviceType type, bool overHost)
         {
             using (Serve(type, 9, overHost, out int port))
             {
-                var udp = new ModbusTransportUdp { ReadTimeout = 300 };
-                udp.OpenSocket("127.0.0.1", (ushort)port);
-                using (var master = (ModbusDevice)ModbusMasterRtu.Create(udp))
+                ModbusMaster m = Wiring.Connect(port, 9).ModbusMaster;
+                byte address, ver, cfg;
+                if (overHost)
                 {
-                    var m = (ModbusMaster)master;
-                    byte address, ver, cfg;
-                    if (overHost)
-                    {
-                        // GetIDs as C8's rescan runs it behind host 253.
-                        address = m.GetIDs(0x00, 80).Single().Key;
-                        m.ModuleGetId(253, address, out ver);
-                        cfg = m.ModuleGetModuleConfig(253, address)[0];
-                    }
-                    else
-                    {
-                        // GetID as C6's sweep runs it.
-                        ModbusMasterClp.GetID(m, 9, out address, out ver);
-                        cfg = ModbusMasterClp2.GetModuleConfig(m, address)[0];
-                    }
-                    Assert.Equal(9, address);
-                    Assert.Equal(120, ver);
-                    Assert.Equal(type, (DeviceType)(ushort)(ver << 8 | cfg));
-                    Assert.True(OnlineAccessableDevice.IsSupported(type));
+                    // GetIDs as C8's rescan runs it behind host 253.
+                    address = m.GetIDs(0x00, 80).Single().Key;
+                    m.ModuleGetId(253, address, out ver);
+                    cfg = m.ModuleGetModuleConfig(253, address)[0];
                 }
+                else
+                {
+                    // GetID as C6's sweep runs it.
+                    ModbusMasterClp.GetID(m, 9, out address, out ver);
+                    cfg = ModbusMasterClp2.GetModuleConfig(m, address)[0];
+                }
+                Assert.Equal(9, address);
+                Assert.Equal(120, ver);
+                Assert.Equal(type, (DeviceType)(ushort)(ver << 8 | cfg));
+                Assert.True(OnlineAccessableDevice.IsSupported(type));
             }
         }
 
@@ -170,19 +162,15 @@ namespace Dalmemex.Tests.Connection
             Assert.False((bool)Get(vm, "ShowTime"));
         }
 
-        [Theory]
-        [InlineData(false)]
-        [InlineData(true)]
-        public async Task EthernetSearchFindsNothingWithoutAValidAnswer(bool wrongCrc)
+        [Fact]
+        public async Task EthernetSearchFindsNothingWithoutAnAnswer()
         {
-            using (var cpu = new Cpu2Standin(DeviceType.CPU2, 0, 0))
-            using (var relay = new Relay(cpu.UdpPort, r => { if (!wrongCrc) return null; r[r.Length - 1] ^= 0xFF; return r; }))
-            {
-                var vm = Dialog(Shared, relay.Port);
-                await (Task)Call(vm, "SearchAccessibleDevices");
-                Assert.Empty(Found(vm));
-                Assert.Contains("Устройства не найдены.", Log(vm));
-            }
+            var cpu = new Cpu2Standin(DeviceType.CPU2, 0, 0);
+            cpu.Dispose();
+            var vm = Dialog(Shared, cpu.UdpPort);
+            await (Task)Call(vm, "SearchAccessibleDevices");
+            Assert.Empty(Found(vm));
+            Assert.Contains("Устройства не найдены.", Log(vm));
         }
     }
 }

@@ -1,10 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Reflection;
-using System.Threading;
 using Dalmemex.Common;
 using Dalmemex.Configurator.Common;
 using Dalmemex.Configurator.Devices.Common;
@@ -76,38 +73,5 @@ namespace Dalmemex.Tests.Connection
             port = server.Port;
             return server;
         }
-    }
-
-    /// <summary>
-    /// Sits between the program and a stand-in on 127.0.0.1 and alters each reply (null drops it).
-    /// </summary>
-    internal sealed class Relay : IDisposable
-    {
-        private readonly UdpClient socket = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
-
-        public Relay(int target, Func<byte[], byte[]> alter)
-        {
-            new Thread(() =>
-            {
-                using (var upstream = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
-                    try
-                    {
-                        while (true)
-                        {
-                            IPEndPoint from = null, device = null;
-                            var request = socket.Receive(ref from);
-                            upstream.Send(request, request.Length, new IPEndPoint(IPAddress.Loopback, target));
-                            var reply = alter(upstream.Receive(ref device));
-                            if (reply != null)
-                                socket.Send(reply, reply.Length, from);
-                        }
-                    }
-                    catch (Exception) { }
-            }) { IsBackground = true }.Start();
-        }
-
-        public int Port => ((IPEndPoint)socket.Client.LocalEndPoint).Port;
-
-        public void Dispose() => socket.Close();
     }
 }

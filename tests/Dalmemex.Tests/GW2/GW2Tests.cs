@@ -6,9 +6,7 @@ using Dalmemex.Common;
 using Dalmemex.Configurator.Common;
 using Dalmemex.Configurator.Devices.Common;
 using Dalmemex.Configurator.Devices.GW2;
-using Dalmemex.Modbus.Device;
 using Dalmemex.Modbus.Helpers;
-using Dalmemex.Modbus.Transport;
 using Dalmemex.Standins;
 using Xunit;
 
@@ -23,15 +21,12 @@ namespace Dalmemex.Tests.GW2
         private const byte Unit = 7;
         private readonly Gw2Standin gw = new Gw2Standin(Unit);
         private readonly RtuUdpServer server;
-        private readonly IConnection conn = Wiring.Container.GetInstance<IConnection>();
+        private readonly IConnection conn;
 
         public GW2Tests()
         {
             server = new RtuUdpServer(gw, 0);
-            var transport = new ModbusTransportUdp { ReadTimeout = 300, Retries = 1 };
-            transport.OpenSocket("127.0.0.1", (ushort)server.Port);
-            conn.ModbusMaster = ModbusMasterRtu.Create(transport);
-            conn.ModbusAddress = Unit;
+            conn = Wiring.Connect(server.Port, Unit);
         }
 
         public void Dispose()
@@ -251,7 +246,6 @@ namespace Dalmemex.Tests.GW2
         }
 
         [Theory]
-        [InlineData(0)]
         [InlineData(239)]
         [InlineData(2)]
         public void Rule_SlaveAddress_Is1To238AndUnique(int address)

@@ -13,8 +13,6 @@ using Dalmemex.Configurator.Devices.Common;
 using Dalmemex.Configurator.Devices.CPU2.ViewModels;
 using Dalmemex.Configurator.Project;
 using Dalmemex.Configurator.Workspace.ViewModels;
-using Dalmemex.Modbus.Device;
-using Dalmemex.Modbus.Transport;
 using Dalmemex.Standins;
 using Xunit;
 
@@ -42,19 +40,6 @@ namespace Dalmemex.Tests.Shell
             ((CPU2ViewModel)vm.Project.Device).Sntp1Port = sntpPort;
             vm.Project.Save();
             return vm.Project;
-        }
-
-        /// <summary>The shared connection on a UDP master to the stand-in, as the connection dialogs leave it.</summary>
-        private IConnection Connect(Cpu2Standin plc, byte address)
-        {
-            var transport = new ModbusTransportUdp { ReadTimeout = 500 };
-            transport.OpenSocket("127.0.0.1", (ushort)plc.UdpPort);
-            shell.Connection.ModbusMaster?.Dispose();
-            shell.Connection.ModbusMaster = ModbusMasterRtu.Create(transport);
-            shell.Connection.IPAddress = "127.0.0.1";
-            shell.Connection.ModbusAddress = address;
-            TftpClient.Port = plc.TftpPort;
-            return shell.Connection;
         }
 
         [Fact]
@@ -140,7 +125,7 @@ namespace Dalmemex.Tests.Shell
             IProject project = NewProject(555);
             using (var plc = new Cpu2Standin(DeviceType.CPU2, 0, 0))
             {
-                IConnection conn = Connect(plc, 1);
+                IConnection conn = Wiring.Connect(plc);
                 var dbg = Wiring.Container.GetInstance<IProjectableDevice>(project.Device.Type.ToString());
                 Assert.False(dbg.Connect(conn));
 

@@ -7,8 +7,6 @@ using Dalmemex.Configurator.Devices.CellularDevice.Cell.Channel;
 using Dalmemex.Configurator.Devices.Common;
 using Dalmemex.Configurator.Devices.Common.ComTask;
 using Dalmemex.Configurator.Devices.Common.CP;
-using Dalmemex.Modbus.Device;
-using Dalmemex.Modbus.Transport;
 using Dalmemex.Standins;
 using Xunit;
 
@@ -50,11 +48,7 @@ namespace Dalmemex.Tests.TADIO3
                 servers.Add(server);
                 port = server.Port;
             }
-            var transport = new ModbusTransportUdp { ReadTimeout = 300, Retries = 1 };
-            transport.OpenSocket("127.0.0.1", (ushort)port);
-            conn.ModbusMaster = ModbusMasterRtu.Create(transport);
-            conn.ModbusAddress = Addr;
-            conn.OverHost = overHost;
+            Wiring.Connect(port, Addr, overHost);
             var vm = (CPSlaveViewModel)DeviceViewModelFactory.Create(type);
             Assert.True(vm.Connect(conn));
             return vm;

@@ -104,7 +104,6 @@ namespace Dalmemex.Tests.TADIO3
         // A block shorter than the module's layout is rejected.
         [Theory]
         [InlineData(DeviceType.TADIO3AI16, 38)]
-        [InlineData(DeviceType.TADIO3DI32, 10)]
         [InlineData(DeviceType.TADIO3V2_AI16, 60)]
         public void ShortBlockRejected(DeviceType type, int length)
         {

@@ -22,7 +22,6 @@ namespace Dalmemex.Configurator.Devices.Common
       ComTaskViewModelFactory.AddSupportedComTask<ComTaskAsyncTrassaViewModel>(ComTaskType.AsyncTrassa);
       ComTaskViewModelFactory.AddSupportedComTask<ComTaskCPMasterViewModel>(ComTaskType.CPMaster);
       ComTaskViewModelFactory.AddSupportedComTask<ComTaskCrossViewModel>(ComTaskType.CROSS);
-      ComTaskViewModelFactory.AddSupportedComTask<ComTaskCCPUViewModel>(ComTaskType.CROSS, "CCPU");
       ComTaskViewModelFactory.AddSupportedComTask<ComTaskRemoteIOViewModel>(ComTaskType.REMOTEIO);
       ComTaskViewModelFactory.AddSupportedComTask<ComTaskZBusMasterViewModel>(ComTaskType.ZBusMaster);
     }

@@ -21,12 +21,6 @@ namespace Dalmemex.Configurator.Common.UserControls
             set { SetValue(IsEditableProperty, value); }
         }
 
-        public bool IsInEditMode
-        {
-            get { return (bool)GetValue(IsInEditModeProperty); }
-            set { SetValue(IsInEditModeProperty, value); }
-        }
-
         public EditableTextBlock()
         {
             IsReadOnly = true;

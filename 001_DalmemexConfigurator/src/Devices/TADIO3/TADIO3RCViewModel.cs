@@ -455,8 +455,8 @@ namespace Dalmemex.Configurator.Devices.TADIO3
                         }
                     }
                     // Module count is fixed at 8 and is followed by one ushort descriptor per cell
-                    // in slot order. Deserialize reads this count back and appends that many
-                    // values to modules.
+                    // in slot order. Deserialize reads this count back and fills modules with that
+                    // many values.
                     writer.Write((byte)8);
                     foreach (CellBaseViewModel component in ComponentList)// отсылаем каждую ячейку отдельно
                     {
@@ -817,13 +817,12 @@ namespace Dalmemex.Configurator.Devices.TADIO3
                         clbData[2] = (byte)clbType;
                     }
                 }
+                if (clbData == null)
+                    return res.Equals("OK");
                 try
                 {
-                    if (clbData != null)
-                    {
-                        shell.Connection.SetCalibr(shell.Connection.ModbusAddress, clbData);
-                        res = "OK";
-                    }
+                    shell.Connection.SetCalibr(shell.Connection.ModbusAddress, clbData);
+                    res = "OK";
                 }
                 catch (ModbusException)
                 {

@@ -89,19 +89,6 @@ namespace Dalmemex.Configurator.Devices.TADIO3V2
         }
 
         /// <summary>
-        /// Only the online-access list depends on advanced mode, so the other modes are not
-        /// reloaded.
-        /// </summary>
-        protected override void AdvancedModeChangedHandler(bool mode)
-        {
-            base.AdvancedModeChangedHandler(mode);
-            if (shell.Mode == ConfiguratorMode.OnlineAccess)
-            {
-                LoadConfigViews();
-            }
-        }
-
-        /// <summary>
         /// Adds the basic device slot; modules add their channel indexes to it.
         /// </summary>
         protected virtual void SlotServiceAdd()

@@ -1,5 +1,3 @@
-using System;
-
 using Dalmemex.Common;
 using Dalmemex.Common.IEC60870;
 using Dalmemex.Configurator.Devices.Common;

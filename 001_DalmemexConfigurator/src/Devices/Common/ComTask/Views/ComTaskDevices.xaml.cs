@@ -18,10 +18,6 @@ namespace Dalmemex.Configurator.Devices.Common.ComTask.Views
 
         private void AddDevice_Click(object sender, RoutedEventArgs e)
         {
-            if (deviceTypes.SelectedItem == null)
-            {
-                return;
-            }
             DeviceType type = (DeviceType)deviceTypes.SelectedItem;
             if (DataContext is ComTaskRemoteIOViewModel remoteIO)
             {

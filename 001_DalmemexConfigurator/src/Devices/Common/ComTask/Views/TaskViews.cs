@@ -8,8 +8,6 @@ namespace Dalmemex.Configurator.Devices.Common.ComTask.ComTaskAsyncIO
 
 namespace Dalmemex.Configurator.Devices.Common.ComTask.ComTaskAsyncIO.Design
 {
-    using Dalmemex.Common;
-
     public class General : Dalmemex.Configurator.Devices.Common.ComTask.Views.ComTaskGeneral { }
 
     public class ComPortSettings : Dalmemex.Configurator.Devices.Common.ComTask.Views.ComTaskPortSettings { }
@@ -22,8 +20,6 @@ namespace Dalmemex.Configurator.Devices.Common.ComTask.ComTaskAsyncTrassa
 
 namespace Dalmemex.Configurator.Devices.Common.ComTask.ComTaskAsyncTrassa.Design
 {
-    using Dalmemex.Common;
-
     public class General : Dalmemex.Configurator.Devices.Common.ComTask.Views.ComTaskGeneral { }
 
     public class ComPortSettings : Dalmemex.Configurator.Devices.Common.ComTask.Views.ComTaskPortSettings { }
@@ -36,8 +32,6 @@ namespace Dalmemex.Configurator.Devices.Common.ComTask.ComTaskCCPU
 
 namespace Dalmemex.Configurator.Devices.Common.ComTask.ComTaskCCPU.Design
 {
-    using Dalmemex.Common;
-
     public class General : Dalmemex.Configurator.Devices.Common.ComTask.Views.ComTaskGeneral { }
 
     public class ComPortSettings : Dalmemex.Configurator.Devices.Common.ComTask.Views.ComTaskPortSettings { }
@@ -74,8 +68,6 @@ namespace Dalmemex.Configurator.Devices.Common.ComTask.ComTaskCross
 
 namespace Dalmemex.Configurator.Devices.Common.ComTask.ComTaskCross.Design
 {
-    using Dalmemex.Common;
-
     public class General : Dalmemex.Configurator.Devices.Common.ComTask.Views.ComTaskGeneral { }
 
     public class ComPortSettings : Dalmemex.Configurator.Devices.Common.ComTask.Views.ComTaskPortSettings { }
@@ -88,8 +80,6 @@ namespace Dalmemex.Configurator.Devices.Common.ComTask.ComTaskMdbMServer
 
 namespace Dalmemex.Configurator.Devices.Common.ComTask.ComTaskMdbMServer.Design
 {
-    using Dalmemex.Common;
-
     public class General : Dalmemex.Configurator.Devices.Common.ComTask.Views.ComTaskGeneral { }
 
     public class ComPortSettings : Dalmemex.Configurator.Devices.Common.ComTask.Views.ComTaskPortSettings { }
@@ -102,8 +92,6 @@ namespace Dalmemex.Configurator.Devices.Common.ComTask.ComTaskMdbServer
 
 namespace Dalmemex.Configurator.Devices.Common.ComTask.ComTaskMdbServer.Design
 {
-    using Dalmemex.Common;
-
     public class General : Dalmemex.Configurator.Devices.Common.ComTask.Views.ComTaskGeneral { }
 
     public class ComPortSettings : Dalmemex.Configurator.Devices.Common.ComTask.Views.ComTaskPortSettings { }
@@ -140,8 +128,6 @@ namespace Dalmemex.Configurator.Devices.Common.ComTask.ComTaskTrassa
 
 namespace Dalmemex.Configurator.Devices.Common.ComTask.ComTaskTrassa.Design
 {
-    using Dalmemex.Common;
-
     public class General : Dalmemex.Configurator.Devices.Common.ComTask.Views.ComTaskGeneral { }
 
     public class ComPortSettings : Dalmemex.Configurator.Devices.Common.ComTask.Views.ComTaskRedundPortSettings { }
@@ -154,8 +140,6 @@ namespace Dalmemex.Configurator.Devices.Common.ComTask.ComTaskUserDef
 
 namespace Dalmemex.Configurator.Devices.Common.ComTask.ComTaskUserDef.Design
 {
-    using Dalmemex.Common;
-
     public class General : Dalmemex.Configurator.Devices.Common.ComTask.Views.ComTaskGeneral { }
 
     public class ComPortSettings : Dalmemex.Configurator.Devices.Common.ComTask.Views.ComTaskUserDefPortSettings { }
