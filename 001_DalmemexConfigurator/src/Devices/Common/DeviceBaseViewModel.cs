@@ -161,6 +161,30 @@ namespace Dalmemex.Configurator.Devices.Common
             throw new NotImplementedException();
         }
 
+        /// <summary>
+        /// The project's device node for a device held by a com task: name, type, the binary
+        /// configuration as Serialize writes it, and the bus address.
+        /// </summary>
+        protected XmlNode SerializeDeviceXml(XmlDocument document)
+        {
+            XmlNode deviceNode = document.CreateElement("Device");
+
+            XmlAttribute nameAtr = document.CreateAttribute("Name");
+            deviceNode.Attributes.Append(nameAtr);
+            nameAtr.Value = this.Name;
+
+            XmlAttribute typeAtr = document.CreateAttribute("Type");
+            deviceNode.Attributes.Append(typeAtr);
+            typeAtr.Value = this.Type.ToString();
+
+            XmlNode configNode = document.CreateElement("Config");
+            deviceNode.AppendChild(configNode);
+            configNode.AppendChild(CreateXmlNode(document, "Binary", Convert.ToBase64String(Serialize())));
+            configNode.AppendChild(CreateXmlNode(document, "Address", Address));
+
+            return deviceNode;
+        }
+
         public virtual void RemoveSlaveDevice(IDevice slaveDevice)
         {
             throw new NotImplementedException();

@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Xml;
@@ -34,22 +33,7 @@ namespace Dalmemex.Configurator.Devices.RemoteGW2
         /// </summary>
         public override XmlNode SerializeXml(XmlDocument document)
         {
-            XmlNode deviceNode = document.CreateElement("Device");
-
-            XmlAttribute nameAtr = document.CreateAttribute("Name");
-            deviceNode.Attributes.Append(nameAtr);
-            nameAtr.Value = this.Name;
-
-            XmlAttribute typeAtr = document.CreateAttribute("Type");
-            deviceNode.Attributes.Append(typeAtr);
-            typeAtr.Value = this.Type.ToString();
-
-            XmlNode configNode = document.CreateElement("Config");
-            deviceNode.AppendChild(configNode);
-            configNode.AppendChild(CreateXmlNode(document, "Binary", Convert.ToBase64String(Serialize())));
-            configNode.AppendChild(CreateXmlNode(document, "Address", Address));
-
-            return deviceNode;
+            return SerializeDeviceXml(document);
         }
     }
 }

@@ -1,5 +1,3 @@
-using System;
-
 using Dalmemex.Configurator.Devices.Common;
 
 namespace Dalmemex.Configurator.Devices.CPU2.Signals
@@ -14,12 +12,7 @@ namespace Dalmemex.Configurator.Devices.CPU2.Signals
 
         public static ISignal Create(ILink link)
         {
-            if (link is ILinkModbusRTU) return new SignalModbusViewModel(link);
-            if (link is ILinkIsagraf) return new SignalIsagrafViewModel(link);
-            if (link is ILink101) return new SignalMFI101ViewModel(link);
-            if (link is ILink104) return new SignalMFI104ViewModel(link);
-
-            throw new ArgumentException("Неподдерживаемый тип линии", "link");
+            return SignalMFIViewModel.Create(link);
         }
         #endregion // Интеллектуальные конструкторы
     } // class SignalAMIViewModel
