@@ -106,7 +106,7 @@ namespace Dalmemex.Tests.CPU2
             var cpu = NewCpu2();
             var master = (CPU2ComTaskCPMasterViewModel)AddTask(cpu, ComTaskType.CPMaster);
             master.ComPortA = Port(master, "PORT3");
-            foreach (var type in new[] { DeviceType.TADIO3DI32, DeviceType.TADIO3AI16 })
+            foreach (var type in new[] { DeviceType.TADIO3DI32, DeviceType.kDeviceTypeR24A8, DeviceType.TADIO3AI16 })
             {
                 var module = (CPSlaveViewModel)DeviceViewModelFactory.Create(type);
                 module.Address = cpu.GetMinimumFreeAddress();
@@ -119,7 +119,7 @@ namespace Dalmemex.Tests.CPU2
             back.LoadConfig(dir);
 
             var modules = ((CPU2ComTaskCPMasterViewModel)back.ComTaskCollection.Single()).SlaveDeviceCollection;
-            Assert.Equal(new[] { "TADIO3DI32@1", "TADIO3AI16@2" }, modules.Select(m => m.Type + "@" + m.Address));
+            Assert.Equal(new[] { "TADIO3DI32@1", "kDeviceTypeR24A8@2", "TADIO3AI16@3" }, modules.Select(m => m.Type + "@" + m.Address));
             Assert.Equal(File.ReadAllBytes(dir + "/cpdevconf.dat"), back.GetCPDevicesCfg());
         }
 

@@ -187,12 +187,12 @@ namespace Dalmemex.Configurator.Devices.Common.CP
         }
 
         /// <summary>
-        /// ISaGRAF-compatible I/O map of the module, written before its config in cpdevconf.dat;
-        /// empty unless the module type overrides it.
+        /// ISaGRAF-compatible I/O map of the module, written before its config in cpdevconf.dat:
+        /// a count and that many variables; no variables unless the module type overrides it.
         /// </summary>
         public virtual byte[] GetISaGRAFCompatConfig()
         {
-            return new byte[0];
+            return new byte[1];
         }
 
         /// <summary>
