@@ -23,6 +23,8 @@ namespace Dalmemex.Configurator.Devices.Common
       ComTaskViewModelFactory.AddSupportedComTask<ComTaskAsyncTrassaViewModel>(ComTaskType.AsyncTrassa);
       ComTaskViewModelFactory.AddSupportedComTask<ComTaskCPMasterViewModel>(ComTaskType.CPMaster);
       ComTaskViewModelFactory.AddSupportedComTask<ComTaskCrossViewModel>(ComTaskType.CROSS);
+      // The CCPU task reports CROSS too, so it stands under a sub key.
+      ComTaskViewModelFactory.AddSupportedComTask<ComTaskCCPUViewModel>(ComTaskType.CROSS, "CCPU");
       ComTaskViewModelFactory.AddSupportedComTask<ComTaskRemoteIOViewModel>(ComTaskType.REMOTEIO);
       ComTaskViewModelFactory.AddSupportedComTask<ComTaskZBusMasterViewModel>(ComTaskType.ZBusMaster);
 
