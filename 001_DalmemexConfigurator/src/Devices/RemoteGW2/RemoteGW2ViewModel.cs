@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Linq;
 using System.Xml;
 using Dalmemex.Configurator.Devices.Common;
 using Dalmemex.Configurator.Devices.GW2;
@@ -18,14 +19,7 @@ namespace Dalmemex.Configurator.Devices.RemoteGW2
 
         public List<IDataPoint> GetDataPointList()
         {
-            List<IDataPoint> list = new List<IDataPoint>();
-
-            foreach (IDataPointSource source in DataPointSourceList)
-            {
-                list.AddRange(source.GetDataPointList());
-            }
-
-            return list;
+            return DataPointSourceList.SelectMany(source => source.GetDataPointList()).ToList();
         }
 
         /// <summary>

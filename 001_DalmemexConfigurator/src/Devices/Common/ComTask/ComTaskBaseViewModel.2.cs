@@ -106,14 +106,7 @@ namespace Dalmemex.Configurator.Devices.Common.ComTask
         /// </summary>
         public virtual List<IDataPoint> GetDataPointList()
         {
-            List<IDataPoint> list = new List<IDataPoint>();
-
-            foreach (IDataPointSource source in DataPointSourceList)
-            {
-                list.AddRange(source.GetDataPointList());
-            }
-
-            return list;
+            return DataPointSourceList.SelectMany(source => source.GetDataPointList()).ToList();
         }
 
         #endregion

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.IO;
+using System.Linq;
 using System.Runtime.InteropServices;
 using System.Threading.Tasks;
 using System.Xml;
@@ -88,14 +89,7 @@ namespace Dalmemex.Configurator.Devices.Common.ZBus
 
         public List<IDataPoint> GetDataPointList()
         {
-            List<IDataPoint> list = new List<IDataPoint>();
-
-            foreach (IDataPointSource source in DataPointSourceList)
-            {
-                list.AddRange(source.GetDataPointList());
-            }
-
-            return list;
+            return DataPointSourceList.SelectMany(source => source.GetDataPointList()).ToList();
         }
 
         /// <summary>
