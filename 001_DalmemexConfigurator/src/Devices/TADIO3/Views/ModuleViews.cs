@@ -3,6 +3,8 @@
 namespace Dalmemex.Configurator.Devices.TADIO3.TADIO3AI16
 {
     public class Content : Dalmemex.Configurator.Devices.Common.OptionContent { }
+
+    public class ContextPanel : Dalmemex.Configurator.Devices.Common.ItemContextPanel { }
 }
 
 namespace Dalmemex.Configurator.Devices.TADIO3.TADIO3AI16.Config
@@ -33,6 +35,8 @@ namespace Dalmemex.Configurator.Devices.TADIO3.TADIO3AI16.Debugging
 namespace Dalmemex.Configurator.Devices.TADIO3.TADIO3DI32
 {
     public class Content : Dalmemex.Configurator.Devices.Common.OptionContent { }
+
+    public class ContextPanel : Dalmemex.Configurator.Devices.Common.ItemContextPanel { }
 }
 
 namespace Dalmemex.Configurator.Devices.TADIO3.TADIO3DI32.Config
@@ -42,6 +46,8 @@ namespace Dalmemex.Configurator.Devices.TADIO3.TADIO3DI32.Config
     public class Channels : Views.ModuleChannels { }
 
     public class Diagnostics : Views.ModuleDiagnostics { }
+
+    public class FactoryReset : System.Windows.Controls.UserControl { }
 }
 
 namespace Dalmemex.Configurator.Devices.TADIO3.TADIO3DI32.Design
@@ -61,6 +67,8 @@ namespace Dalmemex.Configurator.Devices.TADIO3.TADIO3DI32.Debugging
 namespace Dalmemex.Configurator.Devices.TADIO3.TADIO3DO32
 {
     public class Content : Dalmemex.Configurator.Devices.Common.OptionContent { }
+
+    public class ContextPanel : Dalmemex.Configurator.Devices.Common.ItemContextPanel { }
 }
 
 namespace Dalmemex.Configurator.Devices.TADIO3.TADIO3DO32.Config
@@ -70,6 +78,8 @@ namespace Dalmemex.Configurator.Devices.TADIO3.TADIO3DO32.Config
     public class Channels : Views.ModuleChannels { }
 
     public class Diagnostics : Views.ModuleDiagnostics { }
+
+    public class FactoryReset : System.Windows.Controls.UserControl { }
 }
 
 namespace Dalmemex.Configurator.Devices.TADIO3.TADIO3DO32.Design
@@ -89,6 +99,8 @@ namespace Dalmemex.Configurator.Devices.TADIO3.TADIO3DO32.Debugging
 namespace Dalmemex.Configurator.Devices.TADIO3.TADIO3RC
 {
     public class Content : Dalmemex.Configurator.Devices.Common.OptionContent { }
+
+    public class ContextPanel : Dalmemex.Configurator.Devices.Common.ItemContextPanel { }
 }
 
 namespace Dalmemex.Configurator.Devices.TADIO3.TADIO3RC.Config
@@ -102,6 +114,8 @@ namespace Dalmemex.Configurator.Devices.TADIO3.TADIO3RC.Config
     public class Diagnostics : Views.ModuleDiagnostics { }
 
     public class Calibration : Views.ModuleCalibration { }
+
+    public class FactoryReset : System.Windows.Controls.UserControl { }
 }
 
 namespace Dalmemex.Configurator.Devices.TADIO3.TADIO3RC.Design
@@ -121,22 +135,28 @@ namespace Dalmemex.Configurator.Devices.TADIO3.TADIO3RC.Debugging
 namespace Dalmemex.Configurator.Devices.TADIO3V2.TADIO3V2AI16
 {
     public class Content : Dalmemex.Configurator.Devices.Common.OptionContent { }
+
+    public class ContextPanel : Dalmemex.Configurator.Devices.Common.ItemContextPanel { }
 }
 
 namespace Dalmemex.Configurator.Devices.TADIO3V2.TADIO3V2AI16.Config
 {
-    public class General : TADIO3.Views.ModuleGeneral { }
+    public class General : TADIO3V2.Views.ModuleGeneral { }
 
     public class Channels : TADIO3.Views.ModuleChannels { }
 
-    public class Diagnostics : TADIO3.Views.ModuleDiagnostics { }
+    public class Diagnostics : TADIO3V2.Views.ModuleDiagnostics { }
 
-    public class Calibration : TADIO3.Views.ModuleCalibration { }
+    public class Calibration : TADIO3V2.Views.ModuleCalibration { }
+
+    public class FactoryReset : System.Windows.Controls.UserControl { }
+
+    public class FirmwareUpdate : System.Windows.Controls.UserControl { }
 }
 
 namespace Dalmemex.Configurator.Devices.TADIO3V2.TADIO3V2AI16.Design
 {
-    public class General : TADIO3.Views.ModuleGeneral { }
+    public class General : TADIO3V2.Views.ModuleGeneral { }
 
     public class Channels : TADIO3.Views.ModuleChannels { }
 
@@ -147,26 +167,32 @@ namespace Dalmemex.Configurator.Devices.TADIO3V2.TADIO3V2AI16.Debugging
 {
     public class TagViewer : Common.ComTask.Views.ComTaskTags { }
 
-    public class Diagnostics : TADIO3.Views.ModuleDiagnostics { }
+    public class Diagnostics : TADIO3V2.Views.ModuleDiagnostics { }
 }
 
 namespace Dalmemex.Configurator.Devices.TADIO3V2.TADIO3V2DI32
 {
     public class Content : Dalmemex.Configurator.Devices.Common.OptionContent { }
+
+    public class ContextPanel : Dalmemex.Configurator.Devices.Common.ItemContextPanel { }
 }
 
 namespace Dalmemex.Configurator.Devices.TADIO3V2.TADIO3V2DI32.Config
 {
-    public class General : TADIO3.Views.ModuleGeneral { }
+    public class General : TADIO3V2.Views.ModuleGeneral { }
 
     public class Channels : TADIO3.Views.ModuleChannels { }
 
-    public class Diagnostics : TADIO3.Views.ModuleDiagnostics { }
+    public class Diagnostics : TADIO3V2.Views.ModuleDiagnostics { }
+
+    public class FactoryReset : System.Windows.Controls.UserControl { }
+
+    public class FirmwareUpdate : System.Windows.Controls.UserControl { }
 }
 
 namespace Dalmemex.Configurator.Devices.TADIO3V2.TADIO3V2DI32.Design
 {
-    public class General : TADIO3.Views.ModuleGeneral { }
+    public class General : TADIO3V2.Views.ModuleGeneral { }
 
     public class Channels : TADIO3.Views.ModuleChannels { }
 
@@ -177,26 +203,32 @@ namespace Dalmemex.Configurator.Devices.TADIO3V2.TADIO3V2DI32.Debugging
 {
     public class TagViewer : Common.ComTask.Views.ComTaskTags { }
 
-    public class Diagnostics : TADIO3.Views.ModuleDiagnostics { }
+    public class Diagnostics : TADIO3V2.Views.ModuleDiagnostics { }
 }
 
 namespace Dalmemex.Configurator.Devices.TADIO3V2.TADIO3V2DO32
 {
     public class Content : Dalmemex.Configurator.Devices.Common.OptionContent { }
+
+    public class ContextPanel : Dalmemex.Configurator.Devices.Common.ItemContextPanel { }
 }
 
 namespace Dalmemex.Configurator.Devices.TADIO3V2.TADIO3V2DO32.Config
 {
-    public class General : TADIO3.Views.ModuleGeneral { }
+    public class General : TADIO3V2.Views.ModuleGeneral { }
 
     public class Channels : TADIO3.Views.ModuleChannels { }
 
-    public class Diagnostics : TADIO3.Views.ModuleDiagnostics { }
+    public class Diagnostics : TADIO3V2.Views.ModuleDiagnostics { }
+
+    public class FactoryReset : System.Windows.Controls.UserControl { }
+
+    public class FirmwareUpdate : System.Windows.Controls.UserControl { }
 }
 
 namespace Dalmemex.Configurator.Devices.TADIO3V2.TADIO3V2DO32.Design
 {
-    public class General : TADIO3.Views.ModuleGeneral { }
+    public class General : TADIO3V2.Views.ModuleGeneral { }
 
     public class Channels : TADIO3.Views.ModuleChannels { }
 
@@ -207,5 +239,5 @@ namespace Dalmemex.Configurator.Devices.TADIO3V2.TADIO3V2DO32.Debugging
 {
     public class TagViewer : Common.ComTask.Views.ComTaskTags { }
 
-    public class Diagnostics : TADIO3.Views.ModuleDiagnostics { }
+    public class Diagnostics : TADIO3V2.Views.ModuleDiagnostics { }
 }

@@ -3,6 +3,8 @@
 namespace Dalmemex.Configurator.Devices.CPU2.ComTask.Views.CPU2ComTaskCPMaster
 {
     public class Content : Dalmemex.Configurator.Devices.Common.OptionContent { }
+
+    public class ContextPanel : Dalmemex.Configurator.Devices.Common.ItemContextPanel { }
 }
 
 namespace Dalmemex.Configurator.Devices.CPU2.ComTask.Views.CPU2ComTaskCPMaster.Design

@@ -4,6 +4,8 @@
 namespace Dalmemex.Configurator.Devices.Common.ComTask.ComTaskAsyncIO
 {
     public class Content : Dalmemex.Configurator.Devices.Common.OptionContent { }
+
+    public class ContextPanel : Dalmemex.Configurator.Devices.Common.ItemContextPanel { }
 }
 
 namespace Dalmemex.Configurator.Devices.Common.ComTask.ComTaskAsyncIO.Design
@@ -16,6 +18,8 @@ namespace Dalmemex.Configurator.Devices.Common.ComTask.ComTaskAsyncIO.Design
 namespace Dalmemex.Configurator.Devices.Common.ComTask.ComTaskAsyncTrassa
 {
     public class Content : Dalmemex.Configurator.Devices.Common.OptionContent { }
+
+    public class ContextPanel : Dalmemex.Configurator.Devices.Common.ItemContextPanel { }
 }
 
 namespace Dalmemex.Configurator.Devices.Common.ComTask.ComTaskAsyncTrassa.Design
@@ -28,6 +32,8 @@ namespace Dalmemex.Configurator.Devices.Common.ComTask.ComTaskAsyncTrassa.Design
 namespace Dalmemex.Configurator.Devices.Common.ComTask.ComTaskCCPU
 {
     public class Content : Dalmemex.Configurator.Devices.Common.OptionContent { }
+
+    public class ContextPanel : Dalmemex.Configurator.Devices.Common.ItemContextPanel { }
 }
 
 namespace Dalmemex.Configurator.Devices.Common.ComTask.ComTaskCCPU.Design
@@ -40,6 +46,8 @@ namespace Dalmemex.Configurator.Devices.Common.ComTask.ComTaskCCPU.Design
 namespace Dalmemex.Configurator.Devices.Common.ComTask.ComTaskCPMaster
 {
     public class Content : Dalmemex.Configurator.Devices.Common.OptionContent { }
+
+    public class ContextPanel : Dalmemex.Configurator.Devices.Common.ItemContextPanel { }
 }
 
 namespace Dalmemex.Configurator.Devices.Common.ComTask.ComTaskCPMaster.Design
@@ -64,6 +72,8 @@ namespace Dalmemex.Configurator.Devices.Common.ComTask.ComTaskCPMaster.Debugging
 namespace Dalmemex.Configurator.Devices.Common.ComTask.ComTaskCross
 {
     public class Content : Dalmemex.Configurator.Devices.Common.OptionContent { }
+
+    public class ContextPanel : Dalmemex.Configurator.Devices.Common.ItemContextPanel { }
 }
 
 namespace Dalmemex.Configurator.Devices.Common.ComTask.ComTaskCross.Design
@@ -76,6 +86,8 @@ namespace Dalmemex.Configurator.Devices.Common.ComTask.ComTaskCross.Design
 namespace Dalmemex.Configurator.Devices.Common.ComTask.ComTaskMdbMServer
 {
     public class Content : Dalmemex.Configurator.Devices.Common.OptionContent { }
+
+    public class ContextPanel : Dalmemex.Configurator.Devices.Common.ItemContextPanel { }
 }
 
 namespace Dalmemex.Configurator.Devices.Common.ComTask.ComTaskMdbMServer.Design
@@ -88,6 +100,8 @@ namespace Dalmemex.Configurator.Devices.Common.ComTask.ComTaskMdbMServer.Design
 namespace Dalmemex.Configurator.Devices.Common.ComTask.ComTaskMdbServer
 {
     public class Content : Dalmemex.Configurator.Devices.Common.OptionContent { }
+
+    public class ContextPanel : Dalmemex.Configurator.Devices.Common.ItemContextPanel { }
 }
 
 namespace Dalmemex.Configurator.Devices.Common.ComTask.ComTaskMdbServer.Design
@@ -100,6 +114,8 @@ namespace Dalmemex.Configurator.Devices.Common.ComTask.ComTaskMdbServer.Design
 namespace Dalmemex.Configurator.Devices.Common.ComTask.ComTaskRemoteIO
 {
     public class Content : Dalmemex.Configurator.Devices.Common.OptionContent { }
+
+    public class ContextPanel : Dalmemex.Configurator.Devices.Common.ItemContextPanel { }
 }
 
 namespace Dalmemex.Configurator.Devices.Common.ComTask.ComTaskRemoteIO.Design
@@ -124,6 +140,8 @@ namespace Dalmemex.Configurator.Devices.Common.ComTask.ComTaskRemoteIO.Debugging
 namespace Dalmemex.Configurator.Devices.Common.ComTask.ComTaskTrassa
 {
     public class Content : Dalmemex.Configurator.Devices.Common.OptionContent { }
+
+    public class ContextPanel : Dalmemex.Configurator.Devices.Common.ItemContextPanel { }
 }
 
 namespace Dalmemex.Configurator.Devices.Common.ComTask.ComTaskTrassa.Design
@@ -136,6 +154,8 @@ namespace Dalmemex.Configurator.Devices.Common.ComTask.ComTaskTrassa.Design
 namespace Dalmemex.Configurator.Devices.Common.ComTask.ComTaskUserDef
 {
     public class Content : Dalmemex.Configurator.Devices.Common.OptionContent { }
+
+    public class ContextPanel : Dalmemex.Configurator.Devices.Common.ItemContextPanel { }
 }
 
 namespace Dalmemex.Configurator.Devices.Common.ComTask.ComTaskUserDef.Design
@@ -148,6 +168,8 @@ namespace Dalmemex.Configurator.Devices.Common.ComTask.ComTaskUserDef.Design
 namespace Dalmemex.Configurator.Devices.Common.ComTask.ComTaskZBusMaster
 {
     public class Content : Dalmemex.Configurator.Devices.Common.OptionContent { }
+
+    public class ContextPanel : Dalmemex.Configurator.Devices.Common.ItemContextPanel { }
 }
 
 namespace Dalmemex.Configurator.Devices.Common.ComTask.ComTaskZBusMaster.Design
