@@ -204,11 +204,13 @@ namespace Dalmemex.ZBUS.Device
                     }
                     else if (status == ZBusMasterStatus.OK && (SlaveLiveList[slaveIndex].DiagByte1 & DiagByte1Bits.StationNonExistent) == 0)
                     {
-                        // A slave joins the active list only if it also answers a diagnostic read.
+                        // A slave joins the active list only if it also answers a diagnostic read;
+                        // with no parameters set it gets the standard block with that read's ident.
                         // The list is re-sorted by address so cyclic work always runs in address
                         // order.
                         if (!ActiveSlaveList.Contains(SlaveLiveList[slaveIndex]) && GetDiag(SlaveLiveList[slaveIndex]) == ZBusMasterStatus.OK)
                         {
+                            if (SlaveLiveList[slaveIndex].Prm.Length == 0) SetDefaultPrm(SlaveLiveList[slaveIndex]);
                             ActiveSlaveList.Add(SlaveLiveList[slaveIndex]);
                             // A new list instance is assigned, so a reference a subscriber took
                             // earlier keeps the old contents.

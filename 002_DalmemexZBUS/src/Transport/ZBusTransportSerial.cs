@@ -24,7 +24,6 @@ namespace Dalmemex.ZBUS.Transport
             : base()
         {
             port = new SerialPort();
-            port.PortName = portName;
             port.BaudRate = baudrate;
             // The port uses 8 data bits with even parity and one stop bit, so each byte is 11 bits
             // on the line.
@@ -38,6 +37,7 @@ namespace Dalmemex.ZBUS.Transport
             // открываем порт ввода-вывода
             try
             {
+                port.PortName = portName;
                 port.Open();
             }
             catch (Exception ex)

@@ -1,10 +1,12 @@
+using Dalmemex.ZBUS;
 using Dalmemex.ZBUS.Device;
 using Xunit;
 using static Dalmemex.Tests.Serial.ZBus.ZBusLine;
 
 namespace Dalmemex.Tests.Serial.ZBus
 {
-    /// <summary>Losing the slave and closing the master (Z8); each test opens its own master and slave.</summary>
+    /// <summary>Losing the slave, closing the master (Z8), a fresh master's parameters and a bad port name; each
+    /// test opens its own master and slave.</summary>
     public class ZBusLineLossTests : IClassFixture<ZBusLine>
     {
         private readonly ZBusLine line;
@@ -46,5 +48,22 @@ namespace Dalmemex.Tests.Serial.ZBus
                     Assert.True(WaitFor(() => second.ActiveSlaveList.Exists(x => x.Address == Address)));
             }
         }
+
+        [Fact]
+        public void FoundSlaveAnswersGetSlavePrmWithTheStandardBlock()
+        {
+            using (line.StartSlave())
+            using (var master = line.OpenMaster())
+            {
+                byte[] prm = null;
+                Assert.True(WaitFor(() => master.GetSlavePrm(Address, out prm) == ZBusMasterStatus.OK));
+                Assert.Equal(new byte[] { 0x34, 0x12, 0x08, 0xE8, 0x03, 0x0B, 0, 0, 0, 0, 0, 0 }, prm);
+            }
+        }
+
+        [Theory]
+        [InlineData("")]
+        [InlineData(null)]
+        public void NoPortNameIsAZBusException(string port) => Assert.Throws<ZBusException>(() => new ZBusMaster(port, Baud));
     }
 }
