@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using Dalmemex.Common;
 
 namespace Dalmemex.Configurator.Workspace.ViewModels
@@ -8,7 +9,7 @@ namespace Dalmemex.Configurator.Workspace.ViewModels
   /// </summary>
   internal class RecentFiles
   {
-    public List<string> FileCollection { get; private set; } = new List<string>();
+    public ObservableCollection<string> FileCollection { get; private set; } = new ObservableCollection<string>();
 
     public RecentFiles (List<string> recentFileList)
     {
