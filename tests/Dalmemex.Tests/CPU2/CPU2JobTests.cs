@@ -7,11 +7,13 @@ using Caliburn.Micro;
 using Dalmemex.Common;
 using Dalmemex.Configurator.Common;
 using Dalmemex.Configurator.Contracts;
+using Dalmemex.Configurator.Core;
 using Dalmemex.Configurator.Devices.Common;
 using Dalmemex.Configurator.Devices.Common.ComTask;
 using Dalmemex.Configurator.Devices.Common.CP;
 using Dalmemex.Configurator.Devices.CPU2.ComTask.ViewModels;
 using Dalmemex.Configurator.Devices.CPU2.ViewModels;
+using Dalmemex.Configurator.Workspace.ViewModels;
 using Dalmemex.Standins;
 using Xunit;
 
@@ -85,6 +87,26 @@ namespace Dalmemex.Tests.CPU2
         }
 
         [Fact]
+        public void P3_NewAndReloadedComTasks_OfferTheirPorts()
+        {
+            var cpu = NewCpu2();
+            var mdb = (ComTaskMdbServerViewModel)AddTask(cpu, ComTaskType.MdbServer);
+            mdb.ComPortA = mdb.AvailableComPortCollectionA.First(p => p.Name == "COM3");
+            mdb.BaudrateCode = BaudrateCodes.Bps19200;
+            var trassa = (ComTaskTrassaViewModel)AddTask(cpu, ComTaskType.Trassa);
+            Assert.DoesNotContain(mdb.ComPortA, trassa.AvailableComPortCollectionA);
+            Assert.NotEmpty(trassa.AvailableComPortCollectionB);
+
+            var back = NewCpu2();
+            back.ConfigureDeviceFromBytes(cpu.Serialize());
+
+            var reopened = back.ComTaskCollection.OfType<ComTaskMdbServerViewModel>().Single();
+            Assert.Equal(BaudrateCodes.Bps19200, reopened.BaudrateCode);
+            Assert.Contains(reopened.ComPortA, reopened.AvailableComPortCollectionA);
+            Assert.Equal("COM3", reopened.ComPortA.Name);
+        }
+
+        [Fact]
         public void P4_RemovedComTask_FreesItsPorts()
         {
             var cpu = NewCpu2();
@@ -121,6 +143,55 @@ namespace Dalmemex.Tests.CPU2
             var modules = ((CPU2ComTaskCPMasterViewModel)back.ComTaskCollection.Single()).SlaveDeviceCollection;
             Assert.Equal(new[] { "TADIO3DI32@1", "kDeviceTypeR24A8@2", "TADIO3AI16@3" }, modules.Select(m => m.Type + "@" + m.Address));
             Assert.Equal(File.ReadAllBytes(dir + "/cpdevconf.dat"), back.GetCPDevicesCfg());
+        }
+
+        [Fact]
+        public void P6_CPMasterFound_BesideATaskOnTheSamePortId()
+        {
+            var cpu = NewCpu2();
+            var mdb = AddTask(cpu, ComTaskType.MdbServer);
+            ((ComTaskMdbServerViewModel)mdb).ComPortA = Port(mdb, "COM3");
+            var master = (CPU2ComTaskCPMasterViewModel)AddTask(cpu, ComTaskType.CPMaster);
+            master.ComPortA = Port(master, "PORT3");
+            var module = (CPSlaveViewModel)DeviceViewModelFactory.Create(DeviceType.TADIO3AI16);
+            module.Address = 5;
+            master.AddDevice(module);
+            var dir = TempDir();
+            Assert.True(cpu.SaveConfig(dir));
+
+            var back = NewCpu2();
+            back.LoadConfig(dir);
+
+            Assert.Equal(5, back.ComTaskCollection.OfType<CPU2ComTaskCPMasterViewModel>().Single().SlaveDeviceCollection.Single().Address);
+        }
+
+        [Fact]
+        public void D6_DebugMode_ShowsEveryTasksTagViewer()
+        {
+            var cpu = NewCpu2();
+            var types = new[] { ComTaskType.MdbServer, ComTaskType.UserDef, ComTaskType.MasterIO, ComTaskType.AsyncIO, ComTaskType.AsyncTrassa, ComTaskType.CROSS };
+            var tasks = types.Select(t => (ComTaskBaseViewModel)AddTask(cpu, t)).ToList();
+            var shell = (WorkspaceViewModel)Wiring.Container.GetInstance<IWorkspace>();
+            try
+            {
+                shell.Mode = ConfiguratorMode.Debug;
+                Assert.All(tasks, t => Assert.Equal("Debugging.TagViewer", t.SelectedOption));
+            }
+            finally
+            {
+                shell.Mode = ConfiguratorMode.StartPage;
+            }
+        }
+
+        [Fact]
+        public void RemoteIO_AddedGateways_GetTheLowestFreeAddresses()
+        {
+            var task = (ComTaskRemoteIOViewModel)ComTaskViewModelFactory.Create(ComTaskType.REMOTEIO);
+            task.AddNewRemoteIODeviceCmd(DeviceType.GW2);
+            task.AddNewRemoteIODeviceCmd(DeviceType.GW2);
+
+            Assert.Equal(new[] { 1, 2 }, task.SlaveDeviceCollection.Select(d => (int)d.Address));
+            Assert.Equal(task.SlaveDeviceCollection, task.ChildItems);
         }
 
         [Fact]
@@ -165,6 +236,7 @@ namespace Dalmemex.Tests.CPU2
         [Theory]
         [InlineData(0, typeof(NotSupportedConfigVersionException))]
         [InlineData(20, typeof(BrokenConfigException))]
+        [InlineData(140, typeof(BrokenConfigException))]
         public void Rules_BadConfigDat_IsRejected(int offset, Type error)
         {
             var cfg = NewCpu2().Serialize();
@@ -176,7 +248,7 @@ namespace Dalmemex.Tests.CPU2
                 cfg[cfg.Length - 1] = crc[1];
             }
             else
-                cfg[offset] ^= 0x5A;
+                cfg[offset] ^= 0xFF; // at 140 this leaves one CRC byte zero
 
             Assert.Throws(error, () => NewCpu2().ConfigureDeviceFromBytes(cfg));
         }

@@ -13,12 +13,12 @@ namespace Dalmemex.Configurator.Devices.Common
         private const string kDevTag = "DeviceType_";
 
         /// <summary>
-        /// Resolves a device view model from the container by its type key. Throws
-        /// ArgumentException if nothing is registered for that type.
+        /// Resolves a device view model from the container by its type key, plus the sub key it was
+        /// registered with. Throws ArgumentException if nothing is registered for that key.
         /// </summary>
-        public static IDevice Create(DeviceType type)
+        public static IDevice Create(DeviceType type, string addKey = "")
         {
-            string key = GetKey(type);
+            string key = GetKey(type) + addKey;
 
             if (!ShellBootstrapper.Container.HasHandler(typeof(IDevice), key))
             {

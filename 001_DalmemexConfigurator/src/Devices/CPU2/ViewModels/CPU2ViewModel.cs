@@ -956,10 +956,8 @@ namespace Dalmemex.Configurator.Devices.CPU2.ViewModels
 		{
 			ThrowIf.Argument.IsNull(cfg, "cfg");
 
-			// The check passes unless both CRC bytes are non-zero, so a file whose trailing CRC
-			// makes either byte zero is accepted.
 			var crc = ModbusUtility.CalculateCrc(ref cfg);
-			if (crc[0] != 0 && crc[1] != 0)
+			if (crc[0] != 0 || crc[1] != 0)
 			{
 				throw new BrokenConfigException("Битая конфигурация");
 			}
@@ -1654,7 +1652,7 @@ namespace Dalmemex.Configurator.Devices.CPU2.ViewModels
 						var portNum = deviceDescrition.PortA;
 
 						// Находим задачу CPMaster из сконфигурированного порта
-						var cpMasterForNewPort = ComTaskCollection.FirstOrDefault(x => x.ComPortA != null && x.ComPortA.Id == portNum) as CPU2ComTaskCPMasterViewModel;
+						var cpMasterForNewPort = ComTaskCollection.OfType<CPU2ComTaskCPMasterViewModel>().FirstOrDefault(x => x.ComPortA != null && x.ComPortA.Id == portNum);
 						if (cpMasterForNewPort == null)
 						{
 							throw new BrokenConfigException("Не удалось найти связанную с портом задачу");
@@ -1830,6 +1828,8 @@ namespace Dalmemex.Configurator.Devices.CPU2.ViewModels
 			{
 				newComTask.AvailableComPortCollection.Add(serialPortCollection[i]);
 			}
+			((ComTaskBaseViewModel)newComTask).GetAvailableComPortsA();
+			(newComTask as IComPortRedundantable)?.GetAvailableComPortsB();
 			ComTaskCollection.Add(newComTask);
 			// Task ids are reassigned to match collection order after every addition.
 			byte indexID = 0;

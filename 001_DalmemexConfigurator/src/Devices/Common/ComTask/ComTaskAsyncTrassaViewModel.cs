@@ -33,6 +33,7 @@ namespace Dalmemex.Configurator.Devices.Common.ComTask
         {
             { 0, "Design.General"               },
             { 1, "Design.ComPortSettings"       },
+            { 4, "Debugging.TagViewer"          },
         };
 
         /// <inheritdoc />

@@ -10,14 +10,11 @@ namespace Dalmemex.Configurator.Devices.Common.ComTask
     /// </summary>
     class ComTaskCrossViewModel : ComTaskBaseViewModel
     {
-        /// <summary>
-        /// Only keys 0 and 1 exist; view id 4 used in LoadDebugViews is missing and makes that
-        /// lookup throw.
-        /// </summary>
         protected override Dictionary<int, string> optionViewsDict { get; } = new Dictionary<int, string>
         {
             {0, "Design.General"},
             {1, "Design.ComPortSettings"},
+            {4, "Debugging.TagViewer"},
         };
 
         public List<BaudrateCodes> BaudrateCodeCollection { get; set; } = new List<BaudrateCodes>();

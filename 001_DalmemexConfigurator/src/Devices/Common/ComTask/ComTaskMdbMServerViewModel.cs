@@ -10,14 +10,11 @@ namespace Dalmemex.Configurator.Devices.Common.ComTask
     /// </summary>
     class ComTaskMdbMServerViewModel : ComTaskBaseViewModel
     {
-        /// <summary>
-        /// Only keys 0 and 1; the id 4 page added in LoadDebugViews has no entry and that lookup
-        /// throws.
-        /// </summary>
         protected override Dictionary<int, string> optionViewsDict { get; } = new Dictionary<int, string>
         {
             {0, "Design.General"},
             {1, "Design.ComPortSettings"},
+            {4, "Debugging.TagViewer"},
         };
 
         public List<BaudrateCodes> BaudrateCodeCollection { get; set; } = new List<BaudrateCodes>();

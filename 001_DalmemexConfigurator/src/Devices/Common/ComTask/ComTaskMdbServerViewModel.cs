@@ -12,13 +12,11 @@ namespace Dalmemex.Configurator.Devices.Common.ComTask
     /// </summary>
     class ComTaskMdbServerViewModel : ComTaskBaseViewModel
     {        
-        /// <summary>
-        /// Keys 0 and 1 only; LoadDebugViews asks for id 4, which is absent, so that lookup throws.
-        /// </summary>
         protected override Dictionary<int, string> optionViewsDict { get; } = new Dictionary<int, string>
         {
             {0, "Design.General"},
             {1, "Design.ComPortSettings"},
+            {4, "Debugging.TagViewer"},
         };
 
         public List<BaudrateCodes> BaudrateCodeCollection { get; set; } = new List<BaudrateCodes>();

@@ -144,9 +144,9 @@ namespace Dalmemex.Configurator.Devices.Common.ComTask
                 return;
             }
 
-            // The cast throws if the factory builds something other than RemoteGW2ViewModel for
-            // this device type.
-            RemoteGW2ViewModel dev = (RemoteGW2ViewModel)DeviceViewModelFactory.Create(d);
+            // The remote gateway is registered under the device type's "Remote" sub key; the plain
+            // key gives the online-access view model.
+            RemoteGW2ViewModel dev = (RemoteGW2ViewModel)DeviceViewModelFactory.Create(d, "Remote");
 
             dev.Address = GetMinimumFreeAddress();
 

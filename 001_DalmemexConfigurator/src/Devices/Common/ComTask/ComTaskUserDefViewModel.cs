@@ -16,7 +16,8 @@ namespace Dalmemex.Configurator.Devices.Common.ComTask
             new Dictionary<int, string>()
             {
                 { 0, "Design.General" },
-                { 1, "Design.ComPortSettings" }
+                { 1, "Design.ComPortSettings" },
+                { 4, "Debugging.TagViewer" }
             };
 
         public override ComTaskType Type

@@ -12,6 +12,7 @@ namespace Dalmemex.Configurator.Devices.Common.ComTask
         bool IsRedund { get; }
         List<ComPortBaseViewModel> AvailableComPortCollectionB { get; }
         ComPortBaseViewModel ComPortB { get; }
+        void GetAvailableComPortsB();
     }
 
     /// <summary>

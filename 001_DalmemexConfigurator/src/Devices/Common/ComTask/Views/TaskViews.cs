@@ -15,6 +15,11 @@ namespace Dalmemex.Configurator.Devices.Common.ComTask.ComTaskAsyncIO.Design
     public class ComPortSettings : Dalmemex.Configurator.Devices.Common.ComTask.Views.ComTaskPortSettings { }
 }
 
+namespace Dalmemex.Configurator.Devices.Common.ComTask.ComTaskAsyncIO.Debugging
+{
+    public class TagViewer : Dalmemex.Configurator.Devices.Common.ComTask.Views.ComTaskTags { }
+}
+
 namespace Dalmemex.Configurator.Devices.Common.ComTask.ComTaskAsyncTrassa
 {
     public class Content : Dalmemex.Configurator.Devices.Common.OptionContent { }
@@ -27,6 +32,11 @@ namespace Dalmemex.Configurator.Devices.Common.ComTask.ComTaskAsyncTrassa.Design
     public class General : Dalmemex.Configurator.Devices.Common.ComTask.Views.ComTaskGeneral { }
 
     public class ComPortSettings : Dalmemex.Configurator.Devices.Common.ComTask.Views.ComTaskPortSettings { }
+}
+
+namespace Dalmemex.Configurator.Devices.Common.ComTask.ComTaskAsyncTrassa.Debugging
+{
+    public class TagViewer : Dalmemex.Configurator.Devices.Common.ComTask.Views.ComTaskTags { }
 }
 
 namespace Dalmemex.Configurator.Devices.Common.ComTask.ComTaskCCPU
@@ -83,6 +93,11 @@ namespace Dalmemex.Configurator.Devices.Common.ComTask.ComTaskCross.Design
     public class ComPortSettings : Dalmemex.Configurator.Devices.Common.ComTask.Views.ComTaskPortSettings { }
 }
 
+namespace Dalmemex.Configurator.Devices.Common.ComTask.ComTaskCross.Debugging
+{
+    public class TagViewer : Dalmemex.Configurator.Devices.Common.ComTask.Views.ComTaskTags { }
+}
+
 namespace Dalmemex.Configurator.Devices.Common.ComTask.ComTaskMdbMServer
 {
     public class Content : Dalmemex.Configurator.Devices.Common.OptionContent { }
@@ -97,6 +112,11 @@ namespace Dalmemex.Configurator.Devices.Common.ComTask.ComTaskMdbMServer.Design
     public class ComPortSettings : Dalmemex.Configurator.Devices.Common.ComTask.Views.ComTaskPortSettings { }
 }
 
+namespace Dalmemex.Configurator.Devices.Common.ComTask.ComTaskMdbMServer.Debugging
+{
+    public class TagViewer : Dalmemex.Configurator.Devices.Common.ComTask.Views.ComTaskTags { }
+}
+
 namespace Dalmemex.Configurator.Devices.Common.ComTask.ComTaskMdbServer
 {
     public class Content : Dalmemex.Configurator.Devices.Common.OptionContent { }
@@ -109,6 +129,11 @@ namespace Dalmemex.Configurator.Devices.Common.ComTask.ComTaskMdbServer.Design
     public class General : Dalmemex.Configurator.Devices.Common.ComTask.Views.ComTaskGeneral { }
 
     public class ComPortSettings : Dalmemex.Configurator.Devices.Common.ComTask.Views.ComTaskPortSettings { }
+}
+
+namespace Dalmemex.Configurator.Devices.Common.ComTask.ComTaskMdbServer.Debugging
+{
+    public class TagViewer : Dalmemex.Configurator.Devices.Common.ComTask.Views.ComTaskTags { }
 }
 
 namespace Dalmemex.Configurator.Devices.Common.ComTask.ComTaskRemoteIO
@@ -163,6 +188,11 @@ namespace Dalmemex.Configurator.Devices.Common.ComTask.ComTaskUserDef.Design
     public class General : Dalmemex.Configurator.Devices.Common.ComTask.Views.ComTaskGeneral { }
 
     public class ComPortSettings : Dalmemex.Configurator.Devices.Common.ComTask.Views.ComTaskUserDefPortSettings { }
+}
+
+namespace Dalmemex.Configurator.Devices.Common.ComTask.ComTaskUserDef.Debugging
+{
+    public class TagViewer : Dalmemex.Configurator.Devices.Common.ComTask.Views.ComTaskTags { }
 }
 
 namespace Dalmemex.Configurator.Devices.Common.ComTask.ComTaskZBusMaster
