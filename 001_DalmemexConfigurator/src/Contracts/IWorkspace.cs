@@ -33,6 +33,11 @@ namespace Dalmemex.Configurator.Contracts
 
         IConnection Connection { get; }
 
+        /// <summary>
+        /// The device of the online session, or of the open project.
+        /// </summary>
+        Devices.Common.IDevice Device { get; }
+
         Logger Logger { get; }
 
         /// <summary>

@@ -3,10 +3,12 @@ using System.Collections.Generic;
 using Caliburn.Micro;
 using Dalmemex.Common;
 using Dalmemex.Configurator.Common;
+using Dalmemex.Configurator.Contracts;
 using Dalmemex.Configurator.Devices.CellularDevice.Cell.Channel;
 using Dalmemex.Configurator.Devices.Common;
 using Dalmemex.Configurator.Devices.Common.ComTask;
 using Dalmemex.Configurator.Devices.Common.CP;
+using Dalmemex.Configurator.Workspace.ViewModels;
 using Dalmemex.Standins;
 using Xunit;
 
@@ -20,16 +22,18 @@ namespace Dalmemex.Tests.TADIO3
     {
         private const byte Addr = 5;
         private readonly IConnection conn = Wiring.Container.GetInstance<IConnection>();
+        private readonly WorkspaceViewModel shell = (WorkspaceViewModel)Wiring.Container.GetInstance<IWorkspace>();
         private readonly List<IDisposable> servers = new List<IDisposable>();
 
         public void Dispose()
         {
             conn.Disconnect();
             conn.OverHost = false;
+            shell.Device = null;
             servers.ForEach(s => s.Dispose());
         }
 
-        /// <summary>A module stand-in linked directly or behind a CPU2 host; the connected view model.</summary>
+        /// <summary>A module stand-in linked directly or behind a CPU2 host; the connected view model, the shell's online device.</summary>
         private CPSlaveViewModel Connect(DeviceType type, out Clp2ModuleStandin module, bool overHost = false)
         {
             conn.Disconnect();
@@ -51,6 +55,7 @@ namespace Dalmemex.Tests.TADIO3
             Wiring.Connect(port, Addr, overHost);
             var vm = (CPSlaveViewModel)DeviceViewModelFactory.Create(type);
             Assert.True(vm.Connect(conn));
+            shell.Device = vm;
             return vm;
         }
 
@@ -95,6 +100,25 @@ namespace Dalmemex.Tests.TADIO3
             Assert.Equal(700, again.WDogTime);
             Assert.Equal(module.Config, again.Serialize());
             Assert.Equal(module.Config, vm.Serialize());
+        }
+
+        // Outside online access to the module an edit stays in the project: nothing written, the address kept.
+        // A re-read does not grow the module list.
+        [Fact]
+        public void EditOutsideOnlineAccess_StaysInTheProject()
+        {
+            var online = Connect(DeviceType.TADIO3AI16, out var module);
+            Assert.True(online.ReadConfigFromDevice(conn));
+            Assert.Single(online.Modules);
+            byte[] before = (byte[])module.Config.Clone();
+
+            var design = (CPSlaveViewModel)DeviceViewModelFactory.Create(DeviceType.TADIO3AI16);
+            design.Address = 9;
+            byte edited = Edit(design.ComponentList[3]);
+
+            Assert.Equal(9, design.Address);
+            Assert.Equal(edited, design.Serialize()[12 + 3 + 3]);
+            Assert.Equal(before, module.Config);
         }
 
         // T3: the inputs reach the channels, the outputs reach the module.

@@ -244,8 +244,7 @@ namespace Dalmemex.Configurator.Devices.TADIO3
                         item.SignalType = (MeasuringRange)br.ReadByte();
                     }
                     br.ReadByte();/*Range by user */
-                    // Each call appends to modules, so deserializing twice records the module
-                    // twice.
+                    modules.Clear();
                     modules.Add(br.ReadUInt16());/* module First 1HF40L*/
                 }
             }

@@ -265,6 +265,7 @@ namespace Dalmemex.Configurator.Devices.TADIO3
                 }
                 
                 reader.ReadByte(); //Cell stuffing
+                modules.Clear();
                 modules.Add(reader.ReadUInt16());
             }
         }

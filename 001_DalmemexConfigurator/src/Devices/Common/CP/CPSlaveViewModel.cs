@@ -276,6 +276,12 @@ namespace Dalmemex.Configurator.Devices.Common.CP
         /// </summary>
         protected void Component_ParameterChanged(object sender, EventArgs e)
         {
+            // Unless this module is the shell's online device, the edit belongs to the project only.
+            if (CfgViewModelBase.shell.Device != this)
+            {
+                return;
+            }
+
             WriteConfigToDevice(CfgViewModelBase.shell.Connection);
             ReadConfigFromDevice(CfgViewModelBase.shell.Connection);
         }
