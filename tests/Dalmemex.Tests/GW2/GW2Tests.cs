@@ -146,6 +146,20 @@ namespace Dalmemex.Tests.GW2
         }
 
         [Fact]
+        public void G3_ChosenPortTasks_KeptBySaveAndLoad()
+        {
+            GW2ViewModel source = NewGateway();
+            source.Port1Task = ComTaskType.Off;
+            source.Port3Task = ComTaskType.renRTU;
+
+            GW2ViewModel dev = NewGateway();
+            dev.Deserialize(source.Serialize());
+
+            Assert.Equal(ComTaskType.Off, dev.Port1Task);
+            Assert.Equal(ComTaskType.renRTU, dev.Port3Task);
+        }
+
+        [Fact]
         public void G4_AddSlave_TakesLowestFreeAddress_SlaveMenuRemovesIt()
         {
             GW2ViewModel dev = NewGateway();
@@ -269,12 +283,15 @@ namespace Dalmemex.Tests.GW2
             Assert.Equal(Enumerable.Range(1, 238).Select(a => (byte)a), dev.DevicePortCollection.Select(p => p.Device.Address));
 
             var slave = (ModbusDeviceViewModel)dev.DevicePortCollection[0].Device;
+            bool notified = false;
+            slave.PropertyChanged += (s, e) => notified |= e.PropertyName == nameof(slave.CanAddNewRegisterReadCmd);
             for (int i = 0; i < 63; i++)
             {
                 Assert.True(slave.CanAddNewRegisterReadCmd);
                 slave.AddNewRegisterReadCmd();
             }
             Assert.False(slave.CanAddNewRegisterReadCmd);
+            Assert.True(notified);
         }
 
         [Fact]

@@ -895,26 +895,26 @@ namespace Dalmemex.Configurator.Devices.GW2
                 CRC = 0
             };
 
-            config.PortTask[0] = (byte)ComTaskType.renRTU;
+            config.PortTask[0] = (byte)this.Port1Task;
             config.PortBr[0] = this.Port1Br;
             // The timeout goes in the high 16 bits and the idle time in the low 16 bits. A timeout
             // of 150 with an idle time of 0 gives 0x00960000, the inverse of the split in
             // Deserialize.
             config.PortParam[0] = ((uint)this.Port1Timeout << 16) | this.Port1TIdle;
 
-            config.PortTask[1] = (byte)ComTaskType.renRTU;
+            config.PortTask[1] = (byte)this.Port2Task;
             config.PortBr[1] = this.Port2Br;
             config.PortParam[1] = ((uint)this.Port2Timeout << 16) | this.Port2TIdle;
 
-            config.PortTask[2] = (byte)ComTaskType.AccessDispatcher;
+            config.PortTask[2] = (byte)this.Port3Task;
             config.PortBr[2] = this.Port3Br;
             config.PortParam[2] = ((uint)this.Port3Timeout << 16) | this.Port3TIdle;
 
-            config.PortTask[3] = (byte)ComTaskType.renRTU;
+            config.PortTask[3] = (byte)this.Port4Task;
             config.PortBr[3] = this.Port4Br;
             config.PortParam[3] = ((uint)this.Port4Timeout << 16) | this.Port4TIdle;
 
-            config.PortTask[4] = (byte)ComTaskType.renRTU;
+            config.PortTask[4] = (byte)this.Port5Task;
             config.PortBr[4] = this.Port5Br;
             config.PortParam[4] = ((uint)this.Port5Timeout << 16) | this.Port5TIdle;
 

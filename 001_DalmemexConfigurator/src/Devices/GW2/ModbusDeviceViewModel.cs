@@ -186,6 +186,7 @@ namespace Dalmemex.Configurator.Devices.GW2
             RegisterGW2ViewModel regGW = new RegisterGW2ViewModel();
             RegisterReadCollection.Add(regGW);
             RefreshRegGroups();
+            NotifyOfPropertyChange(nameof(CanAddNewRegisterReadCmd));
         }
 
         public void AddNewRegisterWriteCmd()
@@ -193,6 +194,7 @@ namespace Dalmemex.Configurator.Devices.GW2
             RegisterGW2ViewModel regGW = new RegisterGW2ViewModel();
             RegisterWriteCollection.Add(regGW);
             RefreshRegGroups();
+            NotifyOfPropertyChange(nameof(CanAddNewRegisterWriteCmd));
         }
 
         /// <summary>
@@ -205,6 +207,8 @@ namespace Dalmemex.Configurator.Devices.GW2
             RegisterReadCollection.Remove(register);
             RegisterWriteCollection.Remove(register);
             RefreshRegGroups();
+            NotifyOfPropertyChange(nameof(CanAddNewRegisterReadCmd));
+            NotifyOfPropertyChange(nameof(CanAddNewRegisterWriteCmd));
         }
 
         /// <summary>
