@@ -5,10 +5,12 @@ using System.Reflection;
 using Caliburn.Micro;
 using Dalmemex.Common;
 using Dalmemex.Configurator.Common;
+using Dalmemex.Configurator.Contracts;
 using Dalmemex.Configurator.Devices.CellularDevice.Cell;
 using Dalmemex.Configurator.Devices.CellularDevice.Cell.Channel;
 using Dalmemex.Configurator.Devices.Common;
 using Dalmemex.Configurator.Devices.TADIO3;
+using Dalmemex.Configurator.Workspace.ViewModels;
 using Dalmemex.Standins;
 using Xunit;
 
@@ -34,6 +36,7 @@ namespace Dalmemex.Tests.Cellular
         private readonly RtuUdpServer server;
         private readonly IConnection conn;
         private readonly TADIO3RCViewModel rc;
+        private readonly WorkspaceViewModel shell = (WorkspaceViewModel)Wiring.Container.GetInstance<IWorkspace>();
 
         public CellularTests()
         {
@@ -46,6 +49,7 @@ namespace Dalmemex.Tests.Cellular
         {
             conn.Disconnect();
             server.Dispose();
+            shell.Device = null;
         }
 
         /// <summary>An RC config block: header, table offset, the cells (free ones after), count 8, descriptors.</summary>
@@ -64,6 +68,7 @@ namespace Dalmemex.Tests.Cellular
         {
             module.Config = block;
             Assert.True(rc.Connect(conn));
+            shell.Device = rc;
         }
 
         private T Channel<T>(int cell, int ch) => (T)(object)((CellBaseViewModel)rc.ComponentList[cell]).ChannelList[ch];
