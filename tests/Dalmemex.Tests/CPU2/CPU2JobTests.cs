@@ -126,6 +126,9 @@ namespace Dalmemex.Tests.CPU2
         public void P5P6_CPMasterModules_SavedToCpdevconfAndLoadedBack()
         {
             var cpu = NewCpu2();
+            // COM3 shares its port id with PORT3: the modules must still find the CP master.
+            var mdb = (ComTaskMdbServerViewModel)AddTask(cpu, ComTaskType.MdbServer);
+            mdb.ComPortA = Port(mdb, "COM3");
             var master = (CPU2ComTaskCPMasterViewModel)AddTask(cpu, ComTaskType.CPMaster);
             master.ComPortA = Port(master, "PORT3");
             foreach (var type in new[] { DeviceType.TADIO3DI32, DeviceType.kDeviceTypeR24A8, DeviceType.TADIO3AI16 })
@@ -140,29 +143,10 @@ namespace Dalmemex.Tests.CPU2
             var back = NewCpu2();
             back.LoadConfig(dir);
 
-            var modules = ((CPU2ComTaskCPMasterViewModel)back.ComTaskCollection.Single()).SlaveDeviceCollection;
+            Assert.Equal(2, back.ComTaskCollection.Count);
+            var modules = back.ComTaskCollection.OfType<CPU2ComTaskCPMasterViewModel>().Single().SlaveDeviceCollection;
             Assert.Equal(new[] { "TADIO3DI32@1", "kDeviceTypeR24A8@2", "TADIO3AI16@3" }, modules.Select(m => m.Type + "@" + m.Address));
             Assert.Equal(File.ReadAllBytes(dir + "/cpdevconf.dat"), back.GetCPDevicesCfg());
-        }
-
-        [Fact]
-        public void P6_CPMasterFound_BesideATaskOnTheSamePortId()
-        {
-            var cpu = NewCpu2();
-            var mdb = AddTask(cpu, ComTaskType.MdbServer);
-            ((ComTaskMdbServerViewModel)mdb).ComPortA = Port(mdb, "COM3");
-            var master = (CPU2ComTaskCPMasterViewModel)AddTask(cpu, ComTaskType.CPMaster);
-            master.ComPortA = Port(master, "PORT3");
-            var module = (CPSlaveViewModel)DeviceViewModelFactory.Create(DeviceType.TADIO3AI16);
-            module.Address = 5;
-            master.AddDevice(module);
-            var dir = TempDir();
-            Assert.True(cpu.SaveConfig(dir));
-
-            var back = NewCpu2();
-            back.LoadConfig(dir);
-
-            Assert.Equal(5, back.ComTaskCollection.OfType<CPU2ComTaskCPMasterViewModel>().Single().SlaveDeviceCollection.Single().Address);
         }
 
         [Fact]
