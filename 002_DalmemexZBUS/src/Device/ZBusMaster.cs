@@ -191,10 +191,11 @@ namespace Dalmemex.ZBUS.Device
 
                 try
                 {
-                    // Only an OK reply changes membership. A timeout leaves an active slave in the
-                    // list; there the timeout counter in HandleTimeoutError takes over instead.
+                    // An OK reply clears the absent flag. A slave still marked absent after the probe
+                    // (the probe threw, or HandleTimeoutError counted its timeouts and this probe got
+                    // no answer either) leaves the active list.
                     var status = RequestFDLStatus(SlaveLiveList[slaveIndex]);
-                    if (status == ZBusMasterStatus.OK && (SlaveLiveList[slaveIndex].DiagByte1 & DiagByte1Bits.StationNonExistent) != 0)
+                    if ((SlaveLiveList[slaveIndex].DiagByte1 & DiagByte1Bits.StationNonExistent) != 0)
                     {
                         if (ActiveSlaveList.Contains(SlaveLiveList[slaveIndex]))
                         {
@@ -604,6 +605,9 @@ namespace Dalmemex.ZBUS.Device
         }
         private void EnqueueZBMCommand(ZBMCommand zbmCmd)
         {
+            // The worker looks the slave up by address, so an address with no slot is refused here,
+            // in the caller's thread, and not in the worker, which has no handler.
+            if (zbmCmd.Address >= SlaveLiveList.Count) throw new ArgumentOutOfRangeException(nameof(zbmCmd.Address));
             zbmCmdQueue.Enqueue(zbmCmd);
         }
 
@@ -675,7 +679,7 @@ namespace Dalmemex.ZBUS.Device
                     {
                         ushort module = r.ReadUInt16();
                         ZBusIOMode ioMode = ZBusSlave.GetIOMode(module);
-                        byte dataSizeInBytes = ZBusSlave.GetDataSize(module);
+                        int dataSizeInBytes = ZBusSlave.GetDataSize(module);
                         if ((ioMode & ZBusIOMode.kIOModeIn) != 0)
                             iDataSize += dataSizeInBytes;
                         if ((ioMode & ZBusIOMode.kIOModeOut) != 0)

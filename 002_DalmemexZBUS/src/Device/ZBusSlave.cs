@@ -54,16 +54,16 @@ namespace Dalmemex.ZBUS.Device
         /// Bools are packed 8 per byte. Example: 10 bools take (10+7)/8 = 2 bytes, and 3 Int16
         /// values take 6 bytes.
         /// </summary>
-        public static byte GetDataSize(ushort module)
+        public static int GetDataSize(ushort module)
         {
             byte numberOfData = GetNumberOfData(module);
             ZBusDataType dataType = GetDataType(module);
             if (dataType == ZBusDataType.kDataTypeBool)
             {
-                return (byte)((numberOfData + 7) / 8);
+                return (numberOfData + 7) / 8;
             }
             else
-                return (byte)(numberOfData * GetDataTypeSize(dataType));
+                return numberOfData * GetDataTypeSize(dataType);
         }
 
         /// <summary>

@@ -53,9 +53,13 @@ namespace Dalmemex.ZBUS.Transport
         /// </summary>
         protected override void Dispose(bool disposing)
         {
-            // This runs even when disposing is false, and it throws if the port failed to open.
-            port.DiscardOutBuffer();
-            port.DiscardInBuffer();
+            // This runs even when disposing is false. The buffers of a port that is already closed
+            // (a second Dispose) are not touched, so the call still ends in Close.
+            if (port.IsOpen)
+            {
+                port.DiscardOutBuffer();
+                port.DiscardInBuffer();
+            }
             port.Close();
         }
 
@@ -73,8 +77,7 @@ namespace Dalmemex.ZBUS.Transport
             port.DiscardInBuffer(); // clear cmd pool
             port.BaseStream.Flush();
 
-            // The offset argument is ignored and the write always starts at index 0.
-            port.BaseStream.Write(outBuffer, 0, count);
+            port.BaseStream.Write(outBuffer, offset, count);
 
             // This always returns 0. Write failures surface as exceptions, not as a return code.
             return 0; // transmited

@@ -37,7 +37,7 @@ namespace Dalmemex.Tests.Serial.ZBus
 
         // A pty keeps no parity bit, and System.IO.Ports fails an 8E1 open of a pty whose settings that open
         // does not change (the parity is dropped, all else is already set); so set another speed first.
-        private static string ResetPty(string port)
+        public static string ResetPty(string port)
         {
             using (var p = new SerialPort(port, 9600, Parity.None, 8, StopBits.One)) p.Open();
             return port;

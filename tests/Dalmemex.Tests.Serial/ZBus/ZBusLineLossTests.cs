@@ -5,7 +5,7 @@ using static Dalmemex.Tests.Serial.ZBus.ZBusLine;
 
 namespace Dalmemex.Tests.Serial.ZBus
 {
-    /// <summary>Losing the slave, closing the master (Z8), a fresh master's parameters and a bad port name; each
+    /// <summary>Losing the slave, closing the master and its port twice (Z8), a fresh master's parameters and a bad port name; each
     /// test opens its own master and slave.</summary>
     public class ZBusLineLossTests : IClassFixture<ZBusLine>
     {
@@ -14,7 +14,7 @@ namespace Dalmemex.Tests.Serial.ZBus
         public ZBusLineLossTests(ZBusLine line) => this.line = line;
 
         [Fact]
-        public void NoAnswer_SlaveLeavesDataExchangeStaysListedAndReturns()
+        public void NoAnswer_SlaveLeavesDataExchangeAndTheActiveListAndReturns()
         {
             var slave = line.StartSlave();
             using (var master = line.OpenMaster())
@@ -26,10 +26,11 @@ namespace Dalmemex.Tests.Serial.ZBus
                 slave.Dispose();
                 Assert.True(WaitFor(() => (zbS.DiagByte1 & DiagByte1Bits.StationNonExistent) != 0));
                 Assert.NotEqual(ZBusSlaveState.DataExchange, zbS.State);
-                Assert.Contains(zbS, master.ActiveSlaveList);
+                Assert.True(WaitFor(() => !master.ActiveSlaveList.Contains(zbS), 30000)); // the probe reaches it once a sweep
 
                 slave = line.StartSlave();
                 Assert.True(WaitFor(() => zbS.State == ZBusSlaveState.DataExchange));
+                Assert.Contains(zbS, master.ActiveSlaveList);
             }
             slave.Dispose();
         }
@@ -43,6 +44,10 @@ namespace Dalmemex.Tests.Serial.ZBus
                 Assert.True(WaitFor(() => first.ActiveSlaveList.Exists(x => x.Address == Address)));
                 Assert.Equal(1, OpenHandles(line.MasterPort));
                 first.Dispose();
+                Assert.Equal(0, OpenHandles(line.MasterPort));
+                var transport = new ZBUS.Transport.ZBusTransportSerial(ResetPty(line.MasterPort), Baud);
+                transport.Dispose();
+                transport.Dispose();
                 Assert.Equal(0, OpenHandles(line.MasterPort));
                 using (var second = line.OpenMaster())
                     Assert.True(WaitFor(() => second.ActiveSlaveList.Exists(x => x.Address == Address)));

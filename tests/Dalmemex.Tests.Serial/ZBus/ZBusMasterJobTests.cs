@@ -45,6 +45,7 @@ namespace Dalmemex.Tests.Serial.ZBus
         [Fact]
         public void Z4_GetSlavePrmReturnsWhatSetSlavePrmSent()
         {
+            Assert.Throws<System.ArgumentOutOfRangeException>(() => master.GetSlavePrm(126, out _));
             Configure(master, Prm, Cfg);
             byte[] prm = null;
             Assert.True(WaitFor(() => master.GetSlavePrm(Address, out prm) == ZBusMasterStatus.OK));
