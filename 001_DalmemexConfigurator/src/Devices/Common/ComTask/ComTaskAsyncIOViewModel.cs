@@ -50,14 +50,19 @@ namespace Dalmemex.Configurator.Devices.Common.ComTask
                 }
 
                 // The baud list is rebuilt for the new port, and the baud rate resets to that
-                // port's first supported code.
+                // port's first supported code; with no port or a non-serial one the list stays
+                // empty and the baud rate keeps its value.
                 BaudrateCodeCollection.Clear();
-                foreach (var bc in (comPortA as SerialPortViewModel).SupportedBaudrateCodeCollection)
+                var serialPort = comPortA as SerialPortViewModel;
+                if (serialPort != null)
                 {
-                    BaudrateCodeCollection.Add(bc);
-                }
+                    foreach (var bc in serialPort.SupportedBaudrateCodeCollection)
+                    {
+                        BaudrateCodeCollection.Add(bc);
+                    }
 
-                BaudrateCode = BaudrateCodeCollection.First();
+                    BaudrateCode = BaudrateCodeCollection.First();
+                }
             }
         }
 

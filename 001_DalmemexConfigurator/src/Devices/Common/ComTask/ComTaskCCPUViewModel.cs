@@ -12,14 +12,11 @@ namespace Dalmemex.Configurator.Devices.Common.ComTask
     /// </summary>
     class ComTaskCCPUViewModel : ComTaskBaseViewModel
     {       
-        /// <summary>
-        /// Only keys 0 and 1 exist; view id 4 from LoadDebugViews is not a key and raises
-        /// KeyNotFoundException there.
-        /// </summary>
         protected override Dictionary<int, string> optionViewsDict { get; } = new Dictionary<int, string>
         {
             {0, "Design.General"},
             {1, "Design.ComPortSettings"},
+            {4, "Debugging.TagViewer"},
         };
 
         public List<BaudrateCodes> BaudrateCodeCollection { get; set; } = new List<BaudrateCodes>();
@@ -64,15 +61,19 @@ namespace Dalmemex.Configurator.Devices.Common.ComTask
                     // список доступных скоростей
                     BaudrateCodeCollection.Clear();
 
-                    // Assumes the new port is a SerialPortViewModel; null or another port type
-                    // makes this cast yield null and the loop throw.
-                    foreach (BaudrateCodes item in (comPortA as SerialPortViewModel).SupportedBaudrateCodeCollection)
+                    // With no port or a non-serial one the list stays empty and the baud rate
+                    // keeps its value.
+                    var serialPort = comPortA as SerialPortViewModel;
+                    if (serialPort != null)
                     {
-                        BaudrateCodeCollection.Add(item);
-                    }
+                        foreach (BaudrateCodes item in serialPort.SupportedBaudrateCodeCollection)
+                        {
+                            BaudrateCodeCollection.Add(item);
+                        }
 
-                    // First throws if the port supports no baud rate.
-                    BaudrateCode = BaudrateCodeCollection.First();
+                        // First throws if the port supports no baud rate.
+                        BaudrateCode = BaudrateCodeCollection.First();
+                    }
                 }
             }
         }

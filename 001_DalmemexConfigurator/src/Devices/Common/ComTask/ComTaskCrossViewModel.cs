@@ -59,15 +59,19 @@ namespace Dalmemex.Configurator.Devices.Common.ComTask
                     // список доступных скоростей
                     BaudrateCodeCollection.Clear();
 
-                    // Setting the port to null or to a non-serial port makes this cast null and
-                    // the loop throws.
-                    foreach (BaudrateCodes item in (comPortA as SerialPortViewModel).SupportedBaudrateCodeCollection)
+                    // With no port or a non-serial one the list stays empty and the baud rate
+                    // keeps its value.
+                    var serialPort = comPortA as SerialPortViewModel;
+                    if (serialPort != null)
                     {
-                        BaudrateCodeCollection.Add(item);
-                    }
+                        foreach (BaudrateCodes item in serialPort.SupportedBaudrateCodeCollection)
+                        {
+                            BaudrateCodeCollection.Add(item);
+                        }
 
-                    // Throws when the port lists no supported baud rates.
-                    BaudrateCode = BaudrateCodeCollection.First();
+                        // Throws when the port lists no supported baud rates.
+                        BaudrateCode = BaudrateCodeCollection.First();
+                    }
                 }
             }
         }

@@ -59,16 +59,20 @@ namespace Dalmemex.Configurator.Devices.Common.ComTask
                     // список доступных скоростей
                     BaudrateCodeCollection.Clear();
 
-                    // Only a SerialPortViewModel works here; null or another type makes the loop
-                    // throw.
-                    foreach (BaudrateCodes item in (comPortA as SerialPortViewModel).SupportedBaudrateCodeCollection)
+                    // With no port or a non-serial one the list stays empty and the baud rate
+                    // keeps its value.
+                    var serialPort = comPortA as SerialPortViewModel;
+                    if (serialPort != null)
                     {
-                        BaudrateCodeCollection.Add(item);
-                    }
+                        foreach (BaudrateCodes item in serialPort.SupportedBaudrateCodeCollection)
+                        {
+                            BaudrateCodeCollection.Add(item);
+                        }
 
-                    // First throws on an empty list, so the port must report at least one baud
-                    // rate.
-                    BaudrateCode = BaudrateCodeCollection.First();
+                        // First throws on an empty list, so the port must report at least one baud
+                        // rate.
+                        BaudrateCode = BaudrateCodeCollection.First();
+                    }
                 }
             }
         }

@@ -61,15 +61,19 @@ namespace Dalmemex.Configurator.Devices.Common.ComTask
                     // список доступных скоростей
                     BaudrateCodeCollection.Clear();
 
-                    // The port must be a SerialPortViewModel; null or another port type makes the
-                    // cast yield null and the loop throw.
-                    foreach (BaudrateCodes item in (comPortA as SerialPortViewModel).SupportedBaudrateCodeCollection)
+                    // With no port or a non-serial one the list stays empty and the baud rate
+                    // keeps its value.
+                    var serialPort = comPortA as SerialPortViewModel;
+                    if (serialPort != null)
                     {
-                        BaudrateCodeCollection.Add(item);
-                    }
+                        foreach (BaudrateCodes item in serialPort.SupportedBaudrateCodeCollection)
+                        {
+                            BaudrateCodeCollection.Add(item);
+                        }
 
-                    // Defaults to the first supported rate; an empty list throws here.
-                    BaudrateCode = BaudrateCodeCollection.First();
+                        // Defaults to the first supported rate; an empty list throws here.
+                        BaudrateCode = BaudrateCodeCollection.First();
+                    }
                 }
             }
         }

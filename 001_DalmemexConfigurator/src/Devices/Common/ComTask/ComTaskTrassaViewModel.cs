@@ -90,13 +90,18 @@ namespace Dalmemex.Configurator.Devices.Common.ComTask
                     // список доступных скоростей
                     BaudrateCodeCollection.Clear();
 
-                    // Needs a SerialPortViewModel; null or another type throws here.
-                    foreach (BaudrateCodes item in (comPortA as SerialPortViewModel).SupportedBaudrateCodeCollection)
+                    // With no port or a non-serial one the list stays empty and the baud rate
+                    // keeps its value.
+                    var serialPort = comPortA as SerialPortViewModel;
+                    if (serialPort != null)
                     {
-                        BaudrateCodeCollection.Add(item);
-                    }
+                        foreach (BaudrateCodes item in serialPort.SupportedBaudrateCodeCollection)
+                        {
+                            BaudrateCodeCollection.Add(item);
+                        }
 
-                    BaudrateCode = BaudrateCodeCollection.First();
+                        BaudrateCode = BaudrateCodeCollection.First();
+                    }
                 }
             }
         }

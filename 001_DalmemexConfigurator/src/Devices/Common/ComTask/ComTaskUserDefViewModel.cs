@@ -50,15 +50,19 @@ namespace Dalmemex.Configurator.Devices.Common.ComTask
                     comPortA.InUse = true;
 
                 this.BaudrateCodeCollection.Clear();
-                // The cast assumes every port given to this task is a SerialPortViewModel; a null
-                // port or a different port type throws here.
-                foreach (var baudrateCode in (comPortA as SerialPortViewModel).SupportedBaudrateCodeCollection)
+                // With no port or a non-serial one the list stays empty and the baud rate keeps
+                // its value.
+                var serialPort = comPortA as SerialPortViewModel;
+                if (serialPort != null)
                 {
-                    this.BaudrateCodeCollection.Add(baudrateCode);
+                    foreach (var baudrateCode in serialPort.SupportedBaudrateCodeCollection)
+                    {
+                        this.BaudrateCodeCollection.Add(baudrateCode);
+                    }
+                    // Rebuilding the list discards the previous baud rate choice and picks the first
+                    // code the port supports; First throws if the port supports none.
+                    BaudrateCode = this.BaudrateCodeCollection.First();
                 }
-                // Rebuilding the list discards the previous baud rate choice and picks the first
-                // code the port supports; First throws if the port supports none.
-                BaudrateCode = this.BaudrateCodeCollection.First();
             }
         }
 
@@ -162,8 +166,6 @@ namespace Dalmemex.Configurator.Devices.Common.ComTask
         {
             OptionExplorerItems.Clear();
 
-            // View id 4 has no entry in this task's optionViewsDict, so the lookup below throws
-            // KeyNotFoundException.
             OptionExplorerItems.Add(new OptionExplorerItem("Просмотр тегов", 4)); // TagViewer
 
             SelectedOption = optionViewsDict[OptionExplorerItems[0].ViewId];

@@ -95,8 +95,16 @@ namespace Dalmemex.Configurator.Devices.Common.ComTask
                 if (comPortA != null)
                     comPortA.InUse = true;
 
-                // Changing BaudrateCodeCollection
-                var curentSerialPortSupportedBaudrateCodeCollection = (comPortA as SerialPortViewModel).SupportedBaudrateCodeCollection;
+                // Changing BaudrateCodeCollection; with no port or a non-serial one it stays empty
+                // and the baud rate keeps its value.
+                BaudrateCodeCollection.Clear();
+                var serialPort = comPortA as SerialPortViewModel;
+                if (serialPort == null)
+                {
+                    return;
+                }
+
+                var curentSerialPortSupportedBaudrateCodeCollection = serialPort.SupportedBaudrateCodeCollection;
                 // Only rates that both the port and the bus support are offered. The port's codes
                 // are matched to bus codes through their actual baud rate, since the two enums
                 // differ.
@@ -104,7 +112,6 @@ namespace Dalmemex.Configurator.Devices.Common.ComTask
 
                 Array baudrateCodeTypes = Enum.GetValues(typeof(ZBusBaudrateCode));
 
-                BaudrateCodeCollection.Clear();
                 foreach (var serialPortBaudrateCode in comTaskSupportedBaudrateCodeCollection)
                 {
                     foreach (ZBusBaudrateCode comTaskBaudrateCode in baudrateCodeTypes)

@@ -53,6 +53,11 @@ namespace Dalmemex.Configurator.Devices.Common.ComTask.ComTaskCCPU.Design
     public class ComPortSettings : Dalmemex.Configurator.Devices.Common.ComTask.Views.ComTaskPortSettings { }
 }
 
+namespace Dalmemex.Configurator.Devices.Common.ComTask.ComTaskCCPU.Debugging
+{
+    public class TagViewer : Dalmemex.Configurator.Devices.Common.ComTask.Views.ComTaskTags { }
+}
+
 namespace Dalmemex.Configurator.Devices.Common.ComTask.ComTaskCPMaster
 {
     public class Content : Dalmemex.Configurator.Devices.Common.OptionContent { }
