@@ -6,12 +6,13 @@ using Dalmemex.Configurator.Contracts;
 using Dalmemex.Configurator.Core;
 using Dalmemex.Configurator.Devices.Common;
 using Dalmemex.Configurator.Devices.Common.ComTask;
+using Dalmemex.Configurator.Devices.Common.ZBus;
 using Dalmemex.Configurator.Workspace.ViewModels;
 using Xunit;
 
 namespace Dalmemex.Tests.CPU2
 {
-    /// <summary>The com task view models: port choice, debug page.</summary>
+    /// <summary>The com task view models: port choice, debug page, ZBus master save/load.</summary>
     public class ComTaskTests
     {
         [Theory]
@@ -51,6 +52,37 @@ namespace Dalmemex.Tests.CPU2
             {
                 shell.Mode = ConfiguratorMode.StartPage;
             }
+        }
+
+        [Fact]
+        public void ZBusMaster_SlavesAndPortB_SurviveSaveAndLoad()
+        {
+            var source = ZBusMaster();
+            source.ComPortA = source.AvailableComPortCollection[0];
+            source.IsRedund = true;
+            source.ComPortB = source.AvailableComPortCollection[1];
+            var slave = (ZBusSlaveViewModel)DeviceViewModelFactory.Create(DeviceType.TADIO3V2_DI32);
+            slave.Address = 2;
+            var slaveCfg = slave.Serialize();
+            var cfg = source.Serialize();
+            cfg[cfg.Length - 1] = 1; // NumOfSlaveCfgs, then the slave's size and config
+            cfg = cfg.Concat(BitConverter.GetBytes((ushort)slaveCfg.Length)).Concat(slaveCfg).ToArray();
+
+            var back = ZBusMaster();
+            back.Deserialize(cfg);
+
+            Assert.True(back.IsRedund);
+            Assert.Equal(1, back.ComPortB?.Id);
+            Assert.Equal(cfg, back.Serialize());
+        }
+
+        private static ComTaskZBusMasterViewModel ZBusMaster()
+        {
+            Assert.NotNull(Wiring.Container);
+            var task = (ComTaskZBusMasterViewModel)ComTaskViewModelFactory.Create(ComTaskType.ZBusMaster);
+            task.AvailableComPortCollection.Add(new SerialPortViewModel(0, "COM1", ComPortBaudrates.Bps));
+            task.AvailableComPortCollection.Add(new SerialPortViewModel(1, "COM2", ComPortBaudrates.Bps));
+            return task;
         }
     }
 }

@@ -218,14 +218,14 @@ namespace Dalmemex.Configurator.Devices.Common.ComTask
         }
 
         /// <summary>
-        /// Returns the lowest address from 1 to 125 that no slave uses, or 0 when all 125 are
-        /// taken.
+        /// Returns the lowest address from 2 to 125 that no slave uses, or 0 when all are taken;
+        /// address 1 is the master's own.
         /// </summary>
         private byte GetMinimumFreeAddress()
         {
             bool isAddressPresent = false;
 
-            for (byte address = 1; address < 126; address++)
+            for (byte address = 2; address < 126; address++)
             {
                 foreach (var device in SlaveDeviceCollection)
                 {
@@ -250,8 +250,8 @@ namespace Dalmemex.Configurator.Devices.Common.ComTask
                 return;
 
             var slaveDevice = (ZBusSlaveViewModel)DeviceViewModelFactory.Create(d);
-            // Address 1 is written as the master's own address in Serialize, and the search also
-            // starts at 1, so the first slave can share that address.
+            // Address 1 is written as the master's own address in Serialize, so the search starts
+            // at 2.
             slaveDevice.Address = GetMinimumFreeAddress();
 
             slaveDeviceCollection.Add(slaveDevice);
@@ -301,7 +301,7 @@ namespace Dalmemex.Configurator.Devices.Common.ComTask
             {
                 Type = (byte)this.Type,
                 Id = this.Id,
-                ComPortIds = (ushort)(ComPortA == null ? 0 : (1 << ComPortA.Id)),
+                ComPortIds = (ushort)((ComPortA == null ? 0 : (1 << ComPortA.Id)) | (ComPortB == null ? 0 : (1 << ComPortB.Id))),
                 Reserved = new byte[64],
             };
 
@@ -311,13 +311,18 @@ namespace Dalmemex.Configurator.Devices.Common.ComTask
                 MasterCfg = masterCfg,
             };
             byte[] arr = null;
-            // Only the slave count is written; no slave configs or their sizes follow the struct
-            // here, although Deserialize reads them.
+            // The slave count, then as Deserialize reads them each slave's size as a UInt16 and
+            // then the slave configs.
             cfg.NumOfSlaveCfgs = (byte)this.SlaveDeviceCollection.Count;
             using (MemoryStream stream = new MemoryStream())
             using (BinaryWriter bw = new BinaryWriter(stream))
             {
                 bw.Write(Utility.GetBytes(cfg));
+                var slaveCfgs = SlaveDeviceCollection.Select(x => x.Serialize()).ToList();
+                foreach (var slaveCfg in slaveCfgs)
+                    bw.Write((ushort)slaveCfg.Length);
+                foreach (var slaveCfg in slaveCfgs)
+                    bw.Write(slaveCfg);
 
                 arr = stream.ToArray();
             }
