@@ -186,13 +186,18 @@ namespace Dalmemex.Tests.GW2
             Assert.Equal(new ushort[] { 0x0501, 0x0502 }, slave.RegisterReadCollection.Select(r => r.AddressGW));
             Assert.Equal((ushort)0x0541, slave.RegisterWriteCollection[0].AddressGW);
 
-            // address 5, port byte, deactivated, one read register 0x1234 (high byte first), no write registers
-            slave.Deserialize(new byte[] { 5, 0, 1, 1, 0x12, 0x34, 0x80 });
+            // address 5, port byte, deactivated, one read register 0x1234 (low byte first, as Serialize writes it), no write registers
+            byte[] record = { 5, 0, 1, 1, 0x34, 0x12, 0x80 };
+            slave.Deserialize(record);
 
             Assert.True(slave.DevDeactivated);
             Assert.Equal((ushort)0x1234, slave.RegisterReadCollection.Single().Address);
             Assert.Equal((ushort)0x0501, slave.RegisterReadCollection[0].AddressGW);
             Assert.Empty(slave.RegisterWriteCollection);
+            Assert.Equal(record, slave.Serialize());
+            var loaded = new ModbusDeviceViewModel(dev, record);
+            Assert.Equal((byte)5, loaded.Address);
+            Assert.Equal((ushort)0x0501, loaded.RegisterReadCollection[0].AddressGW);
         }
 
         [Fact]

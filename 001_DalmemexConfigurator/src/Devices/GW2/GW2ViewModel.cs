@@ -787,15 +787,14 @@ namespace Dalmemex.Configurator.Devices.GW2
                         var port = this.SerialPortCollection[portIndex];
 
                         // The read-group list is a count byte followed by that many 16-bit
-                        // entries. The entries are read little-endian but stored high byte first
-                        // in dataTmp.
+                        // entries, copied to dataTmp low byte first as they are read.
                         var readCmdNum = br.ReadByte();
                         dataTmp[sizeOfGwMbSlaveConfigDataTmp++] = readCmdNum;
                         for (var j = 0; j < readCmdNum; j++)
                         {
                             var st = br.ReadUInt16();
-                            dataTmp[sizeOfGwMbSlaveConfigDataTmp++] = Utility.HiByte(st);
                             dataTmp[sizeOfGwMbSlaveConfigDataTmp++] = Utility.LoByte(st);
+                            dataTmp[sizeOfGwMbSlaveConfigDataTmp++] = Utility.HiByte(st);
                         }
 
                         // The top bit of the write count byte is dropped, so at most 127 write
@@ -805,8 +804,8 @@ namespace Dalmemex.Configurator.Devices.GW2
                         for (var j = 0; j < writeCmdNum; j++)
                         {
                             var st = br.ReadUInt16();
-                            dataTmp[sizeOfGwMbSlaveConfigDataTmp++] = Utility.HiByte(st);
                             dataTmp[sizeOfGwMbSlaveConfigDataTmp++] = Utility.LoByte(st);
+                            dataTmp[sizeOfGwMbSlaveConfigDataTmp++] = Utility.HiByte(st);
                         }
 
                         // The device view model receives only the bytes of this one record, not
@@ -1004,7 +1003,14 @@ namespace Dalmemex.Configurator.Devices.GW2
             var dialog = new OpenFileDialog();
             if (dialog.ShowDialog() == true)
             {
-                this.LoadConfig(dialog.FileName);
+                try
+                {
+                    this.LoadConfig(dialog.FileName);
+                }
+                catch (Exception ex)
+                {
+                    shell.Logger.Error(ex, "Не удалось загрузить конфигурацию из файла");
+                }
             }
         }
 

@@ -85,11 +85,9 @@ namespace Dalmemex.Configurator.Devices.GW2
 
             Deserialize(cfg);
 
-            // The handler is attached after loading, so the loaded address does not trigger a
-            // recalculation here. Address is then set to 1, which overwrites the loaded address
-            // and recalculates AddressGW.
+            // The handler is attached after loading; Deserialize has already computed AddressGW
+            // from the loaded address, which stays.
             PropertyChanged += ModbusDeviceViewModel_PropertyChanged;
-            Address = 0x01;
             ConMenuCmdList.Add(new ContextMenuViewModel("Удалить устройство", RemoveModbusSlaveDeviceCmd));
         }
 
@@ -291,9 +289,8 @@ namespace Dalmemex.Configurator.Devices.GW2
                 {
                     ushort val = reader.ReadUInt16();
                     RegisterGW2ViewModel reg = new RegisterGW2ViewModel();
-                    // Register addresses are stored with their bytes swapped, so they are reversed
-                    // on load.
-                    reg.Address = Utility.ReverseBytes(val);
+                    // Register addresses are stored low byte first, as Serialize writes them.
+                    reg.Address = val;
                     RegisterReadCollection.Add(reg);
                 }
 
@@ -304,7 +301,7 @@ namespace Dalmemex.Configurator.Devices.GW2
                 {
                     ushort val = reader.ReadUInt16();
                     RegisterGW2ViewModel reg = new RegisterGW2ViewModel();
-                    reg.Address = Utility.ReverseBytes(val);
+                    reg.Address = val;
                     RegisterWriteCollection.Add(reg);
                 }
             }
