@@ -81,6 +81,7 @@ namespace Dalmemex.Tests.CPU2
 
             var back = NewCpu2();
             back.ConfigureDeviceFromBytes(cfg);
+            back.ConfigureDeviceFromBytes(cfg); // loaded again: replaces, does not add
 
             Assert.Equal(3, back.ComTaskCollection.Count);
             Assert.Equal(cfg, back.Serialize());

@@ -91,6 +91,17 @@ namespace Dalmemex.Tests.CPU2
         }
 
         [Fact]
+        public void D8_Int16PointReadBackAsForced_IsNotForcedAgain()
+        {
+            _ = Wiring.Container;
+            var point = new DataPointCPU2(1, DataTypes.kDataTypeInt16, 0) { ForceValue = 1.5f };
+            point.SetData(point.GetForceValue());
+            Assert.False(point.ForceValueChanged());
+            point.ForceValue = 2f;
+            Assert.True(point.ForceValueChanged());
+        }
+
+        [Fact]
         public void D8_DeviceStopsAnswering_GoesOffline()
         {
             var plc = Standin(NewCpu2());

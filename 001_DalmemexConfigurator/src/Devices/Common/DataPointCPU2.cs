@@ -114,10 +114,10 @@ namespace Dalmemex.Configurator.Devices.Common
                 float newValue;
                 // If the text does not parse, the value falls back to 0 and is compared as 0.
                 float.TryParse(this.forceValue.ToString(), out newValue);
-                // The entered value is scaled to raw counts and then compared with ResultValue,
-                // which holds the scaled value.
+                // The entered value is scaled to the raw counts GetForceValue sends and compared
+                // with ResultValue scaled back to raw counts.
                 newValue *= CalibrationCoefficient;
-                return ((float)this.resultValue != newValue);
+                return ((short)newValue != (short)Math.Round((float)this.resultValue * CalibrationCoefficient));
             }
             else if (this.Type == DataTypes.kDataTypeUInt32)
             {

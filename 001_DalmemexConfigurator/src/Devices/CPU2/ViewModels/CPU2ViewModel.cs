@@ -758,11 +758,6 @@ namespace Dalmemex.Configurator.Devices.CPU2.ViewModels
 		/// </summary>
 		public override bool ReadConfigFromDevice(IConnection connection)
 		{
-			foreach (var comTask in ComTaskCollection.ToList())
-			{
-				Shell_ExplorerItemRemovedEvent(this, new ExplorerItemRemovedEventArgs((IExplorerItem)comTask));
-			}
-
 			return Connect(connection);
 		}
 #endregion
@@ -969,6 +964,12 @@ namespace Dalmemex.Configurator.Devices.CPU2.ViewModels
 			}
 
 			var cfgOk = cfg.FromBytes<CPU2_GlobalConfig>();
+
+			// The com tasks held before give way to those of this configuration.
+			foreach (var comTask in ComTaskCollection.ToList())
+			{
+				Shell_ExplorerItemRemovedEvent(this, new ExplorerItemRemovedEventArgs((IExplorerItem)comTask));
+			}
 
 			var comPortConfigNo = new List<int>();
 			// Slots 0 and 1 are the fixed COM1 and USB tasks that Serialize always rewrites, so
