@@ -68,13 +68,14 @@ namespace Dalmemex.Configurator.Devices.CPU2.Project.ViewModels
 
         /// <summary>
         /// Order matters: the device writes its files first, then the base class writes the project
-        /// file, and only then are checksums taken, so the CRCs match what was just saved.
+        /// file, and only then are checksums taken, so the CRCs match what was just saved. A device
+        /// that fails to write its files fails the save.
         /// </summary>
         public override void Save()
         {
             if (!this.Device.SaveConfig(this.ProjectDirectory))
             {
-                this.logger.Info("Не удалось сохранить проект");
+                throw new IOException("Не удалось сохранить проект");
             }
 
             base.Save();
@@ -216,6 +217,7 @@ namespace Dalmemex.Configurator.Devices.CPU2.Project.ViewModels
                         var ProjectFilesNodeList = xmlDocument.DocumentElement.SelectNodes("/Project/ProjectFiles");
                         if (ProjectFilesNodeList.Count != 0)
                         {
+                            int listedFiles = 0;
                             foreach (XmlNode ProjectFilesNode in ProjectFilesNodeList)
                             {
                                 if (ProjectFilesNode.Name != "ProjectFiles")
@@ -227,12 +229,14 @@ namespace Dalmemex.Configurator.Devices.CPU2.Project.ViewModels
                                 {
                                     if (FileNode.Name == "File")
                                     {
+                                        listedFiles++;
                                         var name = FileNode.Attributes["Name"].InnerText;
                                         var crc = Convert.ToUInt32(FileNode.Attributes["CRC"].InnerText);
 
                                         // A file listed on the controller but absent locally, or
                                         // with a different CRC, forces an upload; the break only
-                                        // leaves the inner file loop.
+                                        // leaves the inner file loop. A local file the controller
+                                        // does not list forces it too (count below).
                                         if (!this.fileCrcDict.ContainsKey(name))
                                         {
                                             needToDownloadConfiguration = true;
@@ -246,6 +250,11 @@ namespace Dalmemex.Configurator.Devices.CPU2.Project.ViewModels
                                         }
                                     }
                                 }
+                            }
+
+                            if (listedFiles != this.fileCrcDict.Count)
+                            {
+                                needToDownloadConfiguration = true;
                             }
                         }
                         else
