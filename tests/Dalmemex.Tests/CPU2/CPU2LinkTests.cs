@@ -59,10 +59,13 @@ namespace Dalmemex.Tests.CPU2
             _ = Wiring.Container;
             var point = new DataPointMy("p", DataAreaType.Input_Write, 0u, 0) { SelectedTag = new IsaVariable(0x1001, "PUMP") };
             var tag = new IsaVariable((ushort)address, name);
+            bool listNotified = false;
+            point.PropertyChanged += (s, e) => listNotified |= e.PropertyName == nameof(point.TagList);
 
             point.HandleAsync(new OnPlcAppTagListUpdatedMessage(new ObservableCollection<IsaVariable> { tag }), default).Wait();
 
             Assert.Equal(kept ? tag : null, point.SelectedTag);
+            Assert.True(listNotified);
         }
     }
 }

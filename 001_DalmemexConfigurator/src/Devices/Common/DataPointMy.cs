@@ -123,8 +123,9 @@ namespace Dalmemex.Configurator.Devices.Common
 
     public async System.Threading.Tasks.Task HandleAsync(OnPlcAppTagListUpdatedMessage message, System.Threading.CancellationToken cancellationToken)
     {
-      // Replaces the list reference itself; no property change is raised for TagList here.
+      // Replaces the list reference itself and tells the bound views.
       this.TagList = message.TagList;
+      this.NotifyOfPropertyChange(nameof(TagList));
 
       if(this.SelectedTag == null)
       {

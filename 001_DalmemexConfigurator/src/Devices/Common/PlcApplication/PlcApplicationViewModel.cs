@@ -373,15 +373,18 @@ namespace Dalmemex.Configurator.Devices.Common.PlcApplication
             {
                 // This passes withCheck = false so that the hash mismatch that raised the prompt
                 // does not block the resync.
-                this.ParseISaGRAFProject(this.ISaGRAFProjectPath, false);
-                this.IsChanged = false;
-                this.WaitingMessage = "";
+                // On failure, IsChanged and WaitingMessage keep the defect the parse set.
+                if (this.ParseISaGRAFProject(this.ISaGRAFProjectPath, false))
+                {
+                    this.IsChanged = false;
+                    this.WaitingMessage = "";
+                }
             }
         }
 
         public static string GetMD5HashFromFile(string fileName)
         {
-            using (var file = new FileStream(fileName, FileMode.Open))
+            using (var file = new FileStream(fileName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
             {
                 var md5 = new MD5CryptoServiceProvider();
                 var retVal = md5.ComputeHash(file);
@@ -556,7 +559,7 @@ namespace Dalmemex.Configurator.Devices.Common.PlcApplication
 
                                     IsaVariable timTmp = new IsaVariable(addr, varName);
 
-                                    isaProject.Analogs.Add(timTmp);
+                                    isaProject.Timers.Add(timTmp);
 
                                     break;
                                 case 4:
