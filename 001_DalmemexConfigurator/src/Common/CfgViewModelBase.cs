@@ -121,7 +121,7 @@ namespace Dalmemex.Configurator.Common
                     // broken rules shows both messages on separate lines.
                     var errors = validators[propertyName]
                         .Where(v => !v.IsValid(propertyValue))
-                        .Select(v => v.ErrorMessage)
+                        .Select(v => v.FormatErrorMessage(propertyName))
                         .ToArray();
 
                     return string.Join(Environment.NewLine, errors);
@@ -145,7 +145,7 @@ namespace Dalmemex.Configurator.Common
                     (from validator in validators
                      from attribute in validator.Value
                      where !attribute.IsValid(this.propertyGetters[validator.Key].Invoke(this))
-                     select attribute.ErrorMessage);
+                     select attribute.FormatErrorMessage(validator.Key));
 
                 return string.Join(Environment.NewLine, errorMessages.ToArray());
             }

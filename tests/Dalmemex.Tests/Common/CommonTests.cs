@@ -35,6 +35,22 @@ namespace Dalmemex.Tests.Common
             Assert.Contains("1.2.3", string.Format(ResManager.Instance.GetResourceString("WorkspaceView_VersionTitle"), "1.2.3"));
         }
 
+        class Probe : Dalmemex.Configurator.Common.CfgViewModelBase
+        {
+            [System.ComponentModel.DataAnnotations.Range(1, 10)]
+            public int Value { get; set; }
+        }
+
+        // An attribute without its own message still reports the invalid value.
+        [Fact]
+        public void CfgViewModelBase_InvalidValue_ReportsTheAttributesMessage()
+        {
+            _ = Wiring.Container;
+            var probe = new Probe();
+            Assert.Contains("Value", probe["Value"]);
+            Assert.Contains("Value", probe.Error);
+        }
+
         // Multi-block, exact multiple of 512 (ends with an empty block), and a missing file.
         [Fact]
         public void TftpClient_UploadThenDownloadRoundTrips()

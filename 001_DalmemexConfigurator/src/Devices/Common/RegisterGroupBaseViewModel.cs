@@ -136,7 +136,9 @@ namespace Dalmemex.Configurator.Devices.Common
           throw new ArgumentException("Доступные значения от 0 до 100");
         }
 
-        if (Set(ref numberOfDataPoints, value))
+        // Compared with the live count, which registers added through AddRegister change too.
+        numberOfDataPoints = value;
+        if (numberOfDataPoints != this.DataPointCollection.Count)
         {
           // удаляем элементы
           if (numberOfDataPoints < this.DataPointCollection.Count)
