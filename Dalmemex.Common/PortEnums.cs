@@ -5,9 +5,9 @@ namespace Dalmemex.Common
 
     public enum DataBits : byte
     {
-        Four = 0,
-        Five = 1,
-        Six = 2,
+        Five = 0,
+        Six = 1,
+        Seven = 2,
         Eight = 3
     }
 

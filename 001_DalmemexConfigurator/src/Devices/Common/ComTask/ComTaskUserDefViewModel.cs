@@ -81,7 +81,7 @@ namespace Dalmemex.Configurator.Devices.Common.ComTask
         }
 
         public List<DataBits> DataBitsCollection { get; } =
-            new List<DataBits>() { DataBits.Four, DataBits.Five, DataBits.Six, DataBits.Eight };
+            new List<DataBits>() { DataBits.Five, DataBits.Six, DataBits.Seven, DataBits.Eight };
         private DataBits dataBits = DataBits.Eight;
         public DataBits DataBits
         {
