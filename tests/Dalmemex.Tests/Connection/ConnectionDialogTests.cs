@@ -11,6 +11,8 @@ using Dalmemex.Modbus.Device;
 using Dalmemex.Modbus.Extensions.Clp;
 using Dalmemex.Modbus.Extensions.CLP2;
 using Dalmemex.Modbus.Extensions.IXL;
+using Dalmemex.Modbus.Helpers;
+using Dalmemex.Configurator.Workspace.ViewModels;
 using Dalmemex.Standins;
 using Sharp7;
 using Xunit;
@@ -160,6 +162,54 @@ namespace Dalmemex.Tests.Connection
             Assert.Equal(0, Get(vm, "OnlineStatus"));
             Call(vm, "CheckConnectionCmd");
             Assert.False((bool)Get(vm, "ShowTime"));
+        }
+
+        /// <summary>A CPU2 host whose bus rescan stops at 50 % and whose GetVer reply is Ver, when set.</summary>
+        private sealed class OddHost : ModbusStandin
+        {
+            public byte[] Ver;
+
+            public OddHost() : base(DeviceType.CPU2, 1) { }
+
+            protected override byte[] AnswerFunction(byte function, byte[] data) => null;
+
+            protected override byte[] AnswerService(byte service, byte[] payload)
+            {
+                if (service == ModbusServiceCodes.DeviceInfo)
+                    return Ver ?? base.AnswerService(service, payload);
+                return service == ModbusServiceCodes.DetectPoll ? new byte[] { 50 } : new byte[0];
+            }
+        }
+
+        [Fact]
+        public async Task C8_RescanEndsWhenTheHostsProgressStalls()
+        {
+            using (var server = new RtuUdpServer(new OddHost(), 0))
+            {
+                var vm = Dialog(Shared, server.Port);
+                Set(vm, "ReScan", true);
+                var search = (Task)Call(vm, "SearchAccessibleDevices");
+                Assert.Same(search, await Task.WhenAny(search, Task.Delay(10000)));
+                Assert.Equal(new[] { "CPU2@253" }, Found(vm));
+            }
+        }
+
+        [Fact]
+        public async Task SearchesEndOnAnEmptyVersionReply()
+        {
+            using (var server = new RtuUdpServer(new OddHost { Ver = new byte[0] }, 0))
+            {
+                var vm = Dialog(Shared, server.Port);
+                await (Task)Call(vm, "SearchAccessibleDevices");
+                Assert.False((bool)Get(vm, "IsWaiting"));
+                Assert.Contains("Устройства не найдены.", Log(vm));
+
+                var plc = new OpenProjectFromPLCViewModel(Shared) { IPAddress = "127.0.0.1", UdpPort = (ushort)server.Port };
+                await plc.SearchAccessibleDevices();
+                Assert.False(plc.IsWaiting);
+                Assert.True(plc.ParamAvailable);
+                Assert.Contains("Устройства не найдены.", plc.Log);
+            }
         }
 
         [Fact]

@@ -631,7 +631,7 @@ namespace Dalmemex.Configurator.Workspace.ViewModels
             WaitingMessage = "Поиск устройств: 0%";
             IsWaiting = true;
             // The clock check has to stop before a search reuses the port. StopCheckConnection
-            // also disposes the Modbus master.
+            // also disposes the Modbus and ZBus masters.
             StopCheckConnection();
             ParamAvailable = false;
 
@@ -706,7 +706,7 @@ namespace Dalmemex.Configurator.Workspace.ViewModels
                         ushort devType = (ushort)((byte)info[0] << 8 | 0);
                         AddToAccessibleDeviceList(devType, mbAddress,false);
                     }
-                    catch (ModbusException ex)
+                    catch (Exception ex)
                     {
                         Log.Add(ex.ToString());
                         logger.Info(ex);
@@ -767,7 +767,7 @@ namespace Dalmemex.Configurator.Workspace.ViewModels
                         }
                         AddToAccessibleDeviceList(devType, mbAddress,false);
                     }
-                    catch(ModbusException ex)
+                    catch(Exception ex)
                     {
                         Log.Add(ex.ToString());
                         logger.Info(ex);
@@ -1030,9 +1030,8 @@ namespace Dalmemex.Configurator.Workspace.ViewModels
 
             PollProgress = 0;
             byte startProcess = 0;
-            // Progress that stays unchanged for 3000 ms ends the wait. dt is reset only when
-            // PollProgress differs from startProcess, and startProcess stays 0, so any nonzero
-            // progress keeps restarting the 3 s window until 100 is reached.
+            // Progress that stays unchanged for 3000 ms ends the wait. dt is reset, and
+            // startProcess takes the new value, each time PollProgress moves.
             DateTime dt = DateTime.Now;
             try
             {
@@ -1063,6 +1062,7 @@ namespace Dalmemex.Configurator.Workspace.ViewModels
                 WaitingMessage = string.Format("Поиск устройств: {0}%", PollProgress);
                 if (PollProgress != startProcess)
                 {
+                    startProcess = PollProgress;
                     dt = DateTime.Now;
                 }
                 Thread.Sleep(250);
@@ -1118,7 +1118,7 @@ namespace Dalmemex.Configurator.Workspace.ViewModels
         }
 
         /// <summary>
-        /// Resets the clock display and the button title, then disposes the Modbus master. Each
+        /// Resets the clock display and the button title, then disposes the masters. Each
         /// switch of Type and each search start goes through here.
         /// </summary>
         private void StopCheckConnection()
@@ -1139,7 +1139,8 @@ namespace Dalmemex.Configurator.Workspace.ViewModels
 
         /// <summary>
         /// Errors during dispose are swallowed so that stopping or closing never throws. The
-        /// reference is kept and not set to null.
+        /// Modbus master reference is kept; the ZBus master is released and set to null, which
+        /// closes its serial port.
         /// </summary>
         public void Disconnect()
         {
@@ -1148,6 +1149,11 @@ namespace Dalmemex.Configurator.Workspace.ViewModels
                 if ((connection != null)&&(connection.ModbusMaster != null))
                 {
                     ((ModbusDevice)connection.ModbusMaster).Dispose();
+                }
+                if ((connection != null)&&(connection.ZBusMaster != null))
+                {
+                    connection.ZBusMaster.Dispose();
+                    connection.ZBusMaster = null;
                 }
             }
             catch

@@ -177,14 +177,14 @@ namespace Dalmemex.Configurator.Workspace.ViewModels
         if (deviceType == (ushort)DeviceType.SER_WL1)
           this.AddToAccessibleDeviceList (deviceType, address, false);
       }
-      catch (ModbusException e)
+      catch (Exception e)
       {
         this.Log.Add (e.ToString ());
         this.logger.Info (e);
       }
 
-      // The search connection is always closed, even after a Modbus error, so opening a project
-      // builds its own master.
+      // The search connection is always closed, even after an error or a reply too short for a
+      // device type, so opening a project builds its own master.
       this.connection.ModbusMaster.Dispose ();
 
       this.ParamAvailable = true;
