@@ -1,3 +1,4 @@
+using System.Diagnostics;
 using System.Threading.Tasks;
 using Caliburn.Micro;
 using Dalmemex.Common;
@@ -62,6 +63,23 @@ namespace Dalmemex.Tests.Connection
             Assert.False(await (Task<bool>)Call(Shell, "ReadData"));
             Assert.NotEqual(0, device.OnlineStatus);
             Call(Shell, "DisconnectCmd");
+        }
+
+        [Fact]
+        public void D3_DisconnectDuringAReadWaitsForTheReadOnly()
+        {
+            using (Serve(DeviceType.TADIO3AI16, 5, false, out int port))
+            {
+                Connect(DeviceType.TADIO3AI16, 5, false, port);
+                // A tick's read as ReadDataAsync (a MessageBox in its body: no run under Mono) starts it; its
+                // continuation waits for the UI thread, which is the one that disconnects here.
+                Shell.GetType().GetField("isReading", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(Shell, true);
+                var read = (Task<bool>)Call(Shell, "ReadData");
+                var watch = Stopwatch.StartNew();
+                Call(Shell, "DisconnectCmd");
+                Assert.InRange(watch.ElapsedMilliseconds, 0, 2000);
+                Assert.True(read.Result);
+            }
         }
 
         [Fact]

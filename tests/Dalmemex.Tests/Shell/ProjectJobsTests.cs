@@ -176,7 +176,21 @@ namespace Dalmemex.Tests.Shell
 
             shell.AdvancedModeChangedEvent -= handler;
             Assert.Equal(new[] { true, false }, seen);
-            Assert.Subset(new HashSet<string>(changed), new HashSet<string> { "CanShowAdvancedModeOn", "CanBuild", "CanSaveProjectCmd", "CanStartDebugging" });
+            Assert.Subset(new HashSet<string>(changed), new HashSet<string> { "CanShowAdvancedModeOn", "CanBuild", "CanSaveProjectCmd", "CanCloseProjectCmd",
+                "CanStartDebugging", "CanUploadConfigFromDeviceCmd", "CanDownloadConfigToDeviceCmd" });
+        }
+
+        [Fact]
+        public async Task DownloadConfig_AWriteThatThrowsEndsAsAFailure()
+        {
+            shell.Mode = ConfiguratorMode.OnlineAccess;
+            // A TADIO3V2 module writes over the ZBus master, which this link has not.
+            shell.Device = DeviceViewModelFactory.Create(DeviceType.TADIO3V2_AI16);
+            bool written = await shell.DownloadConfigToDeviceCmd();
+            shell.Device = null;
+            shell.Mode = ConfiguratorMode.StartPage;
+            Assert.False(written);
+            Assert.False(shell.IsWaiting);
         }
 
         [Fact]

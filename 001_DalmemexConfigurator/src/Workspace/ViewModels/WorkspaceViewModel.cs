@@ -403,8 +403,6 @@ namespace Dalmemex.Configurator.Workspace.ViewModels
                         }
                         else
                         {
-                            // CloseProjectCmd is async void: in Debug mode the StopDebugging await
-                            // is not finished when SetStartPageMode runs in default.
                             CloseProjectCmd(); // если пользователь подтвердил, то выполняет сброс проекта
                             goto default;
                         }
@@ -418,7 +416,10 @@ namespace Dalmemex.Configurator.Workspace.ViewModels
                         }
                         else
                         {
-                            CloseProjectCmd(); // если пользователь подтвердил, то выполняет сброс проекта
+                            // Stops polling and releases the debug device, the project and the link
+                            // before returning; the async CloseProjectCmd would end only after its
+                            // await, and then close the project opened next.
+                            DisconnectCmd();
                             goto default;
                         }
                     }
@@ -611,8 +612,9 @@ namespace Dalmemex.Configurator.Workspace.ViewModels
         Task<bool> ReadData()
         {
             // Runs the blocking device read on a thread-pool thread so the UI stays responsive
-            // while polling.
-            return Task<bool>.Factory.StartNew(() => { return Device.ReadData(); });
+            // while polling; isReading is cleared there, so WaitDoneReadData on the UI thread sees
+            // the read end without the continuation that needs the dispatcher.
+            return Task<bool>.Factory.StartNew(() => { try { return Device.ReadData(); } finally { isReading = false; } });
         }
 
         /// <summary>
@@ -686,10 +688,10 @@ namespace Dalmemex.Configurator.Workspace.ViewModels
                 // сохраняет конфигурацию во флеш память устройства
                 result = await WriteConfigToDevice();
             }
-            catch (AggregateException ae)
+            catch (Exception ex)
             {
-                foreach (var exception in ae.InnerExceptions)
-                    Logger.Info("Ошибка отправки конфигурации на устройство");
+                // await rethrows the write's own exception, not an AggregateException.
+                Logger.Info(ex, "Ошибка отправки конфигурации на устройство");
             }
             finally
             {
@@ -953,6 +955,8 @@ namespace Dalmemex.Configurator.Workspace.ViewModels
 
         void StartReadData()
         {
+            // A new session polls again; a read of the stopped one that ends later does not.
+            needStoppingReadData = false;
             readDataTimer.Start();
         }
 
@@ -1009,8 +1013,8 @@ namespace Dalmemex.Configurator.Workspace.ViewModels
                 MessageBox.Show(s, "Ошибка", MessageBoxButton.OK, MessageBoxImage.Error);
                 return;
             }
-            // WaitDoneReadData sets this flag while it waits, so a read that finishes during a
-            // stop request does not restart the timer.
+            // WaitDoneReadData sets this flag until the next session starts, so a read that
+            // finishes after a stop request does not restart the timer.
             if (!needStoppingReadData)
                 StartReadData();
         }
@@ -1022,20 +1026,17 @@ namespace Dalmemex.Configurator.Workspace.ViewModels
 
         void WaitDoneReadData()
         {
-            // Busy-waits on the UI thread for at most 3 seconds; the async read continuation also
-            // needs the dispatcher, so isReading may only be cleared after this loop times out.
+            // Busy-waits on the UI thread, for at most 3 seconds, until the device read on the pool
+            // thread has ended.
             var time = TimeSpan.FromMilliseconds(3000);  // таймаут
             StopReadData();
             // Set after stopping the timer and before waiting, so a read already in progress sees
-            // it and does not restart polling.
+            // it and does not restart polling; StartReadData clears it for the next session.
             needStoppingReadData = true;
             var chrono = Stopwatch.StartNew();
             do
             {
             } while (isReading && chrono.Elapsed < time);
-            // Cleared unconditionally so the next session can poll again, even if the wait above
-            // timed out with a read still running.
-            needStoppingReadData = false;
             return;
         }
 
@@ -1089,7 +1090,7 @@ namespace Dalmemex.Configurator.Workspace.ViewModels
 
         private string title = "";
         private bool advancedMode;
-        private bool isReading;
+        private volatile bool isReading;
         private bool needStoppingReadData = false;
         private ConfiguratorMode mode = ConfiguratorMode.StartPage;
         private IExplorerItem explorerSelectedItem;
