@@ -114,7 +114,9 @@ namespace Dalmemex.Configurator.Project
                 try
                 {
                     // Any failure during disposal, including a null device, is swallowed so base
-                    // disposal still runs.
+                    // disposal still runs. A debug device is released as well as the own device.
+                    dbgDevice?.Dispose();
+                    dbgDevice = null;
                     Device.Dispose();
                     Device = null;
                 }

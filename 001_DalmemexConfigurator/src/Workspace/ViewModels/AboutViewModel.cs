@@ -37,6 +37,7 @@ namespace Dalmemex.Configurator.Workspace.ViewModels
             // version without either is kept whole.
             var verShort = VersionFull.Split(new[] { '-', '+' }, 2)[0];
 
+            Title = title.Title;
             ProductName = product.Product;
             // The version title comes from a localized format string in the current UI culture,
             // with the short version filled in.
