@@ -153,6 +153,21 @@ namespace Dalmemex.Tests.Cellular
             Assert.Equal(new byte[] { 3, 0, 0 }, module.ChannelConfigs.Last());
             Assert.True(rc.ReadData());
             Assert.Equal(0, Channel<ChannelFI3ViewModel>(3, 0).Data);
+
+            module.RefuseNext = 4;   // a refused channel config reads false
+            Assert.False((bool)typeof(TADIO3RCViewModel).GetMethod("ChannelPutConfig", BindingFlags.Instance | BindingFlags.NonPublic)
+                .Invoke(rc, new object[] { Channel<ChannelFI3ViewModel>(3, 0), new byte[] { 0 } }));
+        }
+
+        // AO4 output values are percentages both ways (163.84 counts per %), signed Int16 on the wire.
+        [Fact]
+        public void AO4ValuesReadBackAsWritten()
+        {
+            var ao4 = new CellAO4ViewModel(0, 0, true);
+            byte[] raw = BitConverter.GetBytes((short)8192).Concat(BitConverter.GetBytes((short)-8192)).ToArray();
+            ao4.SetData(raw);
+            Assert.Equal(new object[] { 50f, -50f }, ao4.ChannelList.Select(c => c.Data));
+            Assert.Equal(raw, ao4.GetData());
         }
 
         [Fact]

@@ -948,9 +948,8 @@ namespace Dalmemex.Configurator.Devices.TADIO3
         }
         public void ChangeCellType(CellBaseViewModel cell, CellType newCellType)
         {
-            // Compares with CurrentCellType, the selected cell's type, and not with the type of
-            // the cell passed in.
-            if (newCellType.Equals(CurrentCellType)) { return; }
+            // No action when the cell passed in already has the requested type.
+            if (newCellType.Equals(cell.CellType)) { return; }
 
             int cellIndex;
             if (GetCellIndex(cell, out cellIndex))
@@ -960,8 +959,8 @@ namespace Dalmemex.Configurator.Devices.TADIO3
                     return;
                 }
 
-                // Detaches the old cell's channels so they no longer trigger device commands. The
-                // new cell's channels are subscribed when the configuration is next read.
+                // Detaches the old cell's channels so they no longer trigger device commands; the
+                // new cell's channels are subscribed in their place below.
                 foreach (ChannelBaseViewModel channel in cell.ChannelList)
                 {
                     channel.PutChannelConfigEvent -= ChannelPutChannelConfigEventHandler;
@@ -978,6 +977,18 @@ namespace Dalmemex.Configurator.Devices.TADIO3
                 cell.ParameterChanged -= Component_ParameterChanged;
                 ComponentList[cellIndex] = CellBaseViewModel.Create(newCellType, (byte)cellIndex, 0, this.Type, true);
                 ((CellBaseViewModel)ComponentList[cellIndex]).ParameterChanged += Component_ParameterChanged;
+                foreach (ChannelBaseViewModel channel in ((CellBaseViewModel)ComponentList[cellIndex]).ChannelList)
+                {
+                    channel.PutChannelConfigEvent += ChannelPutChannelConfigEventHandler;
+
+                    ICalibratable calibratableChannel = channel as ICalibratable;
+                    if (calibratableChannel != null)
+                    {
+                        calibratableChannel.CalibrateOffsetEvent += ChannelCalibrateOffsetEventHandler;
+                        calibratableChannel.CalibrateGainEvent += ChannelCalibrateGainEventHandler;
+                        Calibratables.Add(calibratableChannel);
+                    }
+                }
             }
 
             this.DataPointList.Clear();

@@ -63,7 +63,7 @@ namespace Dalmemex.Configurator.Devices.CellularDevice.Cell
                     foreach (ChannelAOViewModel ch in ChannelList)
                     {
                         // Заполняем значениями каждого канала
-                        writer.Write(Convert.ToUInt16(Convert.ToSingle(ch.Data) * (float)163.84));
+                        writer.Write(Convert.ToInt16(Convert.ToSingle(ch.Data) * (float)163.84));
                     }
                 }
                 return stream.ToArray();
@@ -80,11 +80,12 @@ namespace Dalmemex.Configurator.Devices.CellularDevice.Cell
                     foreach (ChannelAOViewModel ch in ChannelList)
                     {
                         // The value is read even when it is discarded, so the stream position
-                        // stays aligned with the next channel.
+                        // stays aligned with the next channel. It is scaled back by the factor
+                        // GetData applies.
                         short dataFromDevice = reader.ReadInt16();
                         // Если канал сеайс не редактируется
                         if (!ch.NeedToUpdate)
-                            ch.Data = dataFromDevice;
+                            ch.Data = dataFromDevice / (float)163.84;
                     }
                 }
             }

@@ -179,14 +179,14 @@ namespace Dalmemex.Configurator.Devices.CellularDevice.Cell.Channel
 		}
 
 		/// <summary>
-		/// The value is parsed after turning '.' into ',', so "12.5" and "12,5" both give 12.5
-		/// under a comma-decimal culture. Input that fails to parse or equals the current value is
-		/// ignored and does not raise NeedToUpdate.
+		/// The value is parsed after turning ',' into '.', so "12.5" and "12,5" both give 12.5
+		/// under any culture. Input that fails to parse or equals the current value is ignored and
+		/// does not raise NeedToUpdate.
 		/// </summary>
 		public override void SetData(object odata)
 		{
 			float fdata = 0;
-			if (float.TryParse(odata.ToString().Replace('.', ','), out fdata))
+			if (float.TryParse(odata.ToString().Replace(',', '.'), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out fdata))
 			{
 				if (data != fdata)
 				{

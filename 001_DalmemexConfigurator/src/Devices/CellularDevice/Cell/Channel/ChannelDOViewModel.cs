@@ -182,8 +182,7 @@ namespace Dalmemex.Configurator.Devices.CellularDevice.Cell.Channel
 
 		/// <summary>
 		/// Each Behavior setter copies the applied value back into its *New field. ParameterChanged
-		/// is raised once more after the branch, so a recognised parameter raises it twice and an
-		/// unknown one raises it once.
+		/// is raised once for a recognised parameter; an unknown one is ignored.
 		/// </summary>
 		public void ChangeCmd(string parameter)
 		{
@@ -202,7 +201,6 @@ namespace Dalmemex.Configurator.Devices.CellularDevice.Cell.Channel
 				TimeoutBehavior = TimeoutBehaviorNew;
 				OnParameterChanged(null);
 			}
-			OnParameterChanged(null);
 		}
 
     }
