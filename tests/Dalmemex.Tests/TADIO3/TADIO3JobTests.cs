@@ -142,6 +142,10 @@ namespace Dalmemex.Tests.TADIO3
             Assert.Equal(new byte[] { 0, 2, 0, 0 }, doModule.Outputs);
         }
 
+        // A module word of 64 four-byte values holds 256 bytes.
+        [Fact]
+        public void ModuleWordDataSize() => Assert.Equal(256, CPSlaveViewModel.CPGetDataSize(0x3F04));
+
         // T4/T5: locate and reboot reach the module.
         [Fact]
         public void LocateAndReboot()
@@ -194,13 +198,18 @@ namespace Dalmemex.Tests.TADIO3
             Assert.Equal(vm.Serialize(), new ArraySegment<byte>(record, head + map.Length, record.Length - head - map.Length));
         }
 
-        // Device stops answering: live data shows it, config read/write fail, the view model keeps its config.
+        // Device answers with its Error bit, then stops answering: live data shows both, config read/write fail,
+        // the view model keeps its config.
         [Theory]
         [InlineData(DeviceType.TADIO3AI16, (int)DeviceStatus.NoAnswer)]
         [InlineData(DeviceType.TADIO3DI32, DeviceOnlineStatus.Warning)]
         public void NoAnswerShowsOnline(DeviceType type, int status)
         {
             var vm = Connect(type, out var module);
+            module.Status = (byte)Status.Error;
+            Assert.True(vm.ReadData());
+            Assert.Equal(status, vm.OnlineStatus);
+            vm.OnlineStatus = 0;
             servers.ForEach(s => s.Dispose());
             Assert.False(vm.ReadData());
             Assert.Equal(status, vm.OnlineStatus);

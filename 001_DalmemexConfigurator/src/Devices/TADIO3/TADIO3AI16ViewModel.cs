@@ -122,9 +122,8 @@ namespace Dalmemex.Configurator.Devices.TADIO3
             {
                 byte[] request = null;
                 var data = connection.ExchData(Address, request);
+                // SetData derives the status from the reply's status byte.
                 SetData(data);
-                // Overrides the status SetData just derived from the reply's status byte.
-                OnlineStatus = (Int32)DeviceStatus.StatusOnline;
                 return true;
             }
             catch (ModbusException)

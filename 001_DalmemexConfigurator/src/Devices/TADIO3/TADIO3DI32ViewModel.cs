@@ -132,7 +132,6 @@ namespace Dalmemex.Configurator.Devices.TADIO3
                 data = connection.ExchData(Address, data);
 
                 SetData(data);
-                OnlineStatus = DeviceOnlineStatus.Normal;
                 return true;
             }
             catch (ModbusException)

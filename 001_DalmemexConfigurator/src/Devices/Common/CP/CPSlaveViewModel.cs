@@ -124,13 +124,13 @@ namespace Dalmemex.Configurator.Devices.Common.CP
                 VersionSw = Encoding.Default.GetString(version);
                 return true;
             }
-            catch (ModbusException)
+            catch (ModbusException ex)
             {
-                /* Ignore */
+                CfgViewModelBase.shell.Logger.Warn(ex, "Ошибка чтения конфигурации из устройства");
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                /* Ignore */
+                CfgViewModelBase.shell.Logger.Warn(ex, "Ошибка чтения конфигурации из устройства");
             }
 
             return false;
@@ -248,7 +248,7 @@ namespace Dalmemex.Configurator.Devices.Common.CP
             return (DataTypes)(module & 0xFF);
         }
 
-        public static byte CPGetDataSize(ushort module)
+        public static ushort CPGetDataSize(ushort module)
         {
             var numberOfData = CPGetNumberOfData(module);
             var dataType = CPGetDataType(module);
@@ -260,8 +260,8 @@ namespace Dalmemex.Configurator.Devices.Common.CP
             }
 
             // Other types take count times type size. For example, 6 values of a 4-byte type take
-            // 24 bytes.
-            return (byte)(numberOfData * CPGetDataTypeSize(dataType));
+            // 24 bytes, and 64 of them 256.
+            return (ushort)(numberOfData * CPGetDataTypeSize(dataType));
         }
 
         public static byte CPGetDataTypeSize(DataTypes dataType)
