@@ -228,7 +228,7 @@ namespace Dalmemex.Configurator.Devices.TADIO3V2
             }
 
 
-            return true;
+            return status;
         }
 
         /// <summary>

@@ -153,7 +153,7 @@ namespace Dalmemex.Configurator.Devices.TADIO3V2
                 this.SetData(data);
             }
 
-            return true;
+            return status;
         }
         #region Interface Methods
 

@@ -122,13 +122,15 @@ namespace Dalmemex.Configurator.Devices.TADIO3V2
         }
 
         /// <summary>
-        /// The outputs are written before they are read back. GetData clears every channel's
+        /// The outputs are written before they are read back, and only when the station answers
+        /// its diagnostic read; the result is that of the read-back. GetData clears every channel's
         /// NeedToUpdate while it builds the buffer, so after the write the read-back value is
         /// applied to all channels.
         /// </summary>
         public override bool ReadData()
         {
-            base.ReadData();
+            if (!base.ReadData())
+                return false;
             {
                 var connection = shell.Connection;
 
@@ -142,9 +144,8 @@ namespace Dalmemex.Configurator.Devices.TADIO3V2
                 {
                     this.SetData(data);
                 }
+                return status;
             }
-
-            return true;
         }
 
         #region Interface Methods
