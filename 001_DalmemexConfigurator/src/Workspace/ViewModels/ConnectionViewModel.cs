@@ -903,6 +903,7 @@ namespace Dalmemex.Configurator.Workspace.ViewModels
             if (connection.ZBusMaster != null)
             {
                 connection.ZBusMaster.Dispose();
+                connection.ZBusMaster = null;
             }
 
             if (connection.ModbusMaster != null)

@@ -237,7 +237,10 @@ namespace Dalmemex.Configurator.Workspace.ViewModels
         return false;
 
       if (connection.ZBusMaster != null)
+      {
         connection.ZBusMaster.Dispose ();
+        connection.ZBusMaster = null;
+      }
 
       if (connection.ModbusMaster != null)
         connection.ModbusMaster.Dispose ();
