@@ -156,6 +156,7 @@ namespace Dalmemex.Tests.CPU2
             var cpu = NewCpu2();
             var types = new[] { ComTaskType.MdbServer, ComTaskType.UserDef, ComTaskType.MasterIO, ComTaskType.AsyncIO, ComTaskType.AsyncTrassa, ComTaskType.CROSS };
             var tasks = types.Select(t => (ComTaskBaseViewModel)AddTask(cpu, t)).ToList();
+            tasks.Add((ComTaskBaseViewModel)ComTaskViewModelFactory.Create(ComTaskType.CROSS, "CCPU"));
             var shell = (WorkspaceViewModel)Wiring.Container.GetInstance<IWorkspace>();
             try
             {

@@ -1,18 +1,15 @@
 using System;
 using System.Linq;
-using Caliburn.Micro;
 using Dalmemex.Common;
-using Dalmemex.Configurator.Contracts;
 using Dalmemex.Configurator.Core;
 using Dalmemex.Configurator.Devices.Common;
 using Dalmemex.Configurator.Devices.Common.ComTask;
 using Dalmemex.Configurator.Devices.Common.ZBus;
-using Dalmemex.Configurator.Workspace.ViewModels;
 using Xunit;
 
 namespace Dalmemex.Tests.CPU2
 {
-    /// <summary>The com task view models: port choice, debug page, ZBus master save/load.</summary>
+    /// <summary>The com task view models: port choice, ZBus master save/load.</summary>
     public class ComTaskTests
     {
         [Theory]
@@ -36,22 +33,6 @@ namespace Dalmemex.Tests.CPU2
             Assert.False(serial.InUse);
             task.ComPortA = null;
             Assert.Null(task.ComPortA);
-        }
-
-        [Fact]
-        public void CCPU_DebugMode_ShowsTagViewer()
-        {
-            var shell = (WorkspaceViewModel)Wiring.Container.GetInstance<IWorkspace>();
-            var task = (ComTaskBaseViewModel)ComTaskViewModelFactory.Create(ComTaskType.CROSS, "CCPU");
-            try
-            {
-                shell.Mode = ConfiguratorMode.Debug;
-                Assert.Equal("Debugging.TagViewer", task.SelectedOption);
-            }
-            finally
-            {
-                shell.Mode = ConfiguratorMode.StartPage;
-            }
         }
 
         [Fact]
