@@ -989,6 +989,8 @@ namespace Dalmemex.Configurator.Devices.TADIO3
                         Calibratables.Add(calibratableChannel);
                     }
                 }
+                // The new cell stays the chosen one, so a further change finds it.
+                if (SelectedItem == cell) SelectedItem = ComponentList[cellIndex];
             }
 
             this.DataPointList.Clear();
