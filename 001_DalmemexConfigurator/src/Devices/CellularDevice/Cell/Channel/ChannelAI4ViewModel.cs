@@ -163,6 +163,8 @@ namespace Dalmemex.Configurator.Devices.CellularDevice.Cell.Channel
                     || (signalType == MeasuringRange.Al_J)
                     || (signalType == MeasuringRange.Al_K)
                     || (signalType == MeasuringRange.Al_N)
+                    || (signalType == MeasuringRange.Ro_Cu_M50p)
+                    || (signalType == MeasuringRange.Al_C_M50p)
                     || (signalType == MeasuringRange.Al_J_M50p)
                     || (signalType == MeasuringRange.Al_K_M50p)
                     || (signalType == MeasuringRange.Al_N_M50p)
