@@ -668,24 +668,7 @@ namespace Dalmemex.Configurator.Devices.TADIO3
 
             foreach (CellBaseViewModel cell in ComponentList)
             {
-                foreach (ChannelBaseViewModel ch in cell.ChannelList)
-                {
-                    ch.PutChannelConfigEvent += ChannelPutChannelConfigEventHandler;
-
-                    ICalibratable calibratableChannel = ch as ICalibratable;
-                    if (calibratableChannel != null)
-                    {
-                        calibratableChannel.CalibrateOffsetEvent += ChannelCalibrateOffsetEventHandler;
-                        calibratableChannel.CalibrateGainEvent += ChannelCalibrateGainEventHandler;
-                        Calibratables.Add(calibratableChannel);
-                        // A cell with several calibratable channels is listed once.
-                        if (!CalibratableCells.Contains(cell))
-                        {
-                            CalibratableCells.Add(cell);
-                        }
-                    }
-
-                }
+                SubscribeChannels(cell);
             }
 
             // Data points are rebuilt because cells may have been replaced above.
@@ -946,6 +929,31 @@ namespace Dalmemex.Configurator.Devices.TADIO3
         {
 
         }
+        /// <summary>
+        /// Hands the cell's channel configs and calibration steps to the device, and lists the
+        /// calibratable channels and their cell.
+        /// </summary>
+        private void SubscribeChannels(CellBaseViewModel cell)
+        {
+            foreach (ChannelBaseViewModel ch in cell.ChannelList)
+            {
+                ch.PutChannelConfigEvent += ChannelPutChannelConfigEventHandler;
+
+                ICalibratable calibratableChannel = ch as ICalibratable;
+                if (calibratableChannel != null)
+                {
+                    calibratableChannel.CalibrateOffsetEvent += ChannelCalibrateOffsetEventHandler;
+                    calibratableChannel.CalibrateGainEvent += ChannelCalibrateGainEventHandler;
+                    Calibratables.Add(calibratableChannel);
+                    // A cell with several calibratable channels is listed once.
+                    if (!CalibratableCells.Contains(cell))
+                    {
+                        CalibratableCells.Add(cell);
+                    }
+                }
+
+            }
+        }
         public void ChangeCellType(CellBaseViewModel cell, CellType newCellType)
         {
             // No action when the cell passed in already has the requested type.
@@ -974,21 +982,11 @@ namespace Dalmemex.Configurator.Devices.TADIO3
                     }
                 }
 
+                CalibratableCells.Remove(cell);
                 cell.ParameterChanged -= Component_ParameterChanged;
                 ComponentList[cellIndex] = CellBaseViewModel.Create(newCellType, (byte)cellIndex, 0, this.Type, true);
                 ((CellBaseViewModel)ComponentList[cellIndex]).ParameterChanged += Component_ParameterChanged;
-                foreach (ChannelBaseViewModel channel in ((CellBaseViewModel)ComponentList[cellIndex]).ChannelList)
-                {
-                    channel.PutChannelConfigEvent += ChannelPutChannelConfigEventHandler;
-
-                    ICalibratable calibratableChannel = channel as ICalibratable;
-                    if (calibratableChannel != null)
-                    {
-                        calibratableChannel.CalibrateOffsetEvent += ChannelCalibrateOffsetEventHandler;
-                        calibratableChannel.CalibrateGainEvent += ChannelCalibrateGainEventHandler;
-                        Calibratables.Add(calibratableChannel);
-                    }
-                }
+                SubscribeChannels((CellBaseViewModel)ComponentList[cellIndex]);
                 // The new cell stays the chosen one, so a further change finds it.
                 if (SelectedItem == cell) SelectedItem = ComponentList[cellIndex];
             }
