@@ -668,7 +668,7 @@ namespace Dalmemex.ZBUS
         {
             // The group allocation follows the control byte in the payload, two bytes in all.
             byte[] data = {ctrl, groupAlloc};
-            byte da = (byte)ZBusAdr.Broadcast;
+            byte da = VarDef.kZBusBroadcastAddress;
             byte fc = 0x46;
             int result = 0;
 

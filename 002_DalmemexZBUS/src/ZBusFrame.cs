@@ -262,7 +262,7 @@ namespace Dalmemex.ZBUS
             */
             zbf.DA &= 0x7F; // в кадре статус активности и тип передачи объединены.
             // если получили широковещательный запрос, то заменяем DA на TS
-            if (zbf.DA == (byte)ZBusAdr.Broadcast)
+            if (zbf.DA == VarDef.kZBusBroadcastAddress)
             {
                 zbf.DA = TS;
             }
