@@ -91,7 +91,7 @@ namespace Dalmemex.ZBUS
             {
                 // Addresses 0 and 126..127 are rejected. By the checks in ZBusFrame, 0x7F is the
                 // broadcast address.
-                if ((value < 1) || (value > 125))
+                if ((value < VarDef.kZBusMinValidAddress) || (value > VarDef.kZBusMaxValidAddress))
                 {
                     throw new ArgumentOutOfRangeException("HS должен быть в диапазоне 1-125");
                 }
@@ -110,7 +110,7 @@ namespace Dalmemex.ZBUS
                 // Zero is accepted here as a separate case, while 126 and 127 are rejected.
                 if (value != 0)
                 {
-                    if ((value < 1) || (value > 125))
+                    if ((value < VarDef.kZBusMinValidAddress) || (value > VarDef.kZBusMaxValidAddress))
                     {
                         throw new ArgumentOutOfRangeException("TS должен быть в диапазоне 0-125");
                     }
@@ -670,7 +670,6 @@ namespace Dalmemex.ZBUS
             byte[] data = {ctrl, groupAlloc};
             byte da = VarDef.kZBusBroadcastAddress;
             byte fc = 0x46;
-            int result = 0;
 
             // This is a broadcast, so no reply is awaited, and useFC false leaves the FCB/FCV
             // state of all stations unchanged.
@@ -679,7 +678,7 @@ namespace Dalmemex.ZBUS
                 return -1;
             }
 
-            return result;
+            return 0;
         }
 
         /// <summary>
@@ -692,7 +691,7 @@ namespace Dalmemex.ZBUS
         /// <returns></returns>
         public int SlotServiceRead(byte da, byte slotId, byte indexId, byte dataSize)
         {
-            byte[] data = {(byte)0x03, slotId, indexId, dataSize};
+            byte[] data = {(byte)SlotServiceCmd.Read, slotId, indexId, dataSize};
 
             byte fc = 0x4D;
 
@@ -713,7 +712,7 @@ namespace Dalmemex.ZBUS
             // A null data array throws here.
             byte[] sendData = new byte[4 + data.Length];
 
-            sendData[0] = (byte)0x04;
+            sendData[0] = (byte)SlotServiceCmd.Write;
             sendData[1] = slotId;
             sendData[2] = indexId;
             sendData[3] = reqDataSize;

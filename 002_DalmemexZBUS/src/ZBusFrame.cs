@@ -10,7 +10,7 @@ namespace Dalmemex.ZBUS
         /// <summary>
         /// Фрейм данных
         /// </summary>
-        public byte[] Data { get; } = new byte[247];
+        public byte[] Data { get; } = new byte[VarDef.kZBMaxSizeOfDU];
 
         /// <summary>
         /// LE - Длина кадра без DEL, LE, LEr и CS. 4..249.
@@ -127,7 +127,7 @@ namespace Dalmemex.ZBUS
             zbf.DA = data[1];
             // Outside master mode, frames that are neither for our TS nor for broadcast 0x7F are
             // rejected as -1. Bit 7 is ignored in the comparison.
-            if ((status != VarDef.ZBusStationStatus.Master) && (((zbf.DA & 0x7F) != TS) && ((zbf.DA & 0x7F) != 0x7F)))
+            if ((status != VarDef.ZBusStationStatus.Master) && (((zbf.DA & 0x7F) != TS) && ((zbf.DA & 0x7F) != VarDef.kZBusBroadcastAddress)))
             {
                 return -1;
             }
@@ -178,7 +178,7 @@ namespace Dalmemex.ZBUS
             }
             zbf.Valid = true;
             zbf.DA = data[4];
-            if ((status != VarDef.ZBusStationStatus.Master) && (((zbf.DA & 0x7F) != TS) && ((zbf.DA & 0x7F) != 0x7F)))
+            if ((status != VarDef.ZBusStationStatus.Master) && (((zbf.DA & 0x7F) != TS) && ((zbf.DA & 0x7F) != VarDef.kZBusBroadcastAddress)))
             {
                 return -1;
             }
@@ -270,9 +270,9 @@ namespace Dalmemex.ZBUS
             // replies carry the station type.
             zbf.FC &= 0x7F;
             // SAP 6 определяет func code для master и slave
-            if (ZBusUtility.HasFlags(zbf.FC, 0x40) == true) /* для мастера - запрос */
+            if (ZBusUtility.HasFlags(zbf.FC, (byte)VarDef.ZBusFC.C1) == true) /* для мастера - запрос */
             {
-                switch ((VarDef.ZBusFCTransmissionFunc)(byte)(zbf.FC & 0xF))
+                switch ((VarDef.ZBusFCTransmissionFunc)(zbf.FC & 0xF))
                 {
                     case VarDef.ZBusFCTransmissionFunc.SDALOW:
                     case VarDef.ZBusFCTransmissionFunc.SDAHIGH:
@@ -301,8 +301,8 @@ namespace Dalmemex.ZBUS
             { /* slave */
                 zbf.FrameType = ZBusFrameType.Reply;    // responce, quick responce or short acknowledge
                 // тоже определяем какой ответ был от устройства
-                zbf.ACK = (VarDef.ZBusACK)(byte)(zbf.FC & 0xF);
-                zbf.StnType = (VarDef.ZBusStationStatus)(byte)((zbf.FC & 0x30) >> 4);
+                zbf.ACK = (VarDef.ZBusACK)(zbf.FC & 0xF);
+                zbf.StnType = (VarDef.ZBusStationStatus)((zbf.FC & 0x30) >> 4);
             }
             return result;
         }

@@ -309,7 +309,7 @@ namespace Dalmemex.ZBUS.Device
         {
             // Blocks longer than 247 bytes are rejected before sending. ErrorUnknown does not
             // count as a timeout, so the slave stays stuck in this state.
-            if (zbS.Prm.Length > 247) return ZBusMasterStatus.ErrorUnknown;
+            if (zbS.Prm.Length > VarDef.kZBMaxSizeOfDU) return ZBusMasterStatus.ErrorUnknown;
             int status = -1;
             try
             {
@@ -325,7 +325,7 @@ namespace Dalmemex.ZBUS.Device
         }
         private ZBusMasterStatus DoWaitIOConfiguration(ZBusSlave zbS)
         {
-            if (zbS.IOCfg.Length > 247) return ZBusMasterStatus.ErrorUnknown;
+            if (zbS.IOCfg.Length > VarDef.kZBMaxSizeOfDU) return ZBusMasterStatus.ErrorUnknown;
             int status = -1;
             try
             {
@@ -378,7 +378,7 @@ namespace Dalmemex.ZBUS.Device
             if (status != 0) return ZBusMasterStatus.ErrorTimeout;
 
             //проверяем ответ
-            switch ((VarDef.ZBusACK)((byte)(zbus.RxFrame.FC & 0x0F)))
+            switch ((VarDef.ZBusACK)(zbus.RxFrame.FC & 0x0F))
             {
                 case VarDef.ZBusACK.DL:
                     // An input frame whose length differs from the configured input size is
@@ -530,8 +530,8 @@ namespace Dalmemex.ZBUS.Device
                 return ZBusMasterStatus.ErrorTimeout;
             }
             if (status != 0) return ZBusMasterStatus.ErrorTimeout;
-            // Clears bit 0, which is the StationNonExistent flag that the poll loop tests.
-            zbS.DiagByte1 &= (DiagByte1Bits)0xFE;
+            // Clears the StationNonExistent flag that the poll loop tests.
+            zbS.DiagByte1 &= ~DiagByte1Bits.StationNonExistent;
             return ZBusMasterStatus.OK;
         }
         private ZBusMasterStatus SlotServiceRead(ZBusSlave zbS,
@@ -625,10 +625,10 @@ namespace Dalmemex.ZBUS.Device
             command.MRE.WaitOne(5000);
             ZBusMasterStatus result = command.Result;
             command.Dispose();
-            if ((result == ZBusMasterStatus.OK) && (this.SlaveLiveList[(int)address].Prm != null))
+            if ((result == ZBusMasterStatus.OK) && (this.SlaveLiveList[address].Prm != null))
             {
-                prm = new byte[this.SlaveLiveList[(int)address].Prm.Length];
-                Buffer.BlockCopy(this.SlaveLiveList[(int)address].Prm, 0, prm, 0, this.SlaveLiveList[(int)address].Prm.Length);
+                prm = new byte[this.SlaveLiveList[address].Prm.Length];
+                Buffer.BlockCopy(this.SlaveLiveList[address].Prm, 0, prm, 0, this.SlaveLiveList[address].Prm.Length);
             }
             return result;
         }
@@ -638,7 +638,7 @@ namespace Dalmemex.ZBUS.Device
         /// </summary>
         public bool SetSlavePrm(byte address, byte[] prm)
         {
-            ZBusSlave zbS = this.SlaveLiveList[(int)address];
+            ZBusSlave zbS = this.SlaveLiveList[address];
             zbS.Prm = new byte[prm.Length];
             Buffer.BlockCopy(prm, 0, zbS.Prm, 0, prm.Length);
             zbS.State = ZBusSlaveState.PowerOn;
@@ -653,10 +653,10 @@ namespace Dalmemex.ZBUS.Device
             command.MRE.WaitOne(5000);
             ZBusMasterStatus result = command.Result;
             command.Dispose();
-            if ((result == ZBusMasterStatus.OK) && (this.SlaveLiveList[(int)address].IOCfg != null))
+            if ((result == ZBusMasterStatus.OK) && (this.SlaveLiveList[address].IOCfg != null))
             {
-                cfg = new byte[this.SlaveLiveList[(int)address].IOCfg.Length];
-                Buffer.BlockCopy(this.SlaveLiveList[(int)address].IOCfg, 0, cfg, 0, this.SlaveLiveList[(int)address].IOCfg.Length);
+                cfg = new byte[this.SlaveLiveList[address].IOCfg.Length];
+                Buffer.BlockCopy(this.SlaveLiveList[address].IOCfg, 0, cfg, 0, this.SlaveLiveList[address].IOCfg.Length);
             }
             return result;
         }
@@ -667,7 +667,7 @@ namespace Dalmemex.ZBUS.Device
         /// </summary>
         public bool SetSlaveCfg(byte address, byte[] cfg)
         {
-            ZBusSlave zbS = this.SlaveLiveList[(int)address];
+            ZBusSlave zbS = this.SlaveLiveList[address];
             int qDataSize = 0;
             int iDataSize = 0;
             using (MemoryStream ms = new MemoryStream(cfg))
@@ -699,7 +699,7 @@ namespace Dalmemex.ZBUS.Device
         public bool ReadSlaveOutputs(byte address, out byte[] qData)
         {
             qData = null;
-            ZBusSlave zbS = this.SlaveLiveList[(int)address];
+            ZBusSlave zbS = this.SlaveLiveList[address];
             if (zbS.QData == null) return false;
             qData = new byte[zbS.QData.Length];
             Buffer.BlockCopy(zbS.QData, 0, qData, 0, zbS.QData.Length);
@@ -707,7 +707,7 @@ namespace Dalmemex.ZBUS.Device
         }
         public bool WriteSlaveOutputs(byte address, byte[] qData)
         {
-            ZBusSlave zbS = this.SlaveLiveList[(int)address];
+            ZBusSlave zbS = this.SlaveLiveList[address];
             // Only a write of exactly the configured output size is accepted, and it is copied
             // into the live buffer the next exchange sends.
             if ((zbS.QData == null) || (zbS.QData.Length != qData.Length)) return false;
@@ -717,7 +717,7 @@ namespace Dalmemex.ZBUS.Device
         public bool ReadSlaveInputs(byte address, out byte[] iData)
         {
             iData = null;
-            ZBusSlave zbS = this.SlaveLiveList[(int)address];
+            ZBusSlave zbS = this.SlaveLiveList[address];
             if (zbS.IData == null) return false;
             iData = new byte[zbS.IData.Length];
             Buffer.BlockCopy(zbS.IData, 0, iData, 0, zbS.IData.Length);
@@ -725,7 +725,7 @@ namespace Dalmemex.ZBUS.Device
         }
         public bool ReadSlaveDiag(byte address, out byte[] diag)
         {
-            ZBusSlave zbS = this.SlaveLiveList[(int)address];
+            ZBusSlave zbS = this.SlaveLiveList[address];
             diag = new byte[6 + zbS.ExtDiagData.Length];
             diag[0] = (byte)zbS.DiagByte1;
             diag[1] = (byte)zbS.DiagByte2;
