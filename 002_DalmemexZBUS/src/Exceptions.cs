@@ -159,7 +159,7 @@ namespace Dalmemex.ZBUS
         /// <param name="context"></param>
         public override void GetObjectData(SerializationInfo info, StreamingContext context)
         {
-            // Only the base state is serialized. Nothing in the shown transport code throws this
+            // Only the base state is serialized. Nothing in the transport code throws this
             // type.
             base.GetObjectData(info, context);
         }

@@ -18,7 +18,7 @@ namespace Dalmemex.ZBUS.Device
 
         private Thread zbmThread;
 
-        private ManualResetEvent mre;
+        private ManualResetEvent stopEvent;
         public event EventHandler<ZBusMasterSlaveLiveListChangedEventArgs> SlaveLiveListChanged; 
         public List<ZBusSlave> SlaveLiveList { get; }
         public List<ZBusSlave> ActiveSlaveList { get; private set; } = new List<ZBusSlave>(0);
@@ -46,7 +46,7 @@ namespace Dalmemex.ZBUS.Device
                 SlaveLiveList.Add(new ZBusSlave(i));
             }
 
-            mre = new ManualResetEvent(false);
+            stopEvent = new ManualResetEvent(false);
             zbmThread = new Thread(ZBusMasterThread)
             {
                 Name = "ZBusMasterThread",
@@ -70,7 +70,7 @@ namespace Dalmemex.ZBUS.Device
                     // Signals the worker loop to stop. It checks the event once per pass, so a
                     // long pass can outlast the 3000 ms join, and the port may then be closed
                     // under it.
-                    mre.Set();
+                    stopEvent.Set();
                     zbmThread.Join(3000);
                 }
                 DisposableUtility.Dispose(ref zbus);
@@ -92,10 +92,10 @@ namespace Dalmemex.ZBUS.Device
         {
             var slaveIndex = (byte)1;
             // Starts 10 s in the past so the first pass already qualifies for a sync broadcast.
-            var g_datetime = DateTime.Now.Subtract(TimeSpan.FromSeconds(10));
+            var lastSyncTime = DateTime.Now.Subtract(TimeSpan.FromSeconds(10));
             while (true)
             {
-                if (mre.WaitOne(0)) break;
+                if (stopEvent.WaitOne(0)) break;
 
 
                 // ActiveSlaveList is only replaced or changed later in this same pass, so
@@ -227,14 +227,14 @@ namespace Dalmemex.ZBUS.Device
                 if (++slaveIndex >= 126)
                 {
                     slaveIndex = 1;
-                    g_datetime = DateTime.Now;
+                    lastSyncTime = DateTime.Now;
                 }
 
                 // TimeSpan.Seconds is only the seconds part (0..59), not the total, so a gap of 60
                 // s or more can read as under 1 and skip the sync.
-                if (DateTime.Now.Subtract(g_datetime).Seconds >= 1)
+                if (DateTime.Now.Subtract(lastSyncTime).Seconds >= 1)
                 {
-                    g_datetime = DateTime.Now;
+                    lastSyncTime = DateTime.Now;
                     zbus.GlobalControl(0, 0);//sync
                 }
 
@@ -250,7 +250,7 @@ namespace Dalmemex.ZBUS.Device
         {
             byte statusByte = 0;
             statusByte |= 8;
-            byte[] b = Common.Utility.GetBytes(new ZBusSlaveStandartParam()
+            byte[] prm = Common.Utility.GetBytes(new ZBusSlaveStandartParam()
             {
                 Type = (ushort)((zbS.DiagByte5 << 8) | (zbS.DiagByte6)),
                 Status = statusByte,
@@ -259,8 +259,8 @@ namespace Dalmemex.ZBUS.Device
                 Group = 0,
                 Reserved = new byte[4],
             });
-            zbS.Prm = new byte[b.Length];
-            Buffer.BlockCopy(b, 0, zbS.Prm, 0, b.Length);
+            zbS.Prm = new byte[prm.Length];
+            Buffer.BlockCopy(prm, 0, zbS.Prm, 0, prm.Length);
         }
         private ZBusMasterStatus DoCyclicWork(ZBusSlave zbS)
         {

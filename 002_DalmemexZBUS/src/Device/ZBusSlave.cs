@@ -20,9 +20,9 @@ namespace Dalmemex.ZBUS.Device
         public byte[] QData { get; set; } = new byte[0];
         public byte[] IData { get; set; } = new byte[0];
         //- информация диагностики Start
-        public DiagByte1Bits DiagByte1 { get; set; } = (DiagByte1Bits)0;
-        public DiagByte2Bits DiagByte2 { get; set; } = (DiagByte2Bits)0;
-        public DiagByte3Bits DiagByte3 { get; set; } = (DiagByte3Bits)0;
+        public DiagByte1Bits DiagByte1 { get; set; } = 0;
+        public DiagByte2Bits DiagByte2 { get; set; } = 0;
+        public DiagByte3Bits DiagByte3 { get; set; } = 0;
         public byte DiagByte4 { get; set; } = 0;
         public byte DiagByte5 { get; set; } = 0;
         public byte DiagByte6 { get; set; } = 0;
@@ -75,7 +75,7 @@ namespace Dalmemex.ZBUS.Device
             byte dataSize = 0;
             try
             {
-                dataSize = CPDataTypesDescription[(byte)dataType].SizeInBytes;
+                dataSize = DataTypesDescription[(byte)dataType].SizeInBytes;
             }
             catch (Exception) { }
             return dataSize;
@@ -90,7 +90,7 @@ namespace Dalmemex.ZBUS.Device
         /// Entry order must match the numeric values of ZBusDataType, because lookup is by
         /// position.
         /// </summary>
-        private static readonly IList<ZBusDataTypeDesc> CPDataTypesDescription = new List<ZBusDataTypeDesc>(new []
+        private static readonly IList<ZBusDataTypeDesc> DataTypesDescription = new List<ZBusDataTypeDesc>(new []
         {
             new ZBusDataTypeDesc(ZBusDataType.kDataTypeNone, 0),
             new ZBusDataTypeDesc(ZBusDataType.kDataTypeBool, 1),

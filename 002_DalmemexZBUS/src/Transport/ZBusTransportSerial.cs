@@ -113,11 +113,11 @@ namespace Dalmemex.ZBUS.Transport
                     }
                 }
                 // 2,5 bytes at 9600
-                int readed = ReadData(buffer, offset, buffer.Length - offset);
-                if (readed != 0)
+                int bytesRead = ReadData(buffer, offset, buffer.Length - offset);
+                if (bytesRead != 0)
                 {
                     timeoutValue = false; // can`t break
-                    offset += readed;
+                    offset += bytesRead;
                     // 5 ms is roughly 4.5 byte times at 9600 baud with 11-bit characters, so a gap
                     // longer than that ends the frame.
                     maxMs = 5; // ms
