@@ -9,59 +9,59 @@ namespace Dalmemex.ZBUS
     {
         static readonly Dictionary<ZBusBaudrateCode, string> brCodeStringDict = new Dictionary<ZBusBaudrateCode, string>()
         {
-            { ZBusBaudrateCode.BR9600,   "9600"},
-            { ZBusBaudrateCode.BR19200,  "19200"},
-            { ZBusBaudrateCode.BR57600,  "57600"},
-            { ZBusBaudrateCode.BR115200, "115200"},
-            { ZBusBaudrateCode.BR230400, "230400"},
-            { ZBusBaudrateCode.BR500000, "500000"},
-            { ZBusBaudrateCode.BR1000000,"1000000"},
-            { ZBusBaudrateCode.BR2000000,"2000000"},
+            { ZBusBaudrateCode.k9_6,   "9600"},
+            { ZBusBaudrateCode.k19_2,  "19200"},
+            { ZBusBaudrateCode.k57_6,  "57600"},
+            { ZBusBaudrateCode.k115_2, "115200"},
+            { ZBusBaudrateCode.k230_4, "230400"},
+            { ZBusBaudrateCode.k500, "500000"},
+            { ZBusBaudrateCode.m1,"1000000"},
+            { ZBusBaudrateCode.m2,"2000000"},
         };
 
         static readonly Dictionary<ZBusBaudrateCode, int> brCodeBrDict = new Dictionary<ZBusBaudrateCode, int>()
         {
-            { ZBusBaudrateCode.BR9600,    9600},
-            { ZBusBaudrateCode.BR19200,   19200},
-            { ZBusBaudrateCode.BR57600,   57600},
-            { ZBusBaudrateCode.BR115200,  115200},
-            { ZBusBaudrateCode.BR230400,  230400},
-            { ZBusBaudrateCode.BR500000,  500000},
-            { ZBusBaudrateCode.BR1000000, 1000000},
-            { ZBusBaudrateCode.BR2000000, 2000000},
+            { ZBusBaudrateCode.k9_6,    9600},
+            { ZBusBaudrateCode.k19_2,   19200},
+            { ZBusBaudrateCode.k57_6,   57600},
+            { ZBusBaudrateCode.k115_2,  115200},
+            { ZBusBaudrateCode.k230_4,  230400},
+            { ZBusBaudrateCode.k500,  500000},
+            { ZBusBaudrateCode.m1, 1000000},
+            { ZBusBaudrateCode.m2, 2000000},
         };
 
         /// <summary>
         /// To the string
         /// </summary>
-        public static string ToString(ZBusBaudrateCode d)
+        public static string ToString(ZBusBaudrateCode code)
         {
             // An undefined code, such as a cast integer, falls back to 9600 instead of throwing
             // KeyNotFoundException.
-            if (System.Enum.IsDefined(typeof(ZBusBaudrateCode), d))
+            if (System.Enum.IsDefined(typeof(ZBusBaudrateCode), code))
             {
-                return brCodeStringDict[d];
+                return brCodeStringDict[code];
             }
             else
             {
-                return brCodeStringDict[ZBusBaudrateCode.BR9600];
+                return brCodeStringDict[ZBusBaudrateCode.k9_6];
             }
         }
 
         /// <summary>
         /// To the baudrate
         /// </summary>
-        public static int ToBaudrate(ZBusBaudrateCode d)
+        public static int ToBaudrate(ZBusBaudrateCode code)
         {
             // An undefined code returns 9600 baud. The two dictionaries must list the same keys,
             // or a defined code with no entry will throw.
-            if (System.Enum.IsDefined(typeof(ZBusBaudrateCode), d))
+            if (System.Enum.IsDefined(typeof(ZBusBaudrateCode), code))
             {
-                return brCodeBrDict[d];
+                return brCodeBrDict[code];
             }
             else
             {
-                return brCodeBrDict[ZBusBaudrateCode.BR9600];
+                return brCodeBrDict[ZBusBaudrateCode.k9_6];
             }
         }
     }
