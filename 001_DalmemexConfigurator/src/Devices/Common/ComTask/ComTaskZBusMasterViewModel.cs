@@ -64,8 +64,8 @@ namespace Dalmemex.Configurator.Devices.Common.ComTask
             {
                 // Set reports whether the value changed; together with the new value being false,
                 // that means redundancy was just switched off.
-                var oldValue = Set<bool>(ref isRedund, value);
-                if (oldValue && !isRedund && ComPortB != null)
+                var changed = Set<bool>(ref isRedund, value);
+                if (changed && !isRedund && ComPortB != null)
                 {
                     // Port B is released before the reference is cleared, so the port does not
                     // stay marked as in use by this task.
@@ -244,12 +244,12 @@ namespace Dalmemex.Configurator.Devices.Common.ComTask
             return 0;
         }
 
-        public void AddNewSlaveDeviceCmd(DeviceType d)
+        public void AddNewSlaveDeviceCmd(DeviceType deviceType)
         {
-            if (!supportedDeviceTypes.Contains(d))
+            if (!supportedDeviceTypes.Contains(deviceType))
                 return;
 
-            var slaveDevice = (ZBusSlaveViewModel)DeviceViewModelFactory.Create(d);
+            var slaveDevice = (ZBusSlaveViewModel)DeviceViewModelFactory.Create(deviceType);
             // Address 1 is written as the master's own address in Serialize, so the search starts
             // at 2.
             slaveDevice.Address = GetMinimumFreeAddress();
@@ -275,7 +275,7 @@ namespace Dalmemex.Configurator.Devices.Common.ComTask
 
         public override byte[] Serialize()
         {
-            ZBusBusCfg sbusBusCfg = new ZBusBusCfg
+            ZBusBusCfg busCfg = new ZBusBusCfg
             {
                 BaudrateCode = (byte)BaudrateCode,
                 TslotInit = 0,
@@ -293,7 +293,7 @@ namespace Dalmemex.Configurator.Devices.Common.ComTask
             ZBusMasterCfg masterCfg = new ZBusMasterCfg
             {
                 Address = 1,
-                BusCfg = sbusBusCfg,
+                BusCfg = busCfg,
                 Reserved = new byte[8]
             };
 
@@ -310,7 +310,7 @@ namespace Dalmemex.Configurator.Devices.Common.ComTask
                 Header = comTaskHeader,
                 MasterCfg = masterCfg,
             };
-            byte[] arr = null;
+            byte[] serialized = null;
             // The slave count, then as Deserialize reads them each slave's size as a UInt16 and
             // then the slave configs.
             cfg.NumOfSlaveCfgs = (byte)this.SlaveDeviceCollection.Count;
@@ -324,9 +324,9 @@ namespace Dalmemex.Configurator.Devices.Common.ComTask
                 foreach (var slaveCfg in slaveCfgs)
                     bw.Write(slaveCfg);
 
-                arr = stream.ToArray();
+                serialized = stream.ToArray();
             }
-            return arr;
+            return serialized;
         }
 
         public override void Deserialize(byte[] data)
@@ -357,7 +357,7 @@ namespace Dalmemex.Configurator.Devices.Common.ComTask
 
             // Holds one size per slave. Its 255 entries match the largest count a byte
             // NumOfSlaveCfgs can hold.
-            uint[] arr = new uint[255];
+            uint[] slaveCfgSizes = new uint[255];
             using (MemoryStream stream = new MemoryStream(data))
             using (BinaryReader br = new BinaryReader(stream))
             {
@@ -368,15 +368,15 @@ namespace Dalmemex.Configurator.Devices.Common.ComTask
                 masterCfg = cfg.MasterCfg;
                 BaudrateCode = (ZBusBaudrateCode)masterCfg.BusCfg.BaudrateCode;
 
-                byte numberOfSlaveCfgSize = cfg.NumOfSlaveCfgs;
-                for (int i = 0; i < numberOfSlaveCfgSize; i++)
+                byte numOfSlaveCfgs = cfg.NumOfSlaveCfgs;
+                for (int i = 0; i < numOfSlaveCfgs; i++)
                 {
-                    arr[i] = br.ReadUInt16();
+                    slaveCfgSizes[i] = br.ReadUInt16();
                 }
 
-                for (int i = 0; i < numberOfSlaveCfgSize; i++)
+                for (int i = 0; i < numOfSlaveCfgs; i++)
                 {
-                    var cfgSize = arr[i];
+                    var cfgSize = slaveCfgSizes[i];
                     // Slaves are appended to the existing collections without clearing them first.
                     ZBusSlaveViewModel slaveDevice = ZBusSlaveViewModel.Create(br.ReadBytes((int)cfgSize));
 
@@ -429,20 +429,20 @@ namespace Dalmemex.Configurator.Devices.Common.ComTask
             // only a readable copy.
             configNode.AppendChild(CreateXmlNode(document, "Binary", Convert.ToBase64String(Serialize())));
             {
-                string res = "";
+                string comPortIds = "";
                 if (ComPortA != null)
                 {
-                    res = ComPortA.Id.ToString();
+                    comPortIds = ComPortA.Id.ToString();
                 }
                 if (ComPortB != null)
                 {
-                    if (!string.IsNullOrWhiteSpace(res))
-                        res += ",";
+                    if (!string.IsNullOrWhiteSpace(comPortIds))
+                        comPortIds += ",";
 
-                    res += ComPortB.Id.ToString();
+                    comPortIds += ComPortB.Id.ToString();
                 }
 
-                configNode.AppendChild(CreateXmlNode(document, "ComPortIds", res));
+                configNode.AppendChild(CreateXmlNode(document, "ComPortIds", comPortIds));
             }
 
             configNode.AppendChild(CreateXmlNode(document, "BaudrateCode", (byte)BaudrateCode));
@@ -465,13 +465,13 @@ namespace Dalmemex.Configurator.Devices.Common.ComTask
                     dataPointNode.AppendChild(CreateXmlNode(document, "AdditionalProperties", dataPoint.AdditionalProperties));
                     dataPointNode.AppendChild(CreateXmlNode(document, "RelativeOffset", dataPoint.RelativeOffset));
 
-                    string t = "";
+                    string plcTagAddress = "";
                     if (dataPoint.SelectedTag != null)
                     {
                         // An unbound data point is written with an empty PlcTagAddress.
-                        t = dataPoint.SelectedTag.Address.ToString();
+                        plcTagAddress = dataPoint.SelectedTag.Address.ToString();
                     }
-                    dataPointNode.AppendChild(CreateXmlNode(document, "PlcTagAddress", t));
+                    dataPointNode.AppendChild(CreateXmlNode(document, "PlcTagAddress", plcTagAddress));
                 }
             }
 
