@@ -265,10 +265,10 @@ namespace Dalmemex.Configurator.Devices.Common.ComTask
             ChildItems.Add(slaveDevice);
         }
 
-        public void AddNewSlaveDeviceCmd(DeviceType d)
+        public void AddNewSlaveDeviceCmd(DeviceType deviceType)
         {
             // Unsupported device types are ignored without a message.
-            if (!supportedDeviceTypes.Contains(d))
+            if (!supportedDeviceTypes.Contains(deviceType))
             {
                 return;
             }
@@ -282,7 +282,7 @@ namespace Dalmemex.Configurator.Devices.Common.ComTask
 
             // The factory result is cast, so the factory must return a CPSlaveViewModel for every
             // type in supportedDeviceTypes.
-            CPSlaveViewModel slaveDevice = (CPSlaveViewModel) DeviceViewModelFactory.Create(d);
+            CPSlaveViewModel slaveDevice = (CPSlaveViewModel) DeviceViewModelFactory.Create(deviceType);
             slaveDevice.Address = freeAddress;
 
             AddDevice(slaveDevice);
@@ -314,7 +314,7 @@ namespace Dalmemex.Configurator.Devices.Common.ComTask
                     foreach (CPSlaveViewModel slaveDeviceViewModel in slaveDeviceCollection)
                     {
                         // A port Id of 255 marks a port that is not set.
-                        CPDeviceDescription deviceDescrition = new CPDeviceDescription
+                        CPDeviceDescription deviceDescription = new CPDeviceDescription
                                                                    {
                                                                        Size = 0,
                                                                        CRC = 0,
@@ -340,29 +340,29 @@ namespace Dalmemex.Configurator.Devices.Common.ComTask
                         byte[] moduleConfig = slaveDeviceViewModel.Serialize();
                         byte[] isaGraphConfig = slaveDeviceViewModel.GetISaGRAFCompatConfig();
                         ushort size = (ushort)(Marshal.SizeOf(typeof (CPDeviceDescription)) + moduleConfig.Length + isaGraphConfig.Length);
-                        deviceDescrition.Size = size;
+                        deviceDescription.Size = size;
 
                         ModbusUtility.CalculateCrc(moduleConfig, moduleConfig.Length);
                         // ConfigCRC covers only the module config, seeded with 0xFFFF.
-                        deviceDescrition.ConfigCRC = ModbusUtility.CalculateCrc(0xFFFF, ref moduleConfig);
+                        deviceDescription.ConfigCRC = ModbusUtility.CalculateCrc(0xFFFF, ref moduleConfig);
 
-                        var shot = new byte[size];
-                        Buffer.BlockCopy(deviceDescrition.GetBytes(), 0, shot, 0,
+                        var record = new byte[size];
+                        Buffer.BlockCopy(deviceDescription.GetBytes(), 0, record, 0,
                             Marshal.SizeOf(typeof (CPDeviceDescription)));
-                        Buffer.BlockCopy(isaGraphConfig, 0, shot,
+                        Buffer.BlockCopy(isaGraphConfig, 0, record,
                             Marshal.SizeOf(typeof (CPDeviceDescription)), isaGraphConfig.Length);
-                        Buffer.BlockCopy(moduleConfig, 0, shot,
+                        Buffer.BlockCopy(moduleConfig, 0, record,
                             Marshal.SizeOf(typeof (CPDeviceDescription)) + isaGraphConfig.Length,
                             moduleConfig.Length);
 
                         // This checksum must be computed after all three blocks are copied. It
                         // covers everything from byte 4 on and is stored in bytes 2-3, so the
                         // first four bytes are outside it.
-                        byte[] crc = ModbusUtility.CalculateCrc(shot, 4, shot.Length - 4);
-                        shot[2] = crc[0];
-                        shot[3] = crc[1];
+                        byte[] crc = ModbusUtility.CalculateCrc(record, 4, record.Length - 4);
+                        record[2] = crc[0];
+                        record[3] = crc[1];
 
-                        writer.Write(shot);
+                        writer.Write(record);
                     }
                 }
                 return outputStream.ToArray();

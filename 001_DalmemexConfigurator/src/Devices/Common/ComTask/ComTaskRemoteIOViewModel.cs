@@ -137,16 +137,16 @@ namespace Dalmemex.Configurator.Devices.Common.ComTask
             return 0;
         }
 
-        public void AddNewRemoteIODeviceCmd(DeviceType d)
+        public void AddNewRemoteIODeviceCmd(DeviceType deviceType)
         {
-            if (Enum.IsDefined(typeof(DeviceType), d) == false)
+            if (Enum.IsDefined(typeof(DeviceType), deviceType) == false)
             {
                 return;
             }
 
             // The remote gateway is registered under the device type's "Remote" sub key; the plain
             // key gives the online-access view model.
-            RemoteGW2ViewModel dev = (RemoteGW2ViewModel)DeviceViewModelFactory.Create(d, "Remote");
+            RemoteGW2ViewModel dev = (RemoteGW2ViewModel)DeviceViewModelFactory.Create(deviceType, "Remote");
 
             dev.Address = GetMinimumFreeAddress();
 
