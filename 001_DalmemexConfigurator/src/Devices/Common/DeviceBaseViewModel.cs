@@ -19,7 +19,7 @@ namespace Dalmemex.Configurator.Devices.Common
         /// Status 2 is outside the codes the colour converter treats as online, so a new device
         /// shows as offline.
         /// </summary>
-        private int onlineStatus = 2;
+        private int onlineStatus = (int)Enums.OnlineStatusValue.Offline;
         /// <summary>
         /// Starts at 1, the lowest value the Range attribute accepts.
         /// </summary>
