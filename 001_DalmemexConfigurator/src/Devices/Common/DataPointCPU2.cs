@@ -71,7 +71,7 @@ namespace Dalmemex.Configurator.Devices.Common
             }
             else if (this.Type == DataTypes.kDataTypeInt32)
             {
-                this.ForceValue = (int)0;
+                this.ForceValue = 0;
             }
         }
 
