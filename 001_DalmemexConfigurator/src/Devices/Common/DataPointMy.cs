@@ -94,11 +94,11 @@ namespace Dalmemex.Configurator.Devices.Common
     /// Конструктор
     /// </summary>
     /// <param name="dataType">Формат данных</param>
-    /// <param name="dirType">Тип данных в регистре</param>
-    public DataPointMy(string name, DataAreaType dirType, SystemDataType dataType, uint relativeOffset)
+    /// <param name="areaType">Тип данных в регистре</param>
+    public DataPointMy(string name, DataAreaType areaType, SystemDataType dataType, uint relativeOffset)
     {
       this.Name = name;
-      this.AreaType = dirType;
+      this.AreaType = areaType;
       this.DataType = dataType;
       // Writes the field directly, so no change notification fires during construction.
       this.relativeOffset = relativeOffset;
@@ -108,10 +108,10 @@ namespace Dalmemex.Configurator.Devices.Common
     /// Bit-addressed point: the data type is fixed to binary and the bit offset is kept in
     /// AdditionalProperties.
     /// </summary>
-    public DataPointMy(string name, DataAreaType dirType, uint relativeOffset, byte bitOffset)
+    public DataPointMy(string name, DataAreaType areaType, uint relativeOffset, byte bitOffset)
     {
       this.Name = name;
-      this.AreaType = dirType;
+      this.AreaType = areaType;
       this.DataType = SystemDataType.TypeBinary;
       this.relativeOffset = relativeOffset;
       this.AdditionalProperties = bitOffset;
