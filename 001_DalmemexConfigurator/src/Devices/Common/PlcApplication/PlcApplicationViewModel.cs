@@ -332,19 +332,19 @@ namespace Dalmemex.Configurator.Devices.Common.PlcApplication
             this.AppliName = isaProject.Name;
             this.AppliDate = isaProject.Date;
 
-            foreach (var key in isaProject.Booleans)
+            foreach (var tag in isaProject.Booleans)
             {
-                this.IsaTagCollection.Add(key);
+                this.IsaTagCollection.Add(tag);
             }
 
-            foreach (var key in isaProject.Analogs)
+            foreach (var tag in isaProject.Analogs)
             {
-                this.IsaTagCollection.Add(key);
+                this.IsaTagCollection.Add(tag);
             }
 
-            foreach (var key in isaProject.Timers)
+            foreach (var tag in isaProject.Timers)
             {
-                this.IsaTagCollection.Add(key);
+                this.IsaTagCollection.Add(tag);
             }
 
             // The path and hash are stored only after a successful fill. The stored hash becomes
@@ -387,15 +387,15 @@ namespace Dalmemex.Configurator.Devices.Common.PlcApplication
             using (var file = new FileStream(fileName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
             {
                 var md5 = new MD5CryptoServiceProvider();
-                var retVal = md5.ComputeHash(file);
+                var hash = md5.ComputeHash(file);
                 file.Close();
 
                 var sb = new StringBuilder();
-                for (int i = 0; i < retVal.Length; i++)
+                for (int i = 0; i < hash.Length; i++)
                 {
                     // "x2" writes each byte as two lowercase hex digits, so a 16-byte MD5 hash
                     // becomes a 32-character string.
-                    sb.Append(retVal[i].ToString("x2"));
+                    sb.Append(hash[i].ToString("x2"));
                 }
                 return sb.ToString();
             }
