@@ -1,3 +1,0 @@
-namespace Dalmemex.Configurator.Devices.Common
-{
-}
