@@ -7,6 +7,7 @@ using Dalmemex.Modbus.Device;
 using Dalmemex.Modbus.Extensions.CLP2;
 using Dalmemex.Modbus.Extensions.Clp;
 using Dalmemex.Modbus.Extensions.IXL;
+using Dalmemex.Modbus.Helpers;
 using Dalmemex.ZBUS.Device;
 
 namespace Dalmemex.Configurator.Workspace
@@ -69,7 +70,7 @@ namespace Dalmemex.Configurator.Workspace
 
             // Every host-routed call uses the fixed address 0xFD for the host, and the device is
             // addressed behind it.
-            return ModbusMasterIXL.ModuleReadRegister(ModbusMaster, 0xFD, ModbusAddress, regAddress);
+            return ModbusMasterIXL.ModuleReadRegister(ModbusMaster, ModbusServiceCodes.HostAddress, ModbusAddress, regAddress);
         }
 
         /// <summary>
@@ -83,7 +84,7 @@ namespace Dalmemex.Configurator.Workspace
                 return ModbusMasterClp.ReadMultipleRegisters(ModbusMaster, ModbusAddress, regAddrAndCountDict);
             }
 
-            return ModbusMasterIXL.ModuleReadMultipleRegisters(ModbusMaster, 0xFD, ModbusAddress, regAddrAndCountDict);
+            return ModbusMasterIXL.ModuleReadMultipleRegisters(ModbusMaster, ModbusServiceCodes.HostAddress, ModbusAddress, regAddrAndCountDict);
         }
 
         public void WriteRegister(ushort regAddress, ushort regData)
@@ -94,7 +95,7 @@ namespace Dalmemex.Configurator.Workspace
                 return;
             }
 
-            ModbusMasterIXL.ModuleWriteRegister(ModbusMaster, 0xFD, ModbusAddress, regAddress, regData);
+            ModbusMasterIXL.ModuleWriteRegister(ModbusMaster, ModbusServiceCodes.HostAddress, ModbusAddress, regAddress, regData);
         }
 
         public void WriteMultipleRegisters(Dictionary<ushort, List<ushort>> regAddrAndRegDataDict)
@@ -105,7 +106,7 @@ namespace Dalmemex.Configurator.Workspace
             }
             else
             {
-                ModbusMasterIXL.ModuleWriteMultipleRegisters(ModbusMaster, 0xFD, ModbusAddress, regAddrAndRegDataDict);
+                ModbusMasterIXL.ModuleWriteMultipleRegisters(ModbusMaster, ModbusServiceCodes.HostAddress, ModbusAddress, regAddrAndRegDataDict);
             }
         }
 
@@ -117,7 +118,7 @@ namespace Dalmemex.Configurator.Workspace
             }
             else
             {
-                ModbusMasterIXL.ModuleRebootDevice(ModbusMaster, 0xFD, ModbusAddress);
+                ModbusMasterIXL.ModuleRebootDevice(ModbusMaster, ModbusServiceCodes.HostAddress, ModbusAddress);
             }
         }
 
@@ -131,7 +132,7 @@ namespace Dalmemex.Configurator.Workspace
             {
                 if (!OverHost)
                 {
-                    ModbusMasterIXL.UsoFindItselfVis(ModbusMaster, 0xFD, usoAddr);
+                    ModbusMasterIXL.UsoFindItselfVis(ModbusMaster, ModbusServiceCodes.HostAddress, usoAddr);
                 }
             }
             catch (Exception)
@@ -152,7 +153,7 @@ namespace Dalmemex.Configurator.Workspace
             }
             else
             {
-                ModbusMasterIXL.ModulePutModuleConfig(ModbusMaster, 0xFD, usoAddr, cfg);
+                ModbusMasterIXL.ModulePutModuleConfig(ModbusMaster, ModbusServiceCodes.HostAddress, usoAddr, cfg);
             }
         }
 
@@ -164,7 +165,7 @@ namespace Dalmemex.Configurator.Workspace
             }
             else
             {
-                return ModbusMasterIXL.ModuleGetModuleConfig(ModbusMaster, 0xFD, usoAddr);
+                return ModbusMasterIXL.ModuleGetModuleConfig(ModbusMaster, ModbusServiceCodes.HostAddress, usoAddr);
             }
         }
 
@@ -176,7 +177,7 @@ namespace Dalmemex.Configurator.Workspace
             }
             else
             {
-                ModbusMasterIXL.ModuleSetCalibr(ModbusMaster, 0xFD, usoAddr, chId, calibrType, adcValue);
+                ModbusMasterIXL.ModuleSetCalibr(ModbusMaster, ModbusServiceCodes.HostAddress, usoAddr, chId, calibrType, adcValue);
             }
         }
 
@@ -188,7 +189,7 @@ namespace Dalmemex.Configurator.Workspace
             }
             else
             {
-                ModbusMasterIXL.ModulePutChannelConfig(ModbusMaster, 0xFD, usoAddr, data);
+                ModbusMasterIXL.ModulePutChannelConfig(ModbusMaster, ModbusServiceCodes.HostAddress, usoAddr, data);
             }
         }
 
@@ -200,7 +201,7 @@ namespace Dalmemex.Configurator.Workspace
             }
             else
             {
-                ModbusMasterIXL.ModuleSetCalibr(ModbusMaster, 0xFD, usoAddr, data);
+                ModbusMasterIXL.ModuleSetCalibr(ModbusMaster, ModbusServiceCodes.HostAddress, usoAddr, data);
             }
         }
 
@@ -216,7 +217,7 @@ namespace Dalmemex.Configurator.Workspace
             }
             else
             {
-                return ModbusMasterIXL.ModuleGetCalibr(ModbusMaster, 0xFD, usoAddr, data);
+                return ModbusMasterIXL.ModuleGetCalibr(ModbusMaster, ModbusServiceCodes.HostAddress, usoAddr, data);
             }
         }
 
@@ -228,7 +229,7 @@ namespace Dalmemex.Configurator.Workspace
             }
             else
             {
-                return ModbusMasterIXL.ModuleExchData(ModbusMaster, 0xFD, usoAddr, data);
+                return ModbusMasterIXL.ModuleExchData(ModbusMaster, ModbusServiceCodes.HostAddress, usoAddr, data);
             }
         }
 
@@ -240,7 +241,7 @@ namespace Dalmemex.Configurator.Workspace
             }
             else
             {
-                ModbusMasterIXL.ModulePutCellConfig(ModbusMaster, 0xFD, usoAddr, cellId, cfgType, cfgData);
+                ModbusMasterIXL.ModulePutCellConfig(ModbusMaster, ModbusServiceCodes.HostAddress, usoAddr, cellId, cfgType, cfgData);
             }
         }
 
@@ -252,7 +253,7 @@ namespace Dalmemex.Configurator.Workspace
             }
             else
             {
-                return ModbusMasterIXL.ModuleGetVer(ModbusMaster, 0xFD, usoAddr);
+                return ModbusMasterIXL.ModuleGetVer(ModbusMaster, ModbusServiceCodes.HostAddress, usoAddr);
             }
         }
     }

@@ -17,6 +17,7 @@ using Dalmemex.Modbus.Device;
 using Dalmemex.Modbus.Extensions.Clp;
 using Dalmemex.Modbus.Extensions.CLP2;
 using Dalmemex.Modbus.Extensions.IXL;
+using Dalmemex.Modbus.Helpers;
 using Dalmemex.Modbus.Transport;
 using Dalmemex.ZBUS;
 using Dalmemex.ZBUS.Device;
@@ -745,7 +746,7 @@ namespace Dalmemex.Configurator.Workspace.ViewModels
                         connection.ModbusMaster = ModbusMasterRtu.Create(mbUdpTransport);
                         byte[] info = connection.ModbusMaster.GetVer();
                         // The host itself is listed under address 0xFD.
-                        byte mbAddress = 0xFD;
+                        byte mbAddress = ModbusServiceCodes.HostAddress;
                         ushort devType = info[0];
                         // Only a host of type 51 gets the device rescan behind it, and then only
                         // when ReScan is set.
@@ -818,13 +819,13 @@ namespace Dalmemex.Configurator.Workspace.ViewModels
                 {
                     // Address 253 is the one the Ethernet search uses for the host, so each device
                     // is queried through it.
-                    connection.ModbusMaster.ModuleGetId(253, pair.Key, out ver);
+                    connection.ModbusMaster.ModuleGetId(ModbusServiceCodes.HostAddress, pair.Key, out ver);
                     ushort devType = 0;
                     // Type 120 carries its module config byte in the low byte of devType. For
                     // example, ver 120 with cfg 3 gives 0x7803.
                     if (ver == 120)
                     {
-                        byte cfg = connection.ModbusMaster.ModuleGetModuleConfig(253, pair.Key)[0];
+                        byte cfg = connection.ModbusMaster.ModuleGetModuleConfig(ModbusServiceCodes.HostAddress, pair.Key)[0];
                         devType = (ushort)(ver << 8 | cfg);
                     }
                     else
@@ -836,8 +837,8 @@ namespace Dalmemex.Configurator.Workspace.ViewModels
                         {
                             // The configuration address is written first, and then read back into
                             // cfg.
-                            connection.ModbusMaster.RelaySetConfigurationAddress(253, pair.Key, (byte)253);
-                            byte[] cfg = connection.ModbusMaster.RelayGetConfigurationAddress(253, pair.Key);
+                            connection.ModbusMaster.RelaySetConfigurationAddress(ModbusServiceCodes.HostAddress, pair.Key, (byte)253);
+                            byte[] cfg = connection.ModbusMaster.RelayGetConfigurationAddress(ModbusServiceCodes.HostAddress, pair.Key);
                             if (pair.Value == 33)
                             {
                                 if ((cfg[0] & 0x04) != 4)
@@ -861,7 +862,7 @@ namespace Dalmemex.Configurator.Workspace.ViewModels
                     {
                         // The result is discarded. A failure here is only logged, so the device is
                         // still added.
-                        connection.ModbusMaster.ModuleGetDeviceIntParam(253, pair.Key, 164);
+                        connection.ModbusMaster.ModuleGetDeviceIntParam(ModbusServiceCodes.HostAddress, pair.Key, 164);
                     }
                     catch (ModbusException ex)
                     {

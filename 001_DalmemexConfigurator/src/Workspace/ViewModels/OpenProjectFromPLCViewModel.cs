@@ -6,6 +6,7 @@ using Dalmemex.Configurator.Devices.Common;
 using Dalmemex.Modbus;
 using Dalmemex.Modbus.Device;
 using Dalmemex.Modbus.Extensions.IXL;
+using Dalmemex.Modbus.Helpers;
 using Dalmemex.Modbus.Transport;
 using NLog;
 using System;
@@ -168,7 +169,7 @@ namespace Dalmemex.Configurator.Workspace.ViewModels
         connection.ModbusMaster = ModbusMasterRtu.Create (modbusTransportUdp);
 
         byte[] ver = connection.ModbusMaster.GetVer ();
-        byte address = 253;
+        byte address = ModbusServiceCodes.HostAddress;
         // The first two bytes of the version reply form the device type, high byte first: bytes
         // 0x12 and 0x34 give 0x1234.
         ushort deviceType = (ushort)((ver[0] << 8 | ver[1]));
