@@ -611,7 +611,7 @@ namespace Dalmemex.Configurator.Workspace.ViewModels
                     }
                     mbTransport.ReadTimeout = Timeout;
                     mbTransport.Retries = retries;
-                    ((ModbusDevice)connection.ModbusMaster).Dispose();
+                    connection.ModbusMaster.Dispose();
                     connection.ModbusMaster = null;
                     return true;
                 });
@@ -641,7 +641,7 @@ namespace Dalmemex.Configurator.Workspace.ViewModels
 
             if (connection.ModbusMaster != null)
             {
-                ((ModbusDevice)connection.ModbusMaster).Dispose();
+                connection.ModbusMaster.Dispose();
             }
 
             recentDevices.Clear();
@@ -704,7 +704,7 @@ namespace Dalmemex.Configurator.Workspace.ViewModels
                         // With a single slave, its version is read without an address, and it is
                         // listed under address 1.
                         byte mbAddress = 1;
-                        ushort devType = (ushort)((byte)info[0] << 8 | 0);
+                        ushort devType = (ushort)(info[0] << 8 | 0);
                         AddToAccessibleDeviceList(devType, mbAddress,false);
                     }
                     catch (Exception ex)
@@ -729,7 +729,7 @@ namespace Dalmemex.Configurator.Workspace.ViewModels
                             IsWaiting = false;
                         }
                     }
-                    ((ModbusDevice)connection.ModbusMaster).Dispose();
+                    connection.ModbusMaster.Dispose();
                 }
                 ParamAvailable = true;
             }
@@ -773,7 +773,7 @@ namespace Dalmemex.Configurator.Workspace.ViewModels
                         Log.Add(ex.ToString());
                         logger.Info(ex);
                     }
-                    ((ModbusDevice)connection.ModbusMaster).Dispose();
+                    connection.ModbusMaster.Dispose();
                     ParamAvailable = true;
                 }
                 else
@@ -837,7 +837,7 @@ namespace Dalmemex.Configurator.Workspace.ViewModels
                         {
                             // The configuration address is written first, and then read back into
                             // cfg.
-                            connection.ModbusMaster.RelaySetConfigurationAddress(ModbusServiceCodes.HostAddress, pair.Key, (byte)253);
+                            connection.ModbusMaster.RelaySetConfigurationAddress(ModbusServiceCodes.HostAddress, pair.Key, 253);
                             byte[] cfg = connection.ModbusMaster.RelayGetConfigurationAddress(ModbusServiceCodes.HostAddress, pair.Key);
                             if (pair.Value == 33)
                             {
@@ -909,7 +909,7 @@ namespace Dalmemex.Configurator.Workspace.ViewModels
 
             if (connection.ModbusMaster != null)
             {
-                ((ModbusDevice)connection.ModbusMaster).Dispose();
+                connection.ModbusMaster.Dispose();
             }
             
 
@@ -1150,7 +1150,7 @@ namespace Dalmemex.Configurator.Workspace.ViewModels
             {
                 if ((connection != null)&&(connection.ModbusMaster != null))
                 {
-                    ((ModbusDevice)connection.ModbusMaster).Dispose();
+                    connection.ModbusMaster.Dispose();
                 }
                 if ((connection != null)&&(connection.ZBusMaster != null))
                 {
