@@ -810,10 +810,10 @@ namespace Dalmemex.Configurator.Workspace.ViewModels
         /// checks test. Any ModbusException in the outer block is logged and rethrown, which ends
         /// the whole scan.
         /// </summary>
-        private void GetIDs(byte startAddress, byte lastAddress)
+        private void GetIDs(byte startAddress, byte count)
         {
             byte ver;
-            foreach (var pair in connection.ModbusMaster.GetIDs(startAddress, lastAddress))
+            foreach (var pair in connection.ModbusMaster.GetIDs(startAddress, count))
             {
                 try
                 {
@@ -1031,10 +1031,10 @@ namespace Dalmemex.Configurator.Workspace.ViewModels
             }
 
             PollProgress = 0;
-            byte startProcess = 0;
-            // Progress that stays unchanged for 3000 ms ends the wait. dt is reset, and
-            // startProcess takes the new value, each time PollProgress moves.
-            DateTime dt = DateTime.Now;
+            byte lastProgress = 0;
+            // Progress that stays unchanged for 3000 ms ends the wait. lastProgressTime is reset,
+            // and lastProgress takes the new value, each time PollProgress moves.
+            DateTime lastProgressTime = DateTime.Now;
             try
             {
                 connection.ModbusMaster.DetectExStart();
@@ -1047,7 +1047,7 @@ namespace Dalmemex.Configurator.Workspace.ViewModels
             }
             while (PollProgress < 100)
             {
-                if ((DateTime.Now - dt).TotalMilliseconds >= 3000)
+                if ((DateTime.Now - lastProgressTime).TotalMilliseconds >= 3000)
                 {
                     break;
                 }
@@ -1062,10 +1062,10 @@ namespace Dalmemex.Configurator.Workspace.ViewModels
                     continue;
                 }
                 WaitingMessage = string.Format("Поиск устройств: {0}%", PollProgress);
-                if (PollProgress != startProcess)
+                if (PollProgress != lastProgress)
                 {
-                    startProcess = PollProgress;
-                    dt = DateTime.Now;
+                    lastProgress = PollProgress;
+                    lastProgressTime = DateTime.Now;
                 }
                 Thread.Sleep(250);
             }
