@@ -246,9 +246,9 @@ namespace Dalmemex.Configurator.Workspace.ViewModels
             return true;
         }
 
-        void LogTarget_EventReceived(LogEventInfo obj)
+        void LogTarget_EventReceived(LogEventInfo logEvent)
         {
-            ThrowIf.Argument.IsNull(obj, "obj");
+            ThrowIf.Argument.IsNull(logEvent, "logEvent");
 
             // NLog may raise events from any thread; the collection is bound to the UI, so it is
             // only modified on the dispatcher thread.
@@ -258,7 +258,7 @@ namespace Dalmemex.Configurator.Workspace.ViewModels
                 // 999, is removed before the new one is inserted at 0.
                 if (LogCollection.Count >= 1000)
                     LogCollection.RemoveAt(999);
-                LogCollection.Insert(0, obj);
+                LogCollection.Insert(0, logEvent);
             }));
 
         }
@@ -372,7 +372,7 @@ namespace Dalmemex.Configurator.Workspace.ViewModels
                 SetStartPageMode();
                 return;
             }
-            ExplorerItems.Add((IExplorerItem)(Project as IExplorerFolder));
+            ExplorerItems.Add(Project as IExplorerFolder);
             // The path is recorded and persisted at once, so the recent list survives a crash.
             AppRecentFiles.AddRecentFile(Project.ProjectFilePath);
             SaveRecentFileList();
@@ -560,13 +560,13 @@ namespace Dalmemex.Configurator.Workspace.ViewModels
                 if (Project == null)
                     throw new Exception("Не удалось подключиться к устройству");
                 SetDesignMode();
-                string s = "Устройство подключено";
-                WaitingMessage = s; Logger.Info(s);
+                string message = "Устройство подключено";
+                WaitingMessage = message; Logger.Info(message);
             }
             catch (Exception ex)
             {
-                string s = "Не удалось подключиться к устройству";
-                WaitingMessage = s; Logger.Info(ex, s);
+                string message = "Не удалось подключиться к устройству";
+                WaitingMessage = message; Logger.Info(ex, message);
             }
             finally
             {
@@ -620,10 +620,10 @@ namespace Dalmemex.Configurator.Workspace.ViewModels
         /// <summary>
         /// Метод для получения выделенного в данный момент элемента проекта.
         /// </summary>
-        /// <param name="obj">Элемент проекта</param>
-        public void SetSelectedItem(object obj)
+        /// <param name="item">Элемент проекта</param>
+        public void SetSelectedItem(object item)
         {
-            ExplorerSelectedItem = obj as IExplorerItem;
+            ExplorerSelectedItem = item as IExplorerItem;
         }
 
 
@@ -639,13 +639,13 @@ namespace Dalmemex.Configurator.Workspace.ViewModels
                 if ( ! Device.ReadConfigFromDevice(Connection))
                     throw new Exception("Не удалось получить конфигурацию из устройства");
 
-                string s = "Конфигурация получена";
-                WaitingMessage = s; Logger.Info(s);
+                string message = "Конфигурация получена";
+                WaitingMessage = message; Logger.Info(message);
             }
             catch (Exception ex)
             {
-                string s = "Не удалось получить конфигурацию из устройства";
-                WaitingMessage = s; Logger.Info(ex, s);
+                string message = "Не удалось получить конфигурацию из устройства";
+                WaitingMessage = message; Logger.Info(ex, message);
 
                 // A failed read ends the online session completely instead of leaving a half-read
                 // device connected.
@@ -877,7 +877,7 @@ namespace Dalmemex.Configurator.Workspace.ViewModels
                 SetStartPageMode();
                 return;
             }
-            ExplorerItems.Add((IExplorerItem)(Device as IExplorerFolder));
+            ExplorerItems.Add(Device as IExplorerFolder);
 
             Title = "Прямое подключение к " + Device.Name + " - " + windowTitle;
 
@@ -1008,9 +1008,9 @@ namespace Dalmemex.Configurator.Workspace.ViewModels
                     DisconnectCmd();
                 }
                 // сообщить пользователю
-                string s = "Соединение с устройством потеряно";
-                Logger.Info(s);
-                MessageBox.Show(s, "Ошибка", MessageBoxButton.OK, MessageBoxImage.Error);
+                string message = "Соединение с устройством потеряно";
+                Logger.Info(message);
+                MessageBox.Show(message, "Ошибка", MessageBoxButton.OK, MessageBoxImage.Error);
                 return;
             }
             // WaitDoneReadData sets this flag until the next session starts, so a read that
@@ -1028,7 +1028,7 @@ namespace Dalmemex.Configurator.Workspace.ViewModels
         {
             // Busy-waits on the UI thread, for at most 3 seconds, until the device read on the pool
             // thread has ended.
-            var time = TimeSpan.FromMilliseconds(3000);  // таймаут
+            var timeout = TimeSpan.FromMilliseconds(3000);  // таймаут
             StopReadData();
             // Set after stopping the timer and before waiting, so a read already in progress sees
             // it and does not restart polling; StartReadData clears it for the next session.
@@ -1036,7 +1036,7 @@ namespace Dalmemex.Configurator.Workspace.ViewModels
             var chrono = Stopwatch.StartNew();
             do
             {
-            } while (isReading && chrono.Elapsed < time);
+            } while (isReading && chrono.Elapsed < timeout);
             return;
         }
 
@@ -1119,14 +1119,14 @@ namespace Dalmemex.Configurator.Workspace.ViewModels
             private set => recentFileChooseCmd = value;
         }
 
-        protected void RecentFileChooseCmdExecute(object obj)
+        protected void RecentFileChooseCmdExecute(object parameter)
         {
             // Only a string path from the recent-files menu is accepted; any other command
             // parameter is ignored.
-            if (!(obj is string))
+            if (!(parameter is string))
                 return;
 
-            string path = obj as string;
+            string path = parameter as string;
             // A stale recent entry whose file is gone is ignored before the user is asked to drop
             // the current work.
             if (!File.Exists(path))
