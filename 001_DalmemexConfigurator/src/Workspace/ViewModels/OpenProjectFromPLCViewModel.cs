@@ -197,11 +197,11 @@ namespace Dalmemex.Configurator.Workspace.ViewModels
       }
       else
       {
-        foreach (OnlineAccessableDevice deviceUInfo in this.AccessibleDeviceList)
+        foreach (OnlineAccessableDevice device in this.AccessibleDeviceList)
         {
-          string s = string.Format (ResManager.Instance.GetResourceString ("ConnectionView_DeviceFound", CultureManager.Instance.UICulture), DeviceTypeHelper.ToString (deviceUInfo.Type));
-          this.Log.Add (s);
-          this.logger.Info (s);
+          string message = string.Format (ResManager.Instance.GetResourceString ("ConnectionView_DeviceFound", CultureManager.Instance.UICulture), DeviceTypeHelper.ToString (device.Type));
+          this.Log.Add (message);
+          this.logger.Info (message);
         }
       }
 
@@ -218,8 +218,8 @@ namespace Dalmemex.Configurator.Workspace.ViewModels
       // devices found".
       if (OnlineAccessableDevice.IsSupported ((DeviceType)devType))
       {
-        OnlineAccessableDevice deviceUInfo = new OnlineAccessableDevice ((DeviceType)devType, mbAddress, overHost);
-        this.AccessibleDeviceList.Add (deviceUInfo);
+        OnlineAccessableDevice device = new OnlineAccessableDevice ((DeviceType)devType, mbAddress, overHost);
+        this.AccessibleDeviceList.Add (device);
       }
     }
 
