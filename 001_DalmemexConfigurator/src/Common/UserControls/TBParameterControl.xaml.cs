@@ -90,10 +90,9 @@ namespace Dalmemex.Configurator.Common.UserControls
 
         private static void OnParameterChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            TBParameterControl tBParameterControl = (TBParameterControl)d;
-            string str = tBParameterControl.Parameter;
+            TBParameterControl control = (TBParameterControl)d;
 
-            tBParameterControl.OnParameterChanged(str);
+            control.OnParameterChanged(control.Parameter);
         }
 
         protected virtual void OnParameterChanged(string newParameter)
