@@ -12,7 +12,7 @@ namespace Dalmemex.Configurator.Workspace.ViewModels
 {
     class AboutViewModel
     {
-        private Assembly app = Assembly.GetExecutingAssembly();
+        private Assembly assembly = Assembly.GetExecutingAssembly();
 
         public string Title { get; private set; }
         public string ProductName { get; private set; }
@@ -25,11 +25,11 @@ namespace Dalmemex.Configurator.Workspace.ViewModels
         public AboutViewModel()
         {
             //// Получаем полное название программы
-            AssemblyTitleAttribute title = (AssemblyTitleAttribute)app.GetCustomAttributes(typeof(AssemblyTitleAttribute), false)[0];
-            AssemblyProductAttribute product = (AssemblyProductAttribute)app.GetCustomAttributes(typeof(AssemblyProductAttribute), false)[0];
-            AssemblyCopyrightAttribute copyright = (AssemblyCopyrightAttribute)app.GetCustomAttributes(typeof(AssemblyCopyrightAttribute), false)[0];
-            AssemblyCompanyAttribute company = (AssemblyCompanyAttribute)app.GetCustomAttributes(typeof(AssemblyCompanyAttribute), false)[0];
-            AssemblyDescriptionAttribute description = (AssemblyDescriptionAttribute)app.GetCustomAttributes(typeof(AssemblyDescriptionAttribute), false)[0];
+            AssemblyTitleAttribute title = (AssemblyTitleAttribute)assembly.GetCustomAttributes(typeof(AssemblyTitleAttribute), false)[0];
+            AssemblyProductAttribute product = (AssemblyProductAttribute)assembly.GetCustomAttributes(typeof(AssemblyProductAttribute), false)[0];
+            AssemblyCopyrightAttribute copyright = (AssemblyCopyrightAttribute)assembly.GetCustomAttributes(typeof(AssemblyCopyrightAttribute), false)[0];
+            AssemblyCompanyAttribute company = (AssemblyCompanyAttribute)assembly.GetCustomAttributes(typeof(AssemblyCompanyAttribute), false)[0];
+            AssemblyDescriptionAttribute description = (AssemblyDescriptionAttribute)assembly.GetCustomAttributes(typeof(AssemblyDescriptionAttribute), false)[0];
 
             FileVersionInfo verInfo = FileVersionInfo.GetVersionInfo(Assembly.GetExecutingAssembly().Location);
             VersionFull = verInfo.ProductVersion;
@@ -42,7 +42,7 @@ namespace Dalmemex.Configurator.Workspace.ViewModels
             // The version title comes from a localized format string in the current UI culture,
             // with the short version filled in.
             Version = String.Format(Dalmemex.Common.Res.ResManager.Instance.GetResourceString("WorkspaceView_VersionTitle", Dalmemex.Common.Res.CultureManager.Instance.UICulture), verShort);
-            Copyright = copyright.Copyright.ToString();
+            Copyright = copyright.Copyright;
             CompanyName = company.Company;
             Description = description.Description;
         }
