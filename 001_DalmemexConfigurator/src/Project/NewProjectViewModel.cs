@@ -22,7 +22,7 @@ namespace Dalmemex.Configurator.Project
         /// the type.
         /// </summary>
         private string projectName = "Новый проект";
-        private string projectPath = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
+        private string projectDirectory = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
         private ProjectType selectedProjectType;
 
         public IProject Project { get; private set; }
@@ -41,10 +41,10 @@ namespace Dalmemex.Configurator.Project
 
         public string ProjectDirectory
         {
-            get { return this.projectPath; }
+            get { return this.projectDirectory; }
             set
             {
-                if (this.SetField(ref this.projectPath, value, () => this.ProjectDirectory))
+                if (this.SetField(ref this.projectDirectory, value, () => this.ProjectDirectory))
                     this.NotifyOfPropertyChange(() => this.CanCreateProject);
             }
         }
