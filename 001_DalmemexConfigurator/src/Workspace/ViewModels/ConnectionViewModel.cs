@@ -750,7 +750,7 @@ namespace Dalmemex.Configurator.Workspace.ViewModels
                         ushort devType = info[0];
                         // Only a host of type 51 gets the device rescan behind it, and then only
                         // when ReScan is set.
-                        if (devType == 51)
+                        if (devType == (ushort)DeviceType.CPU2)
                         {
                             if (ReScan)
                             {
