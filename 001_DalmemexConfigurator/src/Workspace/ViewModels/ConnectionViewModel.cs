@@ -17,6 +17,7 @@ using Dalmemex.Modbus.Device;
 using Dalmemex.Modbus.Extensions.Clp;
 using Dalmemex.Modbus.Extensions.CLP2;
 using Dalmemex.Modbus.Extensions.IXL;
+using Dalmemex.Modbus.Helpers;
 using Dalmemex.Modbus.Transport;
 using Dalmemex.ZBUS;
 using Dalmemex.ZBUS.Device;
@@ -610,7 +611,7 @@ namespace Dalmemex.Configurator.Workspace.ViewModels
                     }
                     mbTransport.ReadTimeout = Timeout;
                     mbTransport.Retries = retries;
-                    ((ModbusDevice)connection.ModbusMaster).Dispose();
+                    connection.ModbusMaster.Dispose();
                     connection.ModbusMaster = null;
                     return true;
                 });
@@ -640,7 +641,7 @@ namespace Dalmemex.Configurator.Workspace.ViewModels
 
             if (connection.ModbusMaster != null)
             {
-                ((ModbusDevice)connection.ModbusMaster).Dispose();
+                connection.ModbusMaster.Dispose();
             }
 
             recentDevices.Clear();
@@ -703,7 +704,7 @@ namespace Dalmemex.Configurator.Workspace.ViewModels
                         // With a single slave, its version is read without an address, and it is
                         // listed under address 1.
                         byte mbAddress = 1;
-                        ushort devType = (ushort)((byte)info[0] << 8 | 0);
+                        ushort devType = (ushort)(info[0] << 8 | 0);
                         AddToAccessibleDeviceList(devType, mbAddress,false);
                     }
                     catch (Exception ex)
@@ -728,7 +729,7 @@ namespace Dalmemex.Configurator.Workspace.ViewModels
                             IsWaiting = false;
                         }
                     }
-                    ((ModbusDevice)connection.ModbusMaster).Dispose();
+                    connection.ModbusMaster.Dispose();
                 }
                 ParamAvailable = true;
             }
@@ -745,11 +746,11 @@ namespace Dalmemex.Configurator.Workspace.ViewModels
                         connection.ModbusMaster = ModbusMasterRtu.Create(mbUdpTransport);
                         byte[] info = connection.ModbusMaster.GetVer();
                         // The host itself is listed under address 0xFD.
-                        byte mbAddress = 0xFD;
+                        byte mbAddress = ModbusServiceCodes.HostAddress;
                         ushort devType = info[0];
                         // Only a host of type 51 gets the device rescan behind it, and then only
                         // when ReScan is set.
-                        if (devType == 51)
+                        if (devType == (ushort)DeviceType.CPU2)
                         {
                             if (ReScan)
                             {
@@ -772,7 +773,7 @@ namespace Dalmemex.Configurator.Workspace.ViewModels
                         Log.Add(ex.ToString());
                         logger.Info(ex);
                     }
-                    ((ModbusDevice)connection.ModbusMaster).Dispose();
+                    connection.ModbusMaster.Dispose();
                     ParamAvailable = true;
                 }
                 else
@@ -809,22 +810,22 @@ namespace Dalmemex.Configurator.Workspace.ViewModels
         /// checks test. Any ModbusException in the outer block is logged and rethrown, which ends
         /// the whole scan.
         /// </summary>
-        private void GetIDs(byte startAddress, byte lastAddress)
+        private void GetIDs(byte startAddress, byte count)
         {
             byte ver;
-            foreach (var pair in connection.ModbusMaster.GetIDs(startAddress, lastAddress))
+            foreach (var pair in connection.ModbusMaster.GetIDs(startAddress, count))
             {
                 try
                 {
                     // Address 253 is the one the Ethernet search uses for the host, so each device
                     // is queried through it.
-                    connection.ModbusMaster.ModuleGetId(253, pair.Key, out ver);
+                    connection.ModbusMaster.ModuleGetId(ModbusServiceCodes.HostAddress, pair.Key, out ver);
                     ushort devType = 0;
                     // Type 120 carries its module config byte in the low byte of devType. For
                     // example, ver 120 with cfg 3 gives 0x7803.
                     if (ver == 120)
                     {
-                        byte cfg = connection.ModbusMaster.ModuleGetModuleConfig(253, pair.Key)[0];
+                        byte cfg = connection.ModbusMaster.ModuleGetModuleConfig(ModbusServiceCodes.HostAddress, pair.Key)[0];
                         devType = (ushort)(ver << 8 | cfg);
                     }
                     else
@@ -836,8 +837,8 @@ namespace Dalmemex.Configurator.Workspace.ViewModels
                         {
                             // The configuration address is written first, and then read back into
                             // cfg.
-                            connection.ModbusMaster.RelaySetConfigurationAddress(253, pair.Key, (byte)253);
-                            byte[] cfg = connection.ModbusMaster.RelayGetConfigurationAddress(253, pair.Key);
+                            connection.ModbusMaster.RelaySetConfigurationAddress(ModbusServiceCodes.HostAddress, pair.Key, 253);
+                            byte[] cfg = connection.ModbusMaster.RelayGetConfigurationAddress(ModbusServiceCodes.HostAddress, pair.Key);
                             if (pair.Value == 33)
                             {
                                 if ((cfg[0] & 0x04) != 4)
@@ -861,7 +862,7 @@ namespace Dalmemex.Configurator.Workspace.ViewModels
                     {
                         // The result is discarded. A failure here is only logged, so the device is
                         // still added.
-                        connection.ModbusMaster.ModuleGetDeviceIntParam(253, pair.Key, 164);
+                        connection.ModbusMaster.ModuleGetDeviceIntParam(ModbusServiceCodes.HostAddress, pair.Key, 164);
                     }
                     catch (ModbusException ex)
                     {
@@ -908,7 +909,7 @@ namespace Dalmemex.Configurator.Workspace.ViewModels
 
             if (connection.ModbusMaster != null)
             {
-                ((ModbusDevice)connection.ModbusMaster).Dispose();
+                connection.ModbusMaster.Dispose();
             }
             
 
@@ -1030,10 +1031,10 @@ namespace Dalmemex.Configurator.Workspace.ViewModels
             }
 
             PollProgress = 0;
-            byte startProcess = 0;
-            // Progress that stays unchanged for 3000 ms ends the wait. dt is reset, and
-            // startProcess takes the new value, each time PollProgress moves.
-            DateTime dt = DateTime.Now;
+            byte lastProgress = 0;
+            // Progress that stays unchanged for 3000 ms ends the wait. lastProgressTime is reset,
+            // and lastProgress takes the new value, each time PollProgress moves.
+            DateTime lastProgressTime = DateTime.Now;
             try
             {
                 connection.ModbusMaster.DetectExStart();
@@ -1046,7 +1047,7 @@ namespace Dalmemex.Configurator.Workspace.ViewModels
             }
             while (PollProgress < 100)
             {
-                if ((DateTime.Now - dt).TotalMilliseconds >= 3000)
+                if ((DateTime.Now - lastProgressTime).TotalMilliseconds >= 3000)
                 {
                     break;
                 }
@@ -1061,10 +1062,10 @@ namespace Dalmemex.Configurator.Workspace.ViewModels
                     continue;
                 }
                 WaitingMessage = string.Format("Поиск устройств: {0}%", PollProgress);
-                if (PollProgress != startProcess)
+                if (PollProgress != lastProgress)
                 {
-                    startProcess = PollProgress;
-                    dt = DateTime.Now;
+                    lastProgress = PollProgress;
+                    lastProgressTime = DateTime.Now;
                 }
                 Thread.Sleep(250);
             }
@@ -1149,7 +1150,7 @@ namespace Dalmemex.Configurator.Workspace.ViewModels
             {
                 if ((connection != null)&&(connection.ModbusMaster != null))
                 {
-                    ((ModbusDevice)connection.ModbusMaster).Dispose();
+                    connection.ModbusMaster.Dispose();
                 }
                 if ((connection != null)&&(connection.ZBusMaster != null))
                 {

@@ -6,6 +6,7 @@ using Dalmemex.Configurator.Devices.Common;
 using Dalmemex.Modbus;
 using Dalmemex.Modbus.Device;
 using Dalmemex.Modbus.Extensions.IXL;
+using Dalmemex.Modbus.Helpers;
 using Dalmemex.Modbus.Transport;
 using NLog;
 using System;
@@ -168,7 +169,7 @@ namespace Dalmemex.Configurator.Workspace.ViewModels
         connection.ModbusMaster = ModbusMasterRtu.Create (modbusTransportUdp);
 
         byte[] ver = connection.ModbusMaster.GetVer ();
-        byte address = 253;
+        byte address = ModbusServiceCodes.HostAddress;
         // The first two bytes of the version reply form the device type, high byte first: bytes
         // 0x12 and 0x34 give 0x1234.
         ushort deviceType = (ushort)((ver[0] << 8 | ver[1]));
@@ -196,11 +197,11 @@ namespace Dalmemex.Configurator.Workspace.ViewModels
       }
       else
       {
-        foreach (OnlineAccessableDevice deviceUInfo in this.AccessibleDeviceList)
+        foreach (OnlineAccessableDevice device in this.AccessibleDeviceList)
         {
-          string s = string.Format (ResManager.Instance.GetResourceString ("ConnectionView_DeviceFound", CultureManager.Instance.UICulture), DeviceTypeHelper.ToString (deviceUInfo.Type));
-          this.Log.Add (s);
-          this.logger.Info (s);
+          string message = string.Format (ResManager.Instance.GetResourceString ("ConnectionView_DeviceFound", CultureManager.Instance.UICulture), DeviceTypeHelper.ToString (device.Type));
+          this.Log.Add (message);
+          this.logger.Info (message);
         }
       }
 
@@ -217,8 +218,8 @@ namespace Dalmemex.Configurator.Workspace.ViewModels
       // devices found".
       if (OnlineAccessableDevice.IsSupported ((DeviceType)devType))
       {
-        OnlineAccessableDevice deviceUInfo = new OnlineAccessableDevice ((DeviceType)devType, mbAddress, overHost);
-        this.AccessibleDeviceList.Add (deviceUInfo);
+        OnlineAccessableDevice device = new OnlineAccessableDevice ((DeviceType)devType, mbAddress, overHost);
+        this.AccessibleDeviceList.Add (device);
       }
     }
 
