@@ -448,27 +448,27 @@ namespace Dalmemex.Configurator.Devices.CPU2.ViewModels
 
 		void Shell_ExplorerItemRemovedEvent(object sender, ExplorerItemRemovedEventArgs e)
 		{
-			var itemOk = e.Item as ComTaskBaseViewModel;
-			if (itemOk != null)
+			var comTask = e.Item as ComTaskBaseViewModel;
+			if (comTask != null)
 			{
-				var redundItemOk = itemOk as IComPortRedundantable;
+				var redundantComTask = comTask as IComPortRedundantable;
 
-				if (redundItemOk != null)
+				if (redundantComTask != null)
 				{
-					var serialPort = redundItemOk.ComPortB as SerialPortViewModel;
-					if (serialPort != null)
+					var portB = redundantComTask.ComPortB as SerialPortViewModel;
+					if (portB != null)
 					{
-						serialPort.InUse = false;
+						portB.InUse = false;
 					}
 				}
 
-				var portA = itemOk.ComPortA as SerialPortViewModel;
+				var portA = comTask.ComPortA as SerialPortViewModel;
 				if (portA != null)
 				{
 					portA.InUse = false;
 				}
 
-				ComTaskCollection.Remove(itemOk);
+				ComTaskCollection.Remove(comTask);
 			}
 
 			ChildItems.Remove(e.Item);
@@ -676,14 +676,14 @@ namespace Dalmemex.Configurator.Devices.CPU2.ViewModels
 				string ipAddress = connection.IPAddress;
 
 				// Считывание версий БЦП и БЦПС
-				var ans = master.GetVer();
+				var versionReply = master.GetVer();
 				// The first two bytes of the reply are not part of the version text; the rest is
 				// "CPU version;CCPU version".
-				var verinfo = new byte[ans.Length-2];
-				Buffer.BlockCopy(ans, 2, verinfo, 0, verinfo.Length);
-				var ver = System.Text.Encoding.Default.GetString(verinfo).Split(';');
-				FwVersionCPU = ver[0];
-				FwVersionCCPU = ver[1]?.TrimStart();
+				var versionBytes = new byte[versionReply.Length-2];
+				Buffer.BlockCopy(versionReply, 2, versionBytes, 0, versionBytes.Length);
+				var versions = System.Text.Encoding.Default.GetString(versionBytes).Split(';');
+				FwVersionCPU = versions[0];
+				FwVersionCCPU = versions[1]?.TrimStart();
 
 				// Считывание информации о конфигурации
 				var appData = master.GetAppIdEx(unitId).FromBytes<AppID>();
@@ -896,9 +896,9 @@ namespace Dalmemex.Configurator.Devices.CPU2.ViewModels
 						writer.Write((byte)0);
 						writer.Write(indexBegin);
 						writer.Write((byte)countPoints);
-						using (var ms1 = new MemoryStream(master.CmdDataPoint(1, ms.ToArray())))
+						using (var replyStream = new MemoryStream(master.CmdDataPoint(1, ms.ToArray())))
 						{
-							using (var reader = new BinaryReader(ms1))
+							using (var reader = new BinaryReader(replyStream))
 							{
 								if (reader.ReadByte() == 0)
 								{
@@ -963,7 +963,7 @@ namespace Dalmemex.Configurator.Devices.CPU2.ViewModels
 				throw new NotSupportedConfigVersionException("Неподдерживаемая версия конфигурации");
 			}
 
-			var cfgOk = cfg.FromBytes<CPU2_GlobalConfig>();
+			var globalConfig = cfg.FromBytes<CPU2_GlobalConfig>();
 
 			// The com tasks held before give way to those of this configuration.
 			foreach (var comTask in ComTaskCollection.ToList())
@@ -974,13 +974,13 @@ namespace Dalmemex.Configurator.Devices.CPU2.ViewModels
 			var comPortConfigNo = new List<int>();
 			// Slots 0 and 1 are the fixed COM1 and USB tasks that Serialize always rewrites, so
 			// parsing starts at slot 2; a slot index is also an index into serialPortCollection.
-			for (int i = 2; i < cfgOk.Tasks.Length; i++)
+			for (int i = 2; i < globalConfig.Tasks.Length; i++)
 			{
 				// Slots already claimed as the backup port of a redundant pair are skipped so the
 				// pair becomes one task, not two.
 				if (!comPortConfigNo.Contains(i))
 				{
-					var item = cfgOk.Tasks[i];
+					var item = globalConfig.Tasks[i];
 
 					if (item.TaskType != 0)
 					{
@@ -1035,9 +1035,9 @@ namespace Dalmemex.Configurator.Devices.CPU2.ViewModels
 							// copies the A entry into the B slot.
 							if (item.Param >= 1 && item.Param <= 3)
 							{
-								for (int j = i + 1; j < cfgOk.Tasks.Length; j++)
+								for (int j = i + 1; j < globalConfig.Tasks.Length; j++)
 								{
-									if (cfgOk.Tasks[j].Equals(item))
+									if (globalConfig.Tasks[j].Equals(item))
 									{
 										comTaskTrassa.IsRedund = true;
 										comTaskTrassa.ComPortB = serialPortCollection[j];
@@ -1072,9 +1072,9 @@ namespace Dalmemex.Configurator.Devices.CPU2.ViewModels
 							comTaskCPMaster.Timeout = (ushort)(item.Delays * 10);
 							if (item.Param >= 1 && item.Param <= 3)
 							{
-								for (int j = i + 1; j < cfgOk.Tasks.Length; j++)
+								for (int j = i + 1; j < globalConfig.Tasks.Length; j++)
 								{
-									if (cfgOk.Tasks[j].Equals(item))
+									if (globalConfig.Tasks[j].Equals(item))
 									{
 										comTaskCPMaster.IsRedund = true;
 										comTaskCPMaster.ComPortB = serialPortCollection[j];
@@ -1090,31 +1090,31 @@ namespace Dalmemex.Configurator.Devices.CPU2.ViewModels
 			}
 
 			//IP конфиг
-			EthPortCollection[0].IpAddress = new IPAddress(cfgOk.IPConfig[0].TargetIP);
-			EthPortCollection[0].IpMask = new IPAddress(cfgOk.IPConfig[0].NetMask);
-			EthPortCollection[0].IpGateway = new IPAddress(cfgOk.IPConfig[0].DefaultGateway);
-			EthPortCollection[1].IpAddress = new IPAddress(cfgOk.IPConfig[1].TargetIP);
-			EthPortCollection[1].IpMask = new IPAddress(cfgOk.IPConfig[1].NetMask);
-			EthPortCollection[1].IpGateway = new IPAddress(cfgOk.IPConfig[1].DefaultGateway);
+			EthPortCollection[0].IpAddress = new IPAddress(globalConfig.IPConfig[0].TargetIP);
+			EthPortCollection[0].IpMask = new IPAddress(globalConfig.IPConfig[0].NetMask);
+			EthPortCollection[0].IpGateway = new IPAddress(globalConfig.IPConfig[0].DefaultGateway);
+			EthPortCollection[1].IpAddress = new IPAddress(globalConfig.IPConfig[1].TargetIP);
+			EthPortCollection[1].IpMask = new IPAddress(globalConfig.IPConfig[1].NetMask);
+			EthPortCollection[1].IpGateway = new IPAddress(globalConfig.IPConfig[1].DefaultGateway);
 
 			//SNTP конфиг
-			Sntp1Addr = new IPAddress(cfgOk.SNTPConfig[0].IpAddress);
-			Sntp1Port = cfgOk.SNTPConfig[0].Port;
-			Sntp1Timeout = cfgOk.SNTPConfig[0].Timeout;
-			Sntp1SyncPeriod = cfgOk.SNTPConfig[0].UpdateDelay;
-			Sntp2Addr = new IPAddress(cfgOk.SNTPConfig[1].IpAddress);
-			Sntp2Port = cfgOk.SNTPConfig[1].Port;
-			Sntp2Timeout = cfgOk.SNTPConfig[1].Timeout;
-			Sntp2SyncPeriod = cfgOk.SNTPConfig[1].UpdateDelay;
+			Sntp1Addr = new IPAddress(globalConfig.SNTPConfig[0].IpAddress);
+			Sntp1Port = globalConfig.SNTPConfig[0].Port;
+			Sntp1Timeout = globalConfig.SNTPConfig[0].Timeout;
+			Sntp1SyncPeriod = globalConfig.SNTPConfig[0].UpdateDelay;
+			Sntp2Addr = new IPAddress(globalConfig.SNTPConfig[1].IpAddress);
+			Sntp2Port = globalConfig.SNTPConfig[1].Port;
+			Sntp2Timeout = globalConfig.SNTPConfig[1].Timeout;
+			Sntp2SyncPeriod = globalConfig.SNTPConfig[1].UpdateDelay;
 
-			cpu2Config = cfgOk;
+			cpu2Config = globalConfig;
 
 			// Only the second IP task carries the redundancy mode; the first is always written as
 			// plain MODBUS TCP.
-			if (cfgOk.IPTasks[1] == (uint)IPTasksType.RedundantMODBUSTCP || cfgOk.IPTasks[1] == (uint)IPTasksType.RedundantMODBUSTCP_SCADA)
+			if (globalConfig.IPTasks[1] == (uint)IPTasksType.RedundantMODBUSTCP || globalConfig.IPTasks[1] == (uint)IPTasksType.RedundantMODBUSTCP_SCADA)
 			{
 				UseRedund = true;
-				if (cfgOk.IPTasks[1] == (uint)IPTasksType.RedundantMODBUSTCP)
+				if (globalConfig.IPTasks[1] == (uint)IPTasksType.RedundantMODBUSTCP)
 				{
 					RedundancyType = RedundancyTypes.iPSwitchP2P;
 				}
@@ -1122,7 +1122,7 @@ namespace Dalmemex.Configurator.Devices.CPU2.ViewModels
 				{
 					RedundancyType = RedundancyTypes.iPSwitchNotP2P;
 				}
-				RedundIPAddress = new IPAddress(cfgOk.RedundIP);
+				RedundIPAddress = new IPAddress(globalConfig.RedundIP);
 			}
 			else
 			{	
@@ -1215,11 +1215,11 @@ namespace Dalmemex.Configurator.Devices.CPU2.ViewModels
 			var tempFiles = Directory.GetFiles(cfgPath);
 			string userDirPath = dirPath;
 
-			foreach (string s in tempFiles)
+			foreach (string tempFile in tempFiles)
 			{
-				string file = Path.GetFileName(s);
+				string file = Path.GetFileName(tempFile);
 				string userFile = Path.Combine(userDirPath, file);
-				File.Move(s, userFile);
+				File.Move(tempFile, userFile);
 			}
 			
 			Directory.Delete(cfgPath, true);
@@ -1552,8 +1552,8 @@ namespace Dalmemex.Configurator.Devices.CPU2.ViewModels
 				{
 					// A blank header is written first only to reserve its space; it is overwritten
 					// below once the body size is known.
-					CPDeviceConfigFile configFile = new CPDeviceConfigFile();
-					writer.Write(configFile.GetBytes());
+					CPDeviceConfigFile blankConfigFile = new CPDeviceConfigFile();
+					writer.Write(blankConfigFile.GetBytes());
 
 					foreach (IComTask item in ComTaskCollection)
 					{
@@ -1575,7 +1575,7 @@ namespace Dalmemex.Configurator.Devices.CPU2.ViewModels
 				Reserved = new byte[18]
 			};
 
-			var configFile1 = new CPDeviceConfigFile()
+			var configFile = new CPDeviceConfigFile()
 			{
 				FileHeader = header,
 				Version = 1,
@@ -1587,7 +1587,7 @@ namespace Dalmemex.Configurator.Devices.CPU2.ViewModels
 				using (var writer = new BinaryWriter(ms))
 				{
 					writer.Seek(0, SeekOrigin.Begin);
-					writer.Write(configFile1.GetBytes());
+					writer.Write(configFile.GetBytes());
 				}
 			}
 
@@ -1649,8 +1649,8 @@ namespace Dalmemex.Configurator.Devices.CPU2.ViewModels
 					while (reader.BaseStream.Position != reader.BaseStream.Length)
 					{
 						data = reader.ReadBytes(Marshal.SizeOf(typeof(CPDeviceDescription)));
-						var deviceDescrition = data.FromBytes<CPDeviceDescription>();
-						var portNum = deviceDescrition.PortA;
+						var deviceDescription = data.FromBytes<CPDeviceDescription>();
+						var portNum = deviceDescription.PortA;
 
 						// Находим задачу CPMaster из сконфигурированного порта
 						var cpMasterForNewPort = ComTaskCollection.OfType<CPU2ComTaskCPMasterViewModel>().FirstOrDefault(x => x.ComPortA != null && x.ComPortA.Id == portNum);
@@ -1679,10 +1679,10 @@ namespace Dalmemex.Configurator.Devices.CPU2.ViewModels
 						// Example: a description Size of 60 with a 20-byte description and 3
 						// variables (1 + 3 + 6 = 10 bytes) leaves 30 bytes of module
 						// configuration.
-						ushort cfgSize = (ushort)(deviceDescrition.Size - Marshal.SizeOf(typeof(CPDeviceDescription)) - size);
+						ushort cfgSize = (ushort)(deviceDescription.Size - Marshal.SizeOf(typeof(CPDeviceDescription)) - size);
 						data = reader.ReadBytes(cfgSize);
-						CPSlaveViewModel newDevice = (CPSlaveViewModel)DeviceViewModelFactory.Create((DeviceType)deviceDescrition.Type, data);
-						newDevice.Address = deviceDescrition.Address;
+						CPSlaveViewModel newDevice = (CPSlaveViewModel)DeviceViewModelFactory.Create((DeviceType)deviceDescription.Type, data);
+						newDevice.Address = deviceDescription.Address;
 						cpMasterForNewPort.AddDevice(newDevice);
 					}
 				}
@@ -1784,13 +1784,13 @@ namespace Dalmemex.Configurator.Devices.CPU2.ViewModels
 
 		private void AddComTaskCmdExecute(object obj)
 		{
-			var wnd = ShellBootstrapper.Container.GetInstance<IWindowManager>();
+			var windowManager = ShellBootstrapper.Container.GetInstance<IWindowManager>();
 			var comTaskVm = new AddComTaskViewModel(this);
 			dynamic settings = new ExpandoObject();
 			settings.WindowStartupLocation = System.Windows.WindowStartupLocation.CenterOwner;
 			settings.Title = "Добавить задачу";
 			settings.ResizeMode = System.Windows.ResizeMode.NoResize;
-			bool? result = wnd.ShowDialog(comTaskVm, null, settings);
+			bool? result = windowManager.ShowDialog(comTaskVm, null, settings);
 			if (result.HasValue && result.Value)
 			{
 				AddComTask(comTaskVm.ComTaskName, comTaskVm.SelectedComTaskType);
