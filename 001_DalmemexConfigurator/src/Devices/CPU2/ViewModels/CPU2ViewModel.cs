@@ -1300,26 +1300,22 @@ namespace Dalmemex.Configurator.Devices.CPU2.ViewModels
 			{
 				// A fresh instance has no task array; ten slots match the ten ports created in
 				// InitializePorts.
-				var tasks = new CPU2_ComTasksConfigEx[10];
-				cpu2Config.Tasks = tasks;
+				cpu2Config.Tasks = new CPU2_ComTasksConfigEx[10];
 			}
 
 			if (cpu2Config.IPConfig == null)
 			{
-				var ipConfigs = new CPU2_TcpIPConfig[2];
-				cpu2Config.IPConfig = ipConfigs;
+				cpu2Config.IPConfig = new CPU2_TcpIPConfig[2];
 			}
 
 			if (cpu2Config.IPTasks == null)
 			{
-				var ipTasks = new uint[2];
-				cpu2Config.IPTasks = ipTasks;
+				cpu2Config.IPTasks = new uint[2];
 			}
 
 			if (cpu2Config.RedundIP == null)
 			{
-				var redundIp = new byte[4];
-				cpu2Config.RedundIP = redundIp;
+				cpu2Config.RedundIP = new byte[4];
 			}
 
 			cpu2Config.IPTasks[0] = (uint)IPTasksType.MODBUS_TCP;
@@ -1347,8 +1343,7 @@ namespace Dalmemex.Configurator.Devices.CPU2.ViewModels
 
 			if (cpu2Config.Reserved == null)
 			{
-				var reseved = new byte[16];
-				cpu2Config.Reserved = reseved;
+				cpu2Config.Reserved = new byte[16];
 			}
 
 			//сбрасываем
