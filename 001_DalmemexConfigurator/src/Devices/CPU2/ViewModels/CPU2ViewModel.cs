@@ -1148,10 +1148,10 @@ namespace Dalmemex.Configurator.Devices.CPU2.ViewModels
 		{
 			ThrowIf.Argument.IsNull(cfgPath, "cfgPath");
 
-			return SaveConfig2(cfgPath);
+			return BuildConfigFiles(cfgPath);
 		}
 
-		private bool SaveConfig2(string cfgPath)
+		private bool BuildConfigFiles(string cfgPath)
 		{
 			if (!Compile(false))
 			{
@@ -1163,7 +1163,7 @@ namespace Dalmemex.Configurator.Devices.CPU2.ViewModels
 				Directory.CreateDirectory(cfgPath);
 			}
 
-			if (Build2(cfgPath))
+			if (WriteConfigFiles(cfgPath))
 			{
 				return true;
 			}
@@ -1172,12 +1172,12 @@ namespace Dalmemex.Configurator.Devices.CPU2.ViewModels
 		}
 
 		/// <summary>
-		/// Builds the configuration files (Compile, Build2) into a new temporary folder, as
+		/// Builds the configuration files (Compile, WriteConfigFiles) into a new temporary folder, as
 		/// WriteConfigToDevice does before sending them.
 		/// </summary>
 		public override bool Build()
 		{
-			return SaveConfig2(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + @"\Temp\"
+			return BuildConfigFiles(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + @"\Temp\"
 									+ Path.GetRandomFileName());
 		}
 
@@ -1186,7 +1186,7 @@ namespace Dalmemex.Configurator.Devices.CPU2.ViewModels
 			return true;
 		}
 
-		private bool Build2(string cfgPath)
+		private bool WriteConfigFiles(string cfgPath)
 		{
 			string dirPath = cfgPath;
 			cfgPath = cfgPath + @"\" + "temp";
