@@ -810,15 +810,15 @@ namespace Dalmemex.Configurator.Devices.CPU2.ViewModels
 						byte[] moduleStates = master.GetModuleStates(unitId, (byte)i, 1);
 						if (moduleStates == null)
 						{
-							module.OnlineStatus = 2;
+							module.OnlineStatus = (int)Enums.OnlineStatusValue.Offline;
 						}
 						else if ((moduleStates[0] & 0x01) == 0x01)
 						{
-							module.OnlineStatus = 2;
+							module.OnlineStatus = (int)Enums.OnlineStatusValue.Offline;
 						}
 						else
 						{
-							module.OnlineStatus = 0;
+							module.OnlineStatus = (int)Enums.OnlineStatusValue.Online;
 						}
 					}
 				}
