@@ -32,9 +32,7 @@ namespace Dalmemex.Configurator.Devices.CPU2.Links
         {
             byte[] result = new byte[0];
 
-            TaskIsagrafConfig taskIsagrafConfig;
-
-            taskIsagrafConfig = new TaskIsagrafConfig();
+            TaskIsagrafConfig taskIsagrafConfig = new TaskIsagrafConfig();
             
             List<TaskIsagrafSignalEntry> taskIsagrafSignalEntryList = new List<TaskIsagrafSignalEntry>();
 
@@ -44,7 +42,7 @@ namespace Dalmemex.Configurator.Devices.CPU2.Links
                 {
                     // Only the first signal of each data point that uses this link is packed, so a
                     // data point contributes at most one entry.
-                    if (signal.Link == this as ILink)
+                    if (signal.Link == this)
                     {
                         TaskIsagrafSignalEntry taskIsagrafSignalEntry = Utility.FromBytes<TaskIsagrafSignalEntry>(signal.GetBytesFromConfig(dataPoint));
 
@@ -86,11 +84,11 @@ namespace Dalmemex.Configurator.Devices.CPU2.Links
 
                 binaryWriter.Write(crc);
 
-                int index = Convert.ToInt32(memoryStream.Length);
+                int length = Convert.ToInt32(memoryStream.Length);
 
-                Array.Resize<byte>(ref result, index);
+                Array.Resize<byte>(ref result, length);
 
-                Buffer.BlockCopy(memoryStream.ToArray(), 0, result, 0, index);
+                Buffer.BlockCopy(memoryStream.ToArray(), 0, result, 0, length);
             }
 
             return result;
@@ -131,7 +129,7 @@ namespace Dalmemex.Configurator.Devices.CPU2.Links
                     {
                         foreach (ISignal signal in dataPoint.SignalList)
                         {
-                            if (signal.Link == this as ILink)
+                            if (signal.Link == this)
                             {
                                 (signal as IIsagrafSignal).RegisterAddress = item.Address;
                                 (signal as IIsagrafSignal).IsaDataType =
