@@ -88,8 +88,8 @@ namespace Dalmemex.Configurator.Devices.CPU2.Project.ViewModels
             XmlDocument projectDocument = new XmlDocument();
             projectDocument.Load(this.ProjectFilePath);
 
-            var ProjectFilesNode = projectDocument.CreateElement("ProjectFiles");
-            projectDocument.DocumentElement.AppendChild(ProjectFilesNode);
+            var projectFilesNode = projectDocument.CreateElement("ProjectFiles");
+            projectDocument.DocumentElement.AppendChild(projectFilesNode);
 
             List<string> files = new List<string>(Directory.GetFiles(this.ProjectDirectory));
 
@@ -105,12 +105,12 @@ namespace Dalmemex.Configurator.Devices.CPU2.Project.ViewModels
 
                 // FileShare.None makes the save fail if another process holds any project file
                 // open.
-                using (FileStream fS = File.Open(file, FileMode.Open, FileAccess.Read, FileShare.None))
+                using (FileStream fileStream = File.Open(file, FileMode.Open, FileAccess.Read, FileShare.None))
                 {
                     byte[] buffer = new byte[1024];
-                    while (fS.Length != fS.Position)
+                    while (fileStream.Length != fileStream.Position)
                     {
-                        var count = fS.Read(buffer, 0, buffer.Length);
+                        var count = fileStream.Read(buffer, 0, buffer.Length);
                         fileCrc = Crc32.crc32(fileCrc, ref buffer, 0, count);
                     }
                 }
@@ -121,18 +121,18 @@ namespace Dalmemex.Configurator.Devices.CPU2.Project.ViewModels
                 // each appears once.
                 this.fileCrcDict.Add(fileName, fileCrc);
 
-                var FileNode = projectDocument.CreateElement("File");
-                ProjectFilesNode.AppendChild(FileNode);
+                var fileNode = projectDocument.CreateElement("File");
+                projectFilesNode.AppendChild(fileNode);
 
-                var FileNodeNameAttr = projectDocument.CreateAttribute("Name");
-                FileNode.Attributes.Append(FileNodeNameAttr);
-                FileNodeNameAttr.Value = fileName;
+                var fileNodeNameAttr = projectDocument.CreateAttribute("Name");
+                fileNode.Attributes.Append(fileNodeNameAttr);
+                fileNodeNameAttr.Value = fileName;
 
-                var FileNodeCrcAttr = projectDocument.CreateAttribute("CRC");
-                FileNode.Attributes.Append(FileNodeCrcAttr);
+                var fileNodeCrcAttr = projectDocument.CreateAttribute("CRC");
+                fileNode.Attributes.Append(fileNodeCrcAttr);
                 // The CRC is stored as a decimal string, which Debug parses back with
                 // Convert.ToUInt32.
-                FileNodeCrcAttr.Value = fileCrc.ToString();
+                fileNodeCrcAttr.Value = fileCrc.ToString();
             }
 
             projectDocument.Save(this.ProjectFilePath);
@@ -166,9 +166,9 @@ namespace Dalmemex.Configurator.Devices.CPU2.Project.ViewModels
             xmlDocument.XmlResolver = null;
             xmlDocument.Load(this.ProjectDirectory + "\\" + ProjectFileName);
 
-            foreach (XmlNode FileNode in xmlDocument.DocumentElement.SelectNodes("/Project/ProjectFiles/File"))
+            foreach (XmlNode fileNode in xmlDocument.DocumentElement.SelectNodes("/Project/ProjectFiles/File"))
             {
-                var name = FileNode.Attributes["Name"].InnerText;
+                var name = fileNode.Attributes["Name"].InnerText;
                 if (TftpClient.Download(IPAddress.Parse(connection.IPAddress), "c:\\" + name, this.ProjectDirectory + "\\" + name) != 0)
                 {
                     return false;
@@ -214,24 +214,24 @@ namespace Dalmemex.Configurator.Devices.CPU2.Project.ViewModels
 
                         // The absolute XPath only matches ProjectFiles directly under a Project
                         // root; no match means the controller copy is treated as stale.
-                        var ProjectFilesNodeList = xmlDocument.DocumentElement.SelectNodes("/Project/ProjectFiles");
-                        if (ProjectFilesNodeList.Count != 0)
+                        var projectFilesNodeList = xmlDocument.DocumentElement.SelectNodes("/Project/ProjectFiles");
+                        if (projectFilesNodeList.Count != 0)
                         {
                             int listedFiles = 0;
-                            foreach (XmlNode ProjectFilesNode in ProjectFilesNodeList)
+                            foreach (XmlNode projectFilesNode in projectFilesNodeList)
                             {
-                                if (ProjectFilesNode.Name != "ProjectFiles")
+                                if (projectFilesNode.Name != "ProjectFiles")
                                 {
                                     continue;
                                 }
 
-                                foreach (XmlNode FileNode in ProjectFilesNode.ChildNodes)
+                                foreach (XmlNode fileNode in projectFilesNode.ChildNodes)
                                 {
-                                    if (FileNode.Name == "File")
+                                    if (fileNode.Name == "File")
                                     {
                                         listedFiles++;
-                                        var name = FileNode.Attributes["Name"].InnerText;
-                                        var crc = Convert.ToUInt32(FileNode.Attributes["CRC"].InnerText);
+                                        var name = fileNode.Attributes["Name"].InnerText;
+                                        var crc = Convert.ToUInt32(fileNode.Attributes["CRC"].InnerText);
 
                                         // A file listed on the controller but absent locally, or
                                         // with a different CRC, forces an upload; the break only
