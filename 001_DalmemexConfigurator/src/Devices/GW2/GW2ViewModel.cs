@@ -317,9 +317,9 @@ namespace Dalmemex.Configurator.Devices.GW2
                     // groups are still alive.
                     this.SelectedItem = null;
 
-                    foreach (var rg in this.RegisterGroupCollection)
+                    foreach (var registerGroup in this.RegisterGroupCollection)
                     {
-                        rg.Dispose();
+                        registerGroup.Dispose();
                     }
 
                     this.RegisterGroupCollection.Clear();
@@ -335,31 +335,31 @@ namespace Dalmemex.Configurator.Devices.GW2
 
         private void LoadInfo(IConnection connection)
         {
-            ushort[] value;
+            ushort[] registers;
 
             // читаем вариант
-            if (connection.ModbusMaster.ReadConfig(connection.ModbusAddress, 1, out value))
+            if (connection.ModbusMaster.ReadConfig(connection.ModbusAddress, 1, out registers))
             {
-                this.Variant = ModbusUtility.ReverseBytes(value[0]);
+                this.Variant = ModbusUtility.ReverseBytes(registers[0]);
             }
 
             // чиатем версию ПО
-            if (connection.ModbusMaster.ReadConfig(connection.ModbusAddress, 2, out value))
+            if (connection.ModbusMaster.ReadConfig(connection.ModbusAddress, 2, out registers))
             {
                 // The first word holds the major version in its high byte and the minor version in
                 // its low byte. The second word is byte-swapped and padded to four digits. For
                 // example, 0x0102 and a swapped value of 7 give "1.2.0007".
-                this.SwVersion = (((value[0] & 0xFF00) >> 8).ToString()) + "." +
-                                  ((value[0] & 0xFF).ToString()) + "." +
-                                  (ModbusUtility.ReverseBytes(value[1]).ToString("D4"));
+                this.SwVersion = (((registers[0] & 0xFF00) >> 8).ToString()) + "." +
+                                  ((registers[0] & 0xFF).ToString()) + "." +
+                                  (ModbusUtility.ReverseBytes(registers[1]).ToString("D4"));
             }
 
             // читаем дату ПО
-            if (connection.ModbusMaster.ReadConfig(connection.ModbusAddress, 3, out value))
+            if (connection.ModbusMaster.ReadConfig(connection.ModbusAddress, 3, out registers))
             {
                 // The first word is the low half and the second word the high half of a Unix
                 // timestamp in seconds.
-                var secs = (uint)(value[0] | (value[1] << 16));
+                var secs = (uint)(registers[0] | (registers[1] << 16));
                 this.SwDate = ModbusUtility.UnixTimeStampToDateTime(secs);
             }
         }
@@ -368,15 +368,15 @@ namespace Dalmemex.Configurator.Devices.GW2
         {
             // The device configuration fits in 2047 bytes. Parts are appended at configPartAddr,
             // and whatever is not filled stays zero before Deserialize reads it.
-            var buff = new byte[2047];
-            byte[] result = null;
+            var config = new byte[2047];
+            byte[] part = null;
             ushort configPartAddr = 0;
 
             while (true)
             {
                 try
                 {
-                    result = connection.ModbusMaster.GetConfigPart(connection.ModbusAddress, configPartAddr);
+                    part = connection.ModbusMaster.GetConfigPart(connection.ModbusAddress, configPartAddr);
                 }
                 catch (ModbusException ex)
                 {
@@ -386,7 +386,7 @@ namespace Dalmemex.Configurator.Devices.GW2
                 // The first byte of each reply is the number of payload bytes that follow, and 0
                 // means the end. For example, replies of 200, 200 and 0 bytes fill offsets 0 to
                 // 399. The next request uses the new offset.
-                var bytesCount = result[0];
+                var bytesCount = part[0];
                 if (bytesCount == 0)
                 {
                     break; // прочитали всю конфигурацию
@@ -400,12 +400,12 @@ namespace Dalmemex.Configurator.Devices.GW2
                     throw new InvalidOperationException();
                 }
 
-                Buffer.BlockCopy(result, 1, buff, configPartAddr, bytesCount);
+                Buffer.BlockCopy(part, 1, config, configPartAddr, bytesCount);
                 configPartAddr += bytesCount;
             }
 
             // десериализуем конфигурацию
-            this.Deserialize(buff);
+            this.Deserialize(config);
         }
 
         public override bool Connect(IConnection connection)
@@ -445,116 +445,114 @@ namespace Dalmemex.Configurator.Devices.GW2
             {
                 this.OnlineStatus = OnlineState.Online;
 
-                var s = new Stopwatch();
-                s.Start();
+                var stopwatch = new Stopwatch();
+                stopwatch.Start();
 
                 // читаем регистры чтения
                 foreach (var port in this.DevicePortCollection)
                 {
                     if (port.Device is ModbusDeviceViewModel)
                     {
-                        foreach (var p in this.DevicePortCollection)
+                        foreach (var devicePort in this.DevicePortCollection)
                         {
-                            var dev = p.Device as ModbusDeviceViewModel;
+                            var dev = devicePort.Device as ModbusDeviceViewModel;
                             // Each slave has its own register window at its address times 256.
                             // Address 5 gives a base of 0x0500 for reads and the enable/disable
                             // command, and 0x0541 for writes and the reset commands.
-                            var cmd_ADDRESS = (ushort)(dev.Address << 8);
-                            var wrADDRESS = (ushort)((dev.Address << 8) | 0x41);
+                            var cmdAddress = (ushort)(dev.Address << 8);
+                            var writeAddress = (ushort)((dev.Address << 8) | 0x41);
 
                             // Each pending command is sent once and then reset to NoExecuted, so
                             // the next poll does not repeat it.
                             if (dev.ExecCmdType == (int)Dalmemex.Modbus.Helpers.ModbusFunction.WriteResetStat)
                             {
-                                ModbusMasterRtu.WriteSingleRegister(conn.ModbusMaster, conn.ModbusAddress, wrADDRESS, (ushort)(ModBusAddress.DIR_RESET_STAT));
+                                ModbusMasterRtu.WriteSingleRegister(conn.ModbusMaster, conn.ModbusAddress, writeAddress, ModBusAddress.DIR_RESET_STAT);
                                 dev.ExecCmdType = (int)Common.DevCmdStatus.NoExecuted;      // Сброс статистики
                             }
                             else if (dev.ExecCmdType == (int)Dalmemex.Modbus.Helpers.ModbusFunction.WriteResetCount)
                             {
-                                ModbusMasterRtu.WriteSingleRegister(conn.ModbusMaster, conn.ModbusAddress, wrADDRESS, (ushort)(ModBusAddress.DIR_RESET_COUNT));
+                                ModbusMasterRtu.WriteSingleRegister(conn.ModbusMaster, conn.ModbusAddress, writeAddress, ModBusAddress.DIR_RESET_COUNT);
                                 dev.ExecCmdType = (int)Common.DevCmdStatus.NoExecuted;      // Сброс счетчика потерь
                             }
                             else if (dev.ExecCmdType == (int)Dalmemex.Modbus.Helpers.ModbusFunction.WriteResetCountPart)
                             {
-                                ModbusMasterRtu.WriteSingleRegister(conn.ModbusMaster, conn.ModbusAddress, wrADDRESS, (ushort)(ModBusAddress.DIR_RESET_COUNT_PART));
+                                ModbusMasterRtu.WriteSingleRegister(conn.ModbusMaster, conn.ModbusAddress, writeAddress, ModBusAddress.DIR_RESET_COUNT_PART);
                                 dev.ExecCmdType = (int)Common.DevCmdStatus.NoExecuted;      // Сброс поинтов
                             }
                             else if (dev.ExecCmdType == (int)Dalmemex.Modbus.Helpers.ModbusFunction.WriteResetPos)
                             {
                                 // The position value is OR-ed into the low bits of the
                                 // reset-position command word.
-                                ushort valueTmp = (ushort)(ModBusAddress.DIR_RESET_POS | dev.PosValue);
-                                ModbusMasterRtu.WriteSingleRegister(conn.ModbusMaster, conn.ModbusAddress, wrADDRESS, valueTmp);
+                                ushort commandWord = (ushort)(ModBusAddress.DIR_RESET_POS | dev.PosValue);
+                                ModbusMasterRtu.WriteSingleRegister(conn.ModbusMaster, conn.ModbusAddress, writeAddress, commandWord);
                                 dev.ExecCmdType = (int)Common.DevCmdStatus.NoExecuted;
                             }
                             else if (dev.ExecCmdType == (int)Dalmemex.Modbus.Helpers.ModbusFunction.WriteDevDeactivated)
                             {
                                 // Записать устройство неактивным 0x0000 - устр.(вкл) / 0x0001 - устр.(откл)
-                                var valueTmp = dev.DeactivatedNew ? (ushort)ModBusAddress.DEACTIVATED_DEVICE : (ushort)ModBusAddress.ACTIVATED_DEVICE;
-                                ModbusMasterRtu.WriteSingleRegister(conn.ModbusMaster, conn.ModbusAddress, cmd_ADDRESS, valueTmp);
+                                var commandWord = dev.DeactivatedNew ? ModBusAddress.DEACTIVATED_DEVICE : ModBusAddress.ACTIVATED_DEVICE;
+                                ModbusMasterRtu.WriteSingleRegister(conn.ModbusMaster, conn.ModbusAddress, cmdAddress, commandWord);
                                 dev.ExecCmdType = (int)Common.DevCmdStatus.NoExecuted; // что бы как можно быстрее снять ремарку об обработке
                             }
                         }
 
-                        var md = port.Device as ModbusDeviceViewModel;
-                        var mask = (ushort)(md.Address << 8);
+                        var modbusDevice = port.Device as ModbusDeviceViewModel;
+                        var readAddress = (ushort)(modbusDevice.Address << 8);
                         // The first register in the window is a status word, so one more register
                         // than the number of read registers is requested.
-                        var numReg = (ushort)(md.RegisterReadCollection.Count + 1);
+                        var numOfReadReg = (ushort)(modbusDevice.RegisterReadCollection.Count + 1);
 
-                        ushort[] value = ModbusMasterRtu.ReadMultipleRegisters(conn.ModbusMaster, conn.ModbusAddress, mask, numReg);
+                        ushort[] readValues = ModbusMasterRtu.ReadMultipleRegisters(conn.ModbusMaster, conn.ModbusAddress, readAddress, numOfReadReg);
 
                         // In the status word, the low byte is the link state and the high byte is
                         // the deactivated flag. A zero link byte shows the device as timed out.
-                        var err = (byte)(value[0] & 0xFF);
-                        var dev_deactivated = (byte)(value[0] >> 8);
+                        var linkState = (byte)(readValues[0] & 0xFF);
+                        var deactivated = (byte)(readValues[0] >> 8);
 
-                        if (err == 0)
+                        if (linkState == 0)
                         {
-                            md.OnlineStatus = RegisterSourceType.Timeout;
+                            modbusDevice.OnlineStatus = RegisterSourceType.Timeout;
                         }
                         else
                         {
-                            md.OnlineStatus = RegisterSourceType.Ok;
+                            modbusDevice.OnlineStatus = RegisterSourceType.Ok;
                         }
 
-                        if (dev_deactivated == (ushort)DevDeactivated.ACTIVATED_DEVICE)
+                        if (deactivated == (ushort)DevDeactivated.ACTIVATED_DEVICE)
                         {
-                            md.DevDeactivated = false;
+                            modbusDevice.DevDeactivated = false;
                         }
                         else
                         {
-                            md.DevDeactivated = true;
+                            modbusDevice.DevDeactivated = true;
                         }
 
                         // записываем в соответствующие регистры коллекции
-                        for (int i = 1, j = 0; (i < value.Length) && (j < md.RegisterReadCollection.Count); i++, j++)
+                        for (int i = 1, j = 0; (i < readValues.Length) && (j < modbusDevice.RegisterReadCollection.Count); i++, j++)
                         {
-                            md.RegisterReadCollection[j].Value = value[i];
+                            modbusDevice.RegisterReadCollection[j].Value = readValues[i];
                         }
 
                         // The write registers are read back only when this option is on, which
                         // keeps the poll shorter otherwise.
                         if (this.WrRegValueUpdate)
                         {
-                            var mask_wr = (ushort)((md.Address << 8) | 0x41);
-                            var numReg_wr = (ushort)(md.RegisterWriteCollection.Count);
+                            var writeRegAddress = (ushort)((modbusDevice.Address << 8) | 0x41);
+                            var numOfWriteReg = (ushort)(modbusDevice.RegisterWriteCollection.Count);
 
-                            var value_wr = ModbusMasterRtu.ReadMultipleRegisters(conn.ModbusMaster, conn.ModbusAddress, mask_wr, numReg_wr);
+                            var writeValues = ModbusMasterRtu.ReadMultipleRegisters(conn.ModbusMaster, conn.ModbusAddress, writeRegAddress, numOfWriteReg);
 
                             // записываем в соответствующие регистры коллекции
-                            for (int i = 0, j = 0; (i < value_wr.Length) && (j < md.RegisterWriteCollection.Count); i++, j++)
+                            for (int i = 0, j = 0; (i < writeValues.Length) && (j < modbusDevice.RegisterWriteCollection.Count); i++, j++)
                             {
-                                md.RegisterWriteCollection[j].Value = value_wr[i];
+                                modbusDevice.RegisterWriteCollection[j].Value = writeValues[i];
                             }
                         }
                     }
                 }
 
-                s.Stop();
-                var t = s.ElapsedMilliseconds;
-
-                this.CycleTime = t;
+                stopwatch.Stop();
+                this.CycleTime = stopwatch.ElapsedMilliseconds;
 
                 return true;
             }
@@ -573,11 +571,11 @@ namespace Dalmemex.Configurator.Devices.GW2
 
         public IDevice GetDeviceByAddress(byte addr)
         {
-            foreach (var p in this.DevicePortCollection)
+            foreach (var devicePort in this.DevicePortCollection)
             {
-                if (p.Device.Address == addr)
+                if (devicePort.Device.Address == addr)
                 {
-                    return p.Device;
+                    return devicePort.Device;
                 }
             }
 
@@ -598,9 +596,9 @@ namespace Dalmemex.Configurator.Devices.GW2
             this.AddDevicePort(device, port);
         }
 
-        public void AddNewDeviceCmd(DeviceType d)
+        public void AddNewDeviceCmd(DeviceType deviceType)
         {
-            if (!Enum.IsDefined(typeof(DeviceType), d))
+            if (!Enum.IsDefined(typeof(DeviceType), deviceType))
             {
                 return;
             }
@@ -622,9 +620,9 @@ namespace Dalmemex.Configurator.Devices.GW2
             // still free when a new device is added.
             for (byte i = 1; i <= 239; i++)
             {
-                foreach (var dev in this.DevicePortCollection)
+                foreach (var devicePort in this.DevicePortCollection)
                 {
-                    if (dev.Device.Address == i)
+                    if (devicePort.Device.Address == i)
                     {
                         exists = true;
                         break;
@@ -691,83 +689,83 @@ namespace Dalmemex.Configurator.Devices.GW2
 
             using (var ms = new MemoryStream(gwCfg))
             {
-                using (var br = new BinaryReader(ms))
+                using (var reader = new BinaryReader(ms))
                 {
-                    this.Address = br.ReadByte();
+                    this.Address = reader.ReadByte();
                     // Setting the port tasks runs UpdateDevicePort through the setters, so the
                     // list of selectable ports matches the loaded tasks before any slave device is
                     // added below.
-                    this.Port1Task = (ComTaskType)br.ReadByte();
-                    this.Port2Task = (ComTaskType)br.ReadByte();
-                    this.Port3Task = (ComTaskType)br.ReadByte();
-                    this.Port4Task = (ComTaskType)br.ReadByte();
-                    this.Port5Task = (ComTaskType)br.ReadByte();
-                    this.Port1Br = br.ReadUInt32();
-                    this.Port2Br = br.ReadUInt32();
-                    this.Port3Br = br.ReadUInt32();
-                    this.Port4Br = br.ReadUInt32();
-                    this.Port5Br = br.ReadUInt32();
+                    this.Port1Task = (ComTaskType)reader.ReadByte();
+                    this.Port2Task = (ComTaskType)reader.ReadByte();
+                    this.Port3Task = (ComTaskType)reader.ReadByte();
+                    this.Port4Task = (ComTaskType)reader.ReadByte();
+                    this.Port5Task = (ComTaskType)reader.ReadByte();
+                    this.Port1Br = reader.ReadUInt32();
+                    this.Port2Br = reader.ReadUInt32();
+                    this.Port3Br = reader.ReadUInt32();
+                    this.Port4Br = reader.ReadUInt32();
+                    this.Port5Br = reader.ReadUInt32();
 
                     // The high 16 bits hold the timeout and the low 16 bits the idle time. For
                     // example, 0x00960000 gives a timeout of 150 and an idle time of 0. The value
                     // is always read to keep the stream position, but it is applied only to renRTU
                     // ports. Other ports keep their current timeout and idle values.
-                    var port1Param = br.ReadUInt32();
+                    var port1Param = reader.ReadUInt32();
                     if (this.Port1Task == ComTaskType.renRTU)
                     {
                         this.Port1Timeout = (ushort)(port1Param >> 16);
                         this.Port1TIdle = (ushort)(port1Param & 0xffff);
                     }
 
-                    var port2Param = br.ReadUInt32();
+                    var port2Param = reader.ReadUInt32();
                     if (this.Port2Task == ComTaskType.renRTU)
                     {
                         this.Port2Timeout = (ushort)(port2Param >> 16);
                         this.Port2TIdle = (ushort)(port2Param & 0xffff);
                     }
 
-                    var port3Param = br.ReadUInt32();
+                    var port3Param = reader.ReadUInt32();
                     if (this.Port3Task == ComTaskType.renRTU)
                     {
                         this.Port3Timeout = (ushort)(port3Param >> 16);
                         this.Port3TIdle = (ushort)(port3Param & 0xffff);
                     }
 
-                    var port4Param = br.ReadUInt32();
+                    var port4Param = reader.ReadUInt32();
                     if (this.Port4Task == ComTaskType.renRTU)
                     {
                         this.Port4Timeout = (ushort)(port4Param >> 16);
                         this.Port4TIdle = (ushort)(port4Param & 0xffff);
                     }
 
-                    var port5Param = br.ReadUInt32();
+                    var port5Param = reader.ReadUInt32();
                     if (this.Port5Task == ComTaskType.renRTU)
                     {
                         this.Port5Timeout = (ushort)(port5Param >> 16);
                         this.Port5TIdle = (ushort)(port5Param & 0xffff);
                     }
 
-                    var numOfMbSlave = br.ReadByte();
+                    var numOfMbSlave = reader.ReadByte();
                     // Both CRCs are read only to advance past them. They are not checked here.
-                    var mbSlavesConfigCRC = br.ReadUInt16();
-                    var crc = br.ReadUInt16();
+                    var mbSlavesConfigCRC = reader.ReadUInt16();
+                    var crc = reader.ReadUInt16();
 
                     for (var i = 0; i < numOfMbSlave; i++)
                     {
-                        var dataTmp = new byte[2047];
-                        var sizeOfGwMbSlaveConfigDataTmp = 0;
+                        var slaveRecord = new byte[2047];
+                        var slaveRecordSize = 0;
 
                         // Each slave record starts with a GWMbSlaveConfig of its marshalled size.
-                        // The same bytes are copied to the front of dataTmp, because
+                        // The same bytes are copied to the front of slaveRecord, because
                         // ModbusDeviceViewModel parses the whole record from there.
-                        var allBytes = br.ReadBytes(Marshal.SizeOf(typeof(GWMbSlaveConfig)));
-                        Buffer.BlockCopy(allBytes, 0, dataTmp, sizeOfGwMbSlaveConfigDataTmp, allBytes.Length);
-                        sizeOfGwMbSlaveConfigDataTmp += allBytes.Length;
+                        var slaveConfigBytes = reader.ReadBytes(Marshal.SizeOf(typeof(GWMbSlaveConfig)));
+                        Buffer.BlockCopy(slaveConfigBytes, 0, slaveRecord, slaveRecordSize, slaveConfigBytes.Length);
+                        slaveRecordSize += slaveConfigBytes.Length;
 
-                        GWMbSlaveConfig gwMbSlave_configTmp;
+                        GWMbSlaveConfig slaveConfig;
                         try
                         {
-                            gwMbSlave_configTmp = Utility.FromBytes<GWMbSlaveConfig>(allBytes);
+                            slaveConfig = Utility.FromBytes<GWMbSlaveConfig>(slaveConfigBytes);
                         }
                         catch
                         {
@@ -776,7 +774,7 @@ namespace Dalmemex.Configurator.Devices.GW2
                             return;
                         }
 
-                        int portIndex = gwMbSlave_configTmp.Port;
+                        int portIndex = slaveConfig.Port;
                         // Port is a zero-based index into SerialPortCollection, so 0 means
                         // "RS485-1". An out-of-range index ends the load the same way.
                         if (portIndex < 0 || portIndex >= this.SerialPortCollection.Count)
@@ -787,40 +785,40 @@ namespace Dalmemex.Configurator.Devices.GW2
                         var port = this.SerialPortCollection[portIndex];
 
                         // The read-group list is a count byte followed by that many 16-bit
-                        // entries, copied to dataTmp low byte first as they are read.
-                        var readCmdNum = br.ReadByte();
-                        dataTmp[sizeOfGwMbSlaveConfigDataTmp++] = readCmdNum;
+                        // entries, copied to slaveRecord low byte first as they are read.
+                        var readCmdNum = reader.ReadByte();
+                        slaveRecord[slaveRecordSize++] = readCmdNum;
                         for (var j = 0; j < readCmdNum; j++)
                         {
-                            var st = br.ReadUInt16();
-                            dataTmp[sizeOfGwMbSlaveConfigDataTmp++] = Utility.LoByte(st);
-                            dataTmp[sizeOfGwMbSlaveConfigDataTmp++] = Utility.HiByte(st);
+                            var registerAddress = reader.ReadUInt16();
+                            slaveRecord[slaveRecordSize++] = Utility.LoByte(registerAddress);
+                            slaveRecord[slaveRecordSize++] = Utility.HiByte(registerAddress);
                         }
 
                         // The top bit of the write count byte is dropped, so at most 127 write
                         // entries are taken.
-                        var writeCmdNum = (byte)(br.ReadByte() & 0x7F);
-                        dataTmp[sizeOfGwMbSlaveConfigDataTmp++] = writeCmdNum;
+                        var writeCmdNum = (byte)(reader.ReadByte() & 0x7F);
+                        slaveRecord[slaveRecordSize++] = writeCmdNum;
                         for (var j = 0; j < writeCmdNum; j++)
                         {
-                            var st = br.ReadUInt16();
-                            dataTmp[sizeOfGwMbSlaveConfigDataTmp++] = Utility.LoByte(st);
-                            dataTmp[sizeOfGwMbSlaveConfigDataTmp++] = Utility.HiByte(st);
+                            var registerAddress = reader.ReadUInt16();
+                            slaveRecord[slaveRecordSize++] = Utility.LoByte(registerAddress);
+                            slaveRecord[slaveRecordSize++] = Utility.HiByte(registerAddress);
                         }
 
                         // The device view model receives only the bytes of this one record, not
                         // the 2047-byte scratch buffer.
-                        Array.Resize(ref dataTmp, sizeOfGwMbSlaveConfigDataTmp);
+                        Array.Resize(ref slaveRecord, slaveRecordSize);
 
                         // создаем устройство
-                        var dev = new ModbusDeviceViewModel(this, dataTmp)
+                        var slave = new ModbusDeviceViewModel(this, slaveRecord)
                         {
-                            Address = gwMbSlave_configTmp.Address
+                            Address = slaveConfig.Address
                         };
 
                         // This goes through the 238-device limit, so records past it are read but
                         // silently not added.
-                        this.AddNewDevice(dev, port);
+                        this.AddNewDevice(slave, port);
                     }
                 }
             }
@@ -841,24 +839,24 @@ namespace Dalmemex.Configurator.Devices.GW2
 
                 while (size > 0)
                 {
-                    var num = MaxConfigPortion;
+                    var portionSize = MaxConfigPortion;
                     if (size < MaxConfigPortion)
                     {
-                        num = (byte)(size);
+                        portionSize = (byte)(size);
                     }
 
-                    var portion = new byte[num];
-                    Buffer.BlockCopy(serializedConfig, offset, portion, 0, num);
+                    var portion = new byte[portionSize];
+                    Buffer.BlockCopy(serializedConfig, offset, portion, 0, portionSize);
 
                     connection.ModbusMaster.PutConfigPart(
                         connection.ModbusAddress,
                         offset,
-                        num,
+                        portionSize,
                         portion);
 
                         // переходим к следующей порции
-                        offset += num;
-                        size -= num;
+                        offset += portionSize;
+                        size -= portionSize;
                     }
 
                 // The device is told to apply the new configuration only after every part has been
@@ -919,28 +917,28 @@ namespace Dalmemex.Configurator.Devices.GW2
 
             byte[] mbSlavesConfig = null;
             byte numOfMbSlave = 0;
-            using (var mbSlaveMS = new MemoryStream())
+            using (var mbSlaveStream = new MemoryStream())
             {
-                using (var mbSlaveWriter = new BinaryWriter(mbSlaveMS))
+                using (var mbSlaveWriter = new BinaryWriter(mbSlaveStream))
                 {
-                    foreach (var dev in this.DevicePortCollection)
+                    foreach (var devicePort in this.DevicePortCollection)
                     {
-                        var mdConf = dev.Serialize();
+                        var slaveConfig = devicePort.Serialize();
 
                         // проверка не провышен ли максимальный размер конфигурации
-                        if (mbSlaveMS.Length + mdConf.Length >=
+                        if (mbSlaveStream.Length + slaveConfig.Length >=
                             2047 - Marshal.SizeOf(typeof(GWConfig)))
                         {
                             break;
                         }
 
                         // записываем конфигурацию для ведомого устройства
-                        mbSlaveWriter.Write(mdConf);
+                        mbSlaveWriter.Write(slaveConfig);
                         ++numOfMbSlave;
                     }
                 }
 
-                mbSlavesConfig = mbSlaveMS.ToArray();
+                mbSlavesConfig = mbSlaveStream.ToArray();
             }
 
             config.NumOfMbSlave = numOfMbSlave;
@@ -952,10 +950,10 @@ namespace Dalmemex.Configurator.Devices.GW2
             byte[] result = null;
             using (var ms = new MemoryStream())
             {
-                using (var bw = new BinaryWriter(ms))
+                using (var writer = new BinaryWriter(ms))
                 {
-                    bw.Write(Utility.GetBytes(config));
-                    bw.Write(mbSlavesConfig);
+                    writer.Write(Utility.GetBytes(config));
+                    writer.Write(mbSlavesConfig);
                 }
 
                 result = ms.ToArray();
@@ -1037,20 +1035,20 @@ namespace Dalmemex.Configurator.Devices.GW2
 
         public void CloneDeviceCmd(DevicePort devicePort)
         {
-            var target = (devicePort.Device as ModbusDeviceViewModel);
+            var target = devicePort.Device as ModbusDeviceViewModel;
 
-            var vm = new Devices.GW2.GW2.CloneDeviceViewModel();
+            var cloneDialog = new Devices.GW2.GW2.CloneDeviceViewModel();
             dynamic settings = new System.Dynamic.ExpandoObject();
             settings.WindowStartupLocation = WindowStartupLocation.CenterOwner;
             settings.Title = "Подключение к устройству";
             settings.ResizeMode = ResizeMode.NoResize;
 
             var windowManager = ShellBootstrapper.Container.GetInstance<IWindowManager>();
-            bool? result = windowManager.ShowDialog(vm, null, settings);
-            if ((result == true))
+            bool? result = windowManager.ShowDialog(cloneDialog, null, settings);
+            if (result == true)
             {
                 // Получаем количество копий
-                var numOfClones = vm.NumOfClones;
+                var numOfClones = cloneDialog.NumOfClones;
                 // The number of clones is trimmed so that the list ends at no more than 238
                 // devices. For example, 230 devices and 10 requested clones gives 8 clones.
                 if ((this.DevicePortCollection.Count + numOfClones) >= MaxNumberOfDevices)
@@ -1060,12 +1058,12 @@ namespace Dalmemex.Configurator.Devices.GW2
 
                 for (var i = 0; i < numOfClones; i++)
                 {
-                    var cl = target.Clone() as ModbusDeviceViewModel;
+                    var clone = target.Clone() as ModbusDeviceViewModel;
 
                     // Each clone is added before the next address is picked, so every clone gets a
                     // different free address.
-                    cl.Address = this.GetMinimumFreeAddress();
-                    var port = new DevicePort(this, cl, devicePort.Port);
+                    clone.Address = this.GetMinimumFreeAddress();
+                    var port = new DevicePort(this, clone, devicePort.Port);
 
                     this.DevicePortCollection.Add(port);
                 }
@@ -1080,14 +1078,14 @@ namespace Dalmemex.Configurator.Devices.GW2
                 case RegisterGroupType.ReadInput:
                 case RegisterGroupType.ReadCoil:
                 case RegisterGroupType.ReadDescreet:
-                    var g = new RegisterReadGroupViewModel(type);
-                    this.RegisterGroupCollection.Add(g);
+                    var readGroup = new RegisterReadGroupViewModel(type);
+                    this.RegisterGroupCollection.Add(readGroup);
                     break;
 
                 case RegisterGroupType.WriteSingleCoil:
                 case RegisterGroupType.WriteSingleRegister:
-                    var g1 = new RegisterWriteGroupViewModel(type);
-                    this.RegisterGroupCollection.Add(g1);
+                    var writeGroup = new RegisterWriteGroupViewModel(type);
+                    this.RegisterGroupCollection.Add(writeGroup);
                     break;
             }
         }
@@ -1115,11 +1113,11 @@ namespace Dalmemex.Configurator.Devices.GW2
         {
             // Ports are remembered by position, so index i here must still match
             // DevicePortCollection[i] when they are reassigned below.
-            var oldPort = new List<string>();
+            var oldPorts = new List<string>();
 
-            foreach (var p in this.DevicePortCollection)
+            foreach (var devicePort in this.DevicePortCollection)
             {
-                oldPort.Add(p.Port);
+                oldPorts.Add(devicePort.Port);
             }
 
             // Only ports running renRTU can host slave devices. "Нет" is always the first choice.
@@ -1151,14 +1149,14 @@ namespace Dalmemex.Configurator.Devices.GW2
                 this.AvailablePortList.Add("RS485-5");
             }
 
-            for (var i = 0; i < oldPort.Count; i++)
+            for (var i = 0; i < oldPorts.Count; i++)
             {
                 var port = this.dummyPort;
                 // A device whose port is no longer available is moved to "Нет" rather than kept on
                 // a port that cannot poll it.
-                if (this.AvailablePortList.Contains(oldPort[i]))
+                if (this.AvailablePortList.Contains(oldPorts[i]))
                 {
-                    port = oldPort[i];
+                    port = oldPorts[i];
                 }
 
                 this.DevicePortCollection[i].Port = port;
