@@ -8,6 +8,7 @@ using Dalmemex.Configurator.Common;
 using Dalmemex.Configurator.Devices.Common;
 using Dalmemex.Configurator.Devices.GW2.Register;
 using Dalmemex.Configurator.Properties;
+using Dalmemex.Modbus.Helpers;
 using System.ComponentModel;
 using System.ComponentModel.DataAnnotations;
 using System.IO;
@@ -44,10 +45,10 @@ namespace Dalmemex.Configurator.Devices.GW2
             get => deactivatedNew;
             set
             {
-                // A user change of the flag marks the command type as 0xF0.
+                // A user change of the flag marks the command type as WriteDevDeactivated (0xF0).
                 if (Set(ref deactivatedNew, value))
                 {
-                    ExecCmdType = 0xF0;
+                    ExecCmdType = (int)ModbusFunction.WriteDevDeactivated;
                 }
             }
         }
@@ -109,7 +110,7 @@ namespace Dalmemex.Configurator.Devices.GW2
         /// </summary>
         private void ModbusDeviceViewModel_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            if (sender is ModbusDeviceViewModel mbDev)
+            if (sender is ModbusDeviceViewModel)
             {
                 switch (e.PropertyName)
                 {
@@ -151,29 +152,29 @@ namespace Dalmemex.Configurator.Devices.GW2
         /// </summary>
         public object Clone()
         {
-            var newObj = new ModbusDeviceViewModel(host);
-            newObj.Address = this.Address;
+            var clone = new ModbusDeviceViewModel(host);
+            clone.Address = this.Address;
 
-            newObj.DevDeactivated = this.DevDeactivated;
+            clone.DevDeactivated = this.DevDeactivated;
 
             foreach (var item in RegisterReadCollection)
             {
-                var newItem = new RegisterGW2ViewModel();
-                newItem.Address = item.Address;
-                newItem.AddressGW = item.AddressGW;
+                var register = new RegisterGW2ViewModel();
+                register.Address = item.Address;
+                register.AddressGW = item.AddressGW;
                 
-                newObj.RegisterReadCollection.Add(newItem);
+                clone.RegisterReadCollection.Add(register);
             }
 
             foreach (var item in RegisterWriteCollection)
             {
-                var newItem = new RegisterGW2ViewModel();
-                newItem.Address = item.Address;
-                newItem.AddressGW = item.AddressGW;
+                var register = new RegisterGW2ViewModel();
+                register.Address = item.Address;
+                register.AddressGW = item.AddressGW;
 
-                newObj.RegisterWriteCollection.Add(newItem);
+                clone.RegisterWriteCollection.Add(register);
             }
-            return newObj;
+            return clone;
         }
       
         /// <summary>
@@ -181,16 +182,16 @@ namespace Dalmemex.Configurator.Devices.GW2
         /// </summary>
         public void AddNewRegisterReadCmd()
         {
-            RegisterGW2ViewModel regGW = new RegisterGW2ViewModel();
-            RegisterReadCollection.Add(regGW);
+            RegisterGW2ViewModel register = new RegisterGW2ViewModel();
+            RegisterReadCollection.Add(register);
             RefreshRegGroups();
             NotifyOfPropertyChange(nameof(CanAddNewRegisterReadCmd));
         }
 
         public void AddNewRegisterWriteCmd()
         {
-            RegisterGW2ViewModel regGW = new RegisterGW2ViewModel();
-            RegisterWriteCollection.Add(regGW);
+            RegisterGW2ViewModel register = new RegisterGW2ViewModel();
+            RegisterWriteCollection.Add(register);
             RefreshRegGroups();
             NotifyOfPropertyChange(nameof(CanAddNewRegisterWriteCmd));
         }
@@ -219,29 +220,29 @@ namespace Dalmemex.Configurator.Devices.GW2
         /// <summary>
         /// Maps a command name to a command code; an unrecognised name gives 0.
         /// </summary>
-        public void ExecCmd(string arg)
+        public void ExecCmd(string commandName)
         {
-            if (arg.Equals("Close"))
+            if (commandName.Equals("Close"))
             {
                 ExecCmdType = 3;
                 return;
             }
-            if (arg.Equals("Stop"))
+            if (commandName.Equals("Stop"))
             {
                 ExecCmdType = 2;
                 return;
             }
-            if (arg.Equals("Open"))
+            if (commandName.Equals("Open"))
             {
                 ExecCmdType = 1;
                 return;
             }
-            if (arg.Equals("ZdnPos"))
+            if (commandName.Equals("ZdnPos"))
             {
-                ExecCmdType = 26;
+                ExecCmdType = (int)ModbusFunction.WriteResetPos;
                 return;
             }
-            ExecCmdType = 0;
+            ExecCmdType = (int)DevCmdStatus.NoExecuted;
         }
 
         /// <summary>
@@ -278,7 +279,7 @@ namespace Dalmemex.Configurator.Devices.GW2
         {
             RegisterReadCollection.Clear();
             RegisterWriteCollection.Clear();
-            using (MemoryStream ms = (new MemoryStream(data)))
+            using (MemoryStream ms = new MemoryStream(data))
             using (BinaryReader reader = new BinaryReader(ms))
             {
                 Address = reader.ReadByte();
@@ -287,11 +288,11 @@ namespace Dalmemex.Configurator.Devices.GW2
                 byte numOfReadReg = reader.ReadByte();
                 for (int i = 0; i < numOfReadReg; i++)
                 {
-                    ushort val = reader.ReadUInt16();
-                    RegisterGW2ViewModel reg = new RegisterGW2ViewModel();
+                    ushort registerAddress = reader.ReadUInt16();
+                    RegisterGW2ViewModel register = new RegisterGW2ViewModel();
                     // Register addresses are stored low byte first, as Serialize writes them.
-                    reg.Address = val;
-                    RegisterReadCollection.Add(reg);
+                    register.Address = registerAddress;
+                    RegisterReadCollection.Add(register);
                 }
 
                 // Bit 7 of the write count is only a marker and is masked off; the count is the
@@ -299,10 +300,10 @@ namespace Dalmemex.Configurator.Devices.GW2
                 byte numOfWriteReg = (byte)(reader.ReadByte() & 0x7F);
                 for (int i = 0; i < numOfWriteReg; i++)
                 {
-                    ushort val = reader.ReadUInt16();
-                    RegisterGW2ViewModel reg = new RegisterGW2ViewModel();
-                    reg.Address = val;
-                    RegisterWriteCollection.Add(reg);
+                    ushort registerAddress = reader.ReadUInt16();
+                    RegisterGW2ViewModel register = new RegisterGW2ViewModel();
+                    register.Address = registerAddress;
+                    RegisterWriteCollection.Add(register);
                 }
             }
 
