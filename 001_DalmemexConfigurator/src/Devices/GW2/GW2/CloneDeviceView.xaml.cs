@@ -17,12 +17,12 @@ namespace Dalmemex.Configurator.Devices.GW2.GW2
         {
             // Closes the dialog by setting DialogResult on the single active window; if no window,
             // or more than one, is active, nothing happens.
-            var wnd = Application.Current.Windows.OfType<Window>().SingleOrDefault(x => x.IsActive);
-            if (wnd != null)
+            var window = Application.Current.Windows.OfType<Window>().SingleOrDefault(x => x.IsActive);
+            if (window != null)
             {
                 // Setting DialogResult to true closes the dialog and reports success to whatever
                 // opened it.
-                wnd.DialogResult = true;
+                window.DialogResult = true;
             }
         }
 

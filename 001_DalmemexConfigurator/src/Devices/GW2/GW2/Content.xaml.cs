@@ -22,12 +22,12 @@ namespace Dalmemex.Configurator.Devices.GW2.GW2
         /// </summary>
         private void EditableTextBlock_MouseDoubleClick(object sender, MouseButtonEventArgs e)
         {
-            EditableTextBlock edit = sender as EditableTextBlock;
-            if (edit.IsEditable)
+            EditableTextBlock textBlock = sender as EditableTextBlock;
+            if (textBlock.IsEditable)
             {
                 // SetCurrentValue sets the value while leaving any existing binding on
                 // IsInEditModeProperty in place.
-                edit.SetCurrentValue(EditableTextBlock.IsInEditModeProperty, true);
+                textBlock.SetCurrentValue(EditableTextBlock.IsInEditModeProperty, true);
             }
         }
 

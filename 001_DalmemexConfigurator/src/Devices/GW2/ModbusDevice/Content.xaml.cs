@@ -19,11 +19,11 @@ namespace Dalmemex.Configurator.Devices.GW2.ModbusDevice
         private void EditableTextBlock_MouseDoubleClick(object sender, MouseButtonEventArgs e)
         {
             // Double-clicking switches the text block into edit mode only if it allows editing.
-            EditableTextBlock edit = sender as EditableTextBlock;
-            if (edit.IsEditable)
+            EditableTextBlock textBlock = sender as EditableTextBlock;
+            if (textBlock.IsEditable)
             {
                 // SetCurrentValue is used so a binding on IsInEditMode is not replaced.
-                edit.SetCurrentValue(EditableTextBlock.IsInEditModeProperty, true);
+                textBlock.SetCurrentValue(EditableTextBlock.IsInEditModeProperty, true);
             }
         }
 

@@ -30,12 +30,12 @@ namespace Dalmemex.Configurator.Devices.GW2.Register
             set
             {
                 // Адрес в 16-ричном виде
-                ushort adr;
+                ushort parsedAddress;
                 // The text is parsed as plain hex without a "0x" prefix and must fit in 16 bits;
                 // otherwise it throws and Address is left unchanged.
-                bool succes = UInt16.TryParse(value, System.Globalization.NumberStyles.HexNumber, System.Globalization.CultureInfo.CurrentCulture, out adr);
-                if (succes)
-                    Address = adr;
+                bool parsed = UInt16.TryParse(value, System.Globalization.NumberStyles.HexNumber, System.Globalization.CultureInfo.CurrentCulture, out parsedAddress);
+                if (parsed)
+                    Address = parsedAddress;
                 else
                    throw new System.ArgumentException("Некорректный адрес");
 
