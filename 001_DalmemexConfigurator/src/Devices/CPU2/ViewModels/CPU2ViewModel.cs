@@ -982,7 +982,7 @@ namespace Dalmemex.Configurator.Devices.CPU2.ViewModels
 				{
 					var item = globalConfig.Tasks[i];
 
-					if (item.TaskType != 0)
+					if (item.TaskType != (byte)ComTaskType.None)
 					{
 						var comTaskType = (ComTaskType)item.TaskType;
 
@@ -1350,7 +1350,7 @@ namespace Dalmemex.Configurator.Devices.CPU2.ViewModels
 			for (int i = 0; i < cpu2Config.Tasks.Length; i++)
 			{
 				cpu2Config.Tasks[i].FlowSpeed = 0;
-				cpu2Config.Tasks[i].TaskType = 0;
+				cpu2Config.Tasks[i].TaskType = (byte)ComTaskType.None;
 				cpu2Config.Tasks[i].Param = 0;
 				cpu2Config.Tasks[i].Delays = 0;
 			}
@@ -1382,10 +1382,10 @@ namespace Dalmemex.Configurator.Devices.CPU2.ViewModels
 					var comA = serialPortCollection.IndexOf(item.ComPortA as SerialPortViewModel);
 					CPU2_ComTasksConfigEx cpu2TaskConfigB = new CPU2_ComTasksConfigEx();
 					int comB = -1;
-					IComPortRedundantable comTask = item as IComPortRedundantable;
-					if (comTask != null)
+					IComPortRedundantable redundantComTask = item as IComPortRedundantable;
+					if (redundantComTask != null)
 					{
-						comB = serialPortCollection.IndexOf(comTask.ComPortB);
+						comB = serialPortCollection.IndexOf(redundantComTask.ComPortB);
 					}
 
 					if (item.Type == ComTaskType.MdbServer)
