@@ -8,7 +8,6 @@ using Microsoft.Win32;
 using Dalmemex.Common;
 using Dalmemex.Configurator.Core;
 using Dalmemex.Configurator.Devices.Common;
-using ConVert = System.Convert;
 
 
 namespace Dalmemex.Configurator.Devices.CellularDevice.Cell.Channel
@@ -208,7 +207,7 @@ namespace Dalmemex.Configurator.Devices.CellularDevice.Cell.Channel
 			float[,] range = MeasuringRangeHelper.GetRange(SignalType);
 			float min = range[0, 0];
 			float max = range[0, 1];
-			var d = ConVert.ToSingle(Data);
+			var d = Convert.ToSingle(Data);
 			AbsoluteValue = (float)((max - min) / 100d * d) + min;
 		}
 

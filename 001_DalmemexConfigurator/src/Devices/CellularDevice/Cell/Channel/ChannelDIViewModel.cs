@@ -1,6 +1,5 @@
 using System;
 using Dalmemex.Configurator.Devices.Common;
-using ConVert = System.Convert;
 
 namespace Dalmemex.Configurator.Devices.CellularDevice.Cell.Channel
 {
@@ -59,7 +58,7 @@ namespace Dalmemex.Configurator.Devices.CellularDevice.Cell.Channel
 
 		public override void SetData(object odata)
 		{
-			var bdata = ConVert.ToBoolean(odata);
+			var bdata = Convert.ToBoolean(odata);
 			Set(ref data, bdata, "Data");
 		}
 

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Dalmemex.Configurator.Devices.Common;
-using ConVert = System.Convert;
 
 namespace Dalmemex.Configurator.Devices.CellularDevice.Cell.Channel
 {

@@ -1,6 +1,5 @@
 using System;
 using Dalmemex.Configurator.Devices.Common;
-using ConVert = System.Convert;
 
 namespace Dalmemex.Configurator.Devices.CellularDevice.Cell.Channel
 {
@@ -28,7 +27,7 @@ namespace Dalmemex.Configurator.Devices.CellularDevice.Cell.Channel
 
 	    public override void SetData(object odata)
 		{
-			var idata = ConVert.ToInt32(odata);
+			var idata = Convert.ToInt32(odata);
 			Set(ref data, idata, "Data");
 		}
 
