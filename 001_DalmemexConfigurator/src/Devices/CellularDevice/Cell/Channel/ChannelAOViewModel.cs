@@ -52,7 +52,7 @@ namespace Dalmemex.Configurator.Devices.CellularDevice.Cell.Channel
 		private string sourcePage = sourcePages[0];
 		private float recValue;
 
-		private ushort value = 100;
+		private ushort stepValue = 100;
 
 		public event CalibrateEventHandler CalibrateOffsetEvent;
 		public event CalibrateEventHandler CalibrateGainEvent;
@@ -189,8 +189,7 @@ namespace Dalmemex.Configurator.Devices.CellularDevice.Cell.Channel
 			{
 				if (data != fdata)
 				{
-					var buf = fdata;
-					Set(ref data, buf, "Data");
+					Set(ref data, fdata, "Data");
 					NeedToUpdate = true;
 					AbsoluteValueCalc();
 				}
@@ -231,8 +230,8 @@ namespace Dalmemex.Configurator.Devices.CellularDevice.Cell.Channel
 		/// </summary>
 		public void SetValue()
 		{
-			Data = value;
-			value += 100;
+			Data = stepValue;
+			stepValue += 100;
 		}
 
 		public float RecValue
@@ -267,8 +266,8 @@ namespace Dalmemex.Configurator.Devices.CellularDevice.Cell.Channel
 			settings.ShowInTaskbar = false;
 			settings.WindowStartupLocation = WindowStartupLocation.CenterOwner;
 
-			IWindowManager s = ShellBootstrapper.Container.GetInstance<IWindowManager>();
-			bool? dialogResult = s.ShowDialog(this, "CalibrationWizard", settings);
+			IWindowManager windowManager = ShellBootstrapper.Container.GetInstance<IWindowManager>();
+			bool? dialogResult = windowManager.ShowDialog(this, "CalibrationWizard", settings);
 
 			CalibrationStop();
 		}
