@@ -15,17 +15,17 @@ namespace Dalmemex.Configurator.Devices.CellularDevice.Cell.Channel
 		#region Variables
 
 		/// <summary>
-		/// Both the field and this collection begin with a Cyrillic 'с'; the property names have to
-		/// be typed exactly that way to bind.
+		/// The property СompensationState begins with a Cyrillic 'С'; a binding has to type it
+		/// exactly that way.
 		/// </summary>
-		private static readonly Dictionary<byte, string> сompensationStateCollection =
+		private static readonly Dictionary<byte, string> compensationStateCollection =
 			new Dictionary<byte, string>
 			{
 				{0, "Компенсация отключена"},
 				{1, "Компенсация включена"}
 			};
 
-		private byte сompensationState;
+		private byte compensationState;
 
 		#endregion
 
@@ -45,13 +45,13 @@ namespace Dalmemex.Configurator.Devices.CellularDevice.Cell.Channel
 
 		public Dictionary<byte, string> CompensationStateCollection
 		{
-			get { return сompensationStateCollection; }
+			get { return compensationStateCollection; }
 		}
 
 		public byte СompensationState
 		{
-			get { return сompensationState; }
-			set { Set(ref сompensationState, value); }
+			get { return compensationState; }
+			set { Set(ref compensationState, value); }
 		}
 
 		#endregion
