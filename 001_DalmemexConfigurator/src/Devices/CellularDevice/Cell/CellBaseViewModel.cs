@@ -22,17 +22,14 @@ namespace Dalmemex.Configurator.Devices.CellularDevice.Cell
         public static CellBaseViewModel Create(CellType type, byte cellNum,
             byte firstChannelNum, DeviceType deviceType, bool cpu2)
         {
-            CellType res;
             // An undefined value throws here. Defined types that no case handles fall to the
             // default and become an empty board.
             if (!Enum.IsDefined(typeof(CellType), type))
                 throw new ArgumentException("Incorrect cell type");
-            else
-                res = type;
 
             CellBaseViewModel viewModel = null;
 
-            switch (res)
+            switch (type)
             {
                 case CellType.CELL_TYPE_EMPTY:
                     viewModel = new CellEmptyViewModel(cellNum, firstChannelNum);
