@@ -62,9 +62,9 @@ namespace Dalmemex.Configurator.Devices.TADIO3
             // The byte loop variable is safe here because the limit of 16 is well below 255.
             for (byte i = 0; i < MaxNumberOfChannels; i++)
             {
-                var DataPoint = new DataPointCPU2(0, CP.DataTypes.kDataTypeInt16, 0);
-                DataPointList.Add(DataPoint);
-                var channel = new ChannelAI3ViewModel(i, DataPoint);
+                var dataPoint = new DataPointCPU2(0, CP.DataTypes.kDataTypeInt16, 0);
+                DataPointList.Add(dataPoint);
+                var channel = new ChannelAI3ViewModel(i, dataPoint);
                 Calibratables.Add(channel);
                 channel.CalibrateOffsetEvent += ChannelCalibrateOffsetEventHandler;
                 channel.CalibrateGainEvent += ChannelCalibrateGainEventHandler;
@@ -174,9 +174,9 @@ namespace Dalmemex.Configurator.Devices.TADIO3
                 {
                     bw.Write((ushort)Type);
                     // Flag byte 4 | 8 gives 12.
-                    byte field_05 = 4;/*(1<<2)*/
-                    field_05 |= 8;
-                    bw.Write(field_05);
+                    byte chCfg = 4;/*(1<<2)*/
+                    chCfg |= 8;
+                    bw.Write(chCfg);
                     // WDogTime is sent in tens of its unit, so 1000 is written as 100; integer
                     // division drops any remainder.
                     bw.Write((UInt16)(WDogTime / 10));
@@ -208,8 +208,8 @@ namespace Dalmemex.Configurator.Devices.TADIO3
             {
                 using (BinaryWriter bw = new BinaryWriter(ms))
                 {
-                    byte field_05 = 4;/*(1<<2)*/
-                    bw.Write(field_05);
+                    byte chCfg = 4;/*(1<<2)*/
+                    bw.Write(chCfg);
                     bw.Write((byte)34); /*Ch1*/
                     bw.Write((byte)34); /*Ch2*/
                     bw.Write((byte)34); /*Ch3*/
@@ -273,12 +273,12 @@ namespace Dalmemex.Configurator.Devices.TADIO3
                         {
                             // Command bytes are the command, the channel index, and 0 for the zero
                             // point.
-                            byte[] unCalDate = new byte[] { (byte)CfgObject.CalibrCmd.ZEROIZE, (byte)id, (byte)0 };
+                            byte[] clbData = new byte[] { (byte)CfgObject.CalibrCmd.ZEROIZE, (byte)id, (byte)0 };
                             try
                             {
                                 // A Modbus failure is swallowed and leaves result as "Error";
                                 // other exceptions propagate to the event raiser.
-                                CfgViewModelBase.shell.Connection.SetCalibr(CfgViewModelBase.shell.Connection.ModbusAddress, unCalDate);
+                                CfgViewModelBase.shell.Connection.SetCalibr(CfgViewModelBase.shell.Connection.ModbusAddress, clbData);
                                 result = "OK";
                             }
                             catch (ModbusException)
@@ -292,10 +292,10 @@ namespace Dalmemex.Configurator.Devices.TADIO3
                     case CalibrationType.Finish100:
                         {
                             // The last byte 1 selects the full-scale point instead of zero.
-                            byte[] unCalDate = new byte[] { (byte)CfgObject.CalibrCmd.ZEROIZE, (byte)id, (byte)1 };
+                            byte[] clbData = new byte[] { (byte)CfgObject.CalibrCmd.ZEROIZE, (byte)id, (byte)1 };
                             try
                             {
-                                CfgViewModelBase.shell.Connection.SetCalibr(CfgViewModelBase.shell.Connection.ModbusAddress, unCalDate);
+                                CfgViewModelBase.shell.Connection.SetCalibr(CfgViewModelBase.shell.Connection.ModbusAddress, clbData);
                                 result = "OK";
                             }
                             catch (ModbusException)

@@ -24,9 +24,9 @@ namespace Dalmemex.Configurator.Devices.TADIO3
             }
         }
 
-        public ChannelNode(ChannelBaseViewModel cell)
+        public ChannelNode(ChannelBaseViewModel channel)
         {
-            channel = cell;
+            this.channel = channel;
         }
     }
 
