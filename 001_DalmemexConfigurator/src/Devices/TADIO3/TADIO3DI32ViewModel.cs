@@ -22,7 +22,7 @@ namespace Dalmemex.Configurator.Devices.TADIO3
         /// Loops in this class are sized so that 4 cells times 8 bits equals this count; changing
         /// it alone would break SetData indexing.
         /// </summary>
-        private const byte MaxNumberOfChannels = (byte)32;
+        private const byte MaxNumberOfChannels = 32;
 
         private List<string> _WaitMessage = new List<string>()
         {
@@ -67,7 +67,7 @@ namespace Dalmemex.Configurator.Devices.TADIO3
             uint globalId = 0;
             for (byte i = 0; i < MaxNumberOfChannels; i++)
             {
-                DataPointCPU2 dataPoint = new DataPointCPU2(0, (DataTypes)1, globalId++);
+                DataPointCPU2 dataPoint = new DataPointCPU2(0, DataTypes.kDataTypeBool, globalId++);
                 DataPointList.Add(dataPoint);
 
                 if (globalId == 8)
@@ -167,14 +167,14 @@ namespace Dalmemex.Configurator.Devices.TADIO3
                 // third byte is channel 19. Fewer than 11 bytes makes ReadByte throw.
                 for (int i = 0; i < 4; i++)
                 {
-                    byte data1 = reader.ReadByte();
+                    byte channelStates = reader.ReadByte();
 
                     for( int j = 0; j < 8; j++ )
                     {
                         int index = (i * 8) + j;
                         ChannelDIViewModel component = ComponentList[index] as ChannelDIViewModel;
 
-                        bool res = Convert.ToBoolean(data1 & (1 << j));
+                        bool res = Convert.ToBoolean(channelStates & (1 << j));
                         component.SetData(res);
                     }
                 }
@@ -249,8 +249,8 @@ namespace Dalmemex.Configurator.Devices.TADIO3
             // The base reads the standard header itself; this method reopens the buffer from
             // offset 0 and skips that header by its marshalled size.
             base.Deserialize(data);
-            using (MemoryStream MemoryStream = new MemoryStream(data))
-            using (BinaryReader reader = new BinaryReader(MemoryStream))
+            using (MemoryStream stream = new MemoryStream(data))
+            using (BinaryReader reader = new BinaryReader(stream))
             {
                 reader.ReadBytes(System.Runtime.InteropServices.Marshal.SizeOf(typeof(CPDeviceConfigStandart)));
                 reader.ReadUInt16(); //Standard Config capacity

@@ -58,7 +58,7 @@ namespace Dalmemex.Configurator.Devices.TADIO3
             uint globalId = 0;
             for (byte i = 0; i < MaxNumberOfChannels; i++)
             {
-                DataPointCPU2 dataPoint = new DataPointCPU2(0, (DataTypes)1, globalId++);
+                DataPointCPU2 dataPoint = new DataPointCPU2(0, DataTypes.kDataTypeBool, globalId++);
                 DataPointList.Add(dataPoint);
 
                 if (globalId == 8)
@@ -252,8 +252,8 @@ namespace Dalmemex.Configurator.Devices.TADIO3
         public override void Deserialize(byte[] data)
         {
             base.Deserialize(data);
-            using (MemoryStream MemoryStream = new MemoryStream(data))
-            using (BinaryReader reader = new BinaryReader(MemoryStream))
+            using (MemoryStream stream = new MemoryStream(data))
+            using (BinaryReader reader = new BinaryReader(stream))
             {
                 reader.ReadBytes(System.Runtime.InteropServices.Marshal.SizeOf(typeof(CPDeviceConfigStandart)));
                 reader.ReadUInt16(); //Standard Config capacity
