@@ -55,7 +55,7 @@ namespace Dalmemex.Configurator.Devices.TADIO3
 
         public override byte CellsAmount
         {
-            get { return 8; }
+            get { return MaxNumberOfCells; }
         }
 
         #region CurrentCellType_Property
@@ -243,8 +243,8 @@ namespace Dalmemex.Configurator.Devices.TADIO3
             IConnection connection = shell.Connection;
             try
             {
-                byte[] inData1 = GetData();// возвращает наборы байтов всех ячеек, которые затем будут отправлены
-                byte[] data = connection.ExchData(Address, inData1);
+                byte[] request = GetData();// возвращает наборы байтов всех ячеек, которые затем будут отправлены
+                byte[] data = connection.ExchData(Address, request);
                 SetData(data);// установка распарсенных данных
                 OnlineStatus = OnlineStatusCode.Ok;
                 return true;
@@ -457,7 +457,7 @@ namespace Dalmemex.Configurator.Devices.TADIO3
                     // Module count is fixed at 8 and is followed by one ushort descriptor per cell
                     // in slot order. Deserialize reads this count back and fills modules with that
                     // many values.
-                    writer.Write((byte)8);
+                    writer.Write(MaxNumberOfCells);
                     foreach (CellBaseViewModel component in ComponentList)// отсылаем каждую ячейку отдельно
                     {
                         // The high bits appear to mark direction (0x4000 for input-style cells and
@@ -694,11 +694,10 @@ namespace Dalmemex.Configurator.Devices.TADIO3
             foreach (object component in ComponentList)
             {
                 CellBaseViewModel cell = component as CellBaseViewModel;
-                CellBaseViewModel tmpCell = cell;
-                if (cell != null && tmpCell.ChannelList.Contains(channel))
+                if (cell != null && cell.ChannelList.Contains(channel))
                 {
-                    cellIndex = ComponentList.IndexOf(tmpCell);
-                    channelIndex = tmpCell.ChannelList.IndexOf(channel as ChannelBaseViewModel);
+                    cellIndex = ComponentList.IndexOf(cell);
+                    channelIndex = cell.ChannelList.IndexOf(channel as ChannelBaseViewModel);
                     break;
                 }
             }
@@ -824,11 +823,10 @@ namespace Dalmemex.Configurator.Devices.TADIO3
             foreach (object component in ComponentList)
             {
                 CellBaseViewModel cell = component as CellBaseViewModel;
-                CellBaseViewModel tmpCell = cell;
-                if (cell != null && tmpCell.ChannelList.Contains(channel))
+                if (cell != null && cell.ChannelList.Contains(channel))
                 {
-                    cellIndex = ComponentList.IndexOf(tmpCell);
-                    channelIndex = tmpCell.ChannelList.IndexOf(channel as ChannelBaseViewModel);
+                    cellIndex = ComponentList.IndexOf(cell);
+                    channelIndex = cell.ChannelList.IndexOf(channel as ChannelBaseViewModel);
                     break;
                 }
             }
