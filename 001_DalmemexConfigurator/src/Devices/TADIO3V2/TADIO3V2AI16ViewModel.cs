@@ -69,7 +69,7 @@ namespace Dalmemex.Configurator.Devices.TADIO3V2
 
             // ComponentList index equals channel number. The data point loop, SetData, the
             // serializers and GetChannelIndex all depend on this order.
-            for (byte ch = 0; ch < 16; ch++)
+            for (byte ch = 0; ch < MaxNumberOfChannels; ch++)
             {
                 var channel = new ChannelAI3ViewModel(ch);
                 if (null != channel)
@@ -107,7 +107,7 @@ namespace Dalmemex.Configurator.Devices.TADIO3V2
             // Each channel's measured value is a 4-byte Single at offset ch*4. Channel 5 (ch = 4),
             // for example, is at offset 16.
             uint offset = 0;
-            for (byte ch = 0; ch < 16; ch++)
+            for (byte ch = 0; ch < MaxNumberOfChannels; ch++)
             {
                 ChannelAI3ViewModel channel = (ChannelAI3ViewModel)ComponentList[ch];
                 DataPointMy dataPoint = new DataPointMy(channel.Name, DataAreaType.InputRead, SystemDataType.Single, offset);
@@ -180,7 +180,7 @@ namespace Dalmemex.Configurator.Devices.TADIO3V2
 
             Stopwatch sw = Stopwatch.StartNew();
 
-            for (byte ch = 0; ch < 16; ch++)
+            for (byte ch = 0; ch < MaxNumberOfChannels; ch++)
             {
                 byte[] regData;
 
@@ -237,7 +237,7 @@ namespace Dalmemex.Configurator.Devices.TADIO3V2
         /// </summary>
         protected override byte[] SerializeSpecPrm()
         {
-            var ZBusSlavePrmBlockHeader = new Dalmemex.ZBUS.Device.ZBusSlavePrmBlockHeader
+            var prmBlockHeader = new Dalmemex.ZBUS.Device.ZBusSlavePrmBlockHeader
             {
                 Length = 18,
                 Type = 129
@@ -246,7 +246,7 @@ namespace Dalmemex.Configurator.Devices.TADIO3V2
             {
                 using (BinaryWriter writer = new BinaryWriter(stream))
                 {
-                    writer.Write(Utility.GetBytes(ZBusSlavePrmBlockHeader));
+                    writer.Write(Utility.GetBytes(prmBlockHeader));
                     foreach (ChannelAI3ViewModel channel in ComponentList)
                     {
                         // The pending SignalTypeNew is sent, not the value last loaded from the
@@ -365,8 +365,7 @@ namespace Dalmemex.Configurator.Devices.TADIO3V2
             if (-1 == compIndex)
                 return -1;
 
-            int index = compIndex * 4 + BasicDeviceChannelIndexBase;
-            return index;
+            return compIndex * 4 + BasicDeviceChannelIndexBase;
         }
         /// <summary>
         /// Writing 0x00 to the channel's command index triggers zero-point calibration. The result
@@ -379,7 +378,7 @@ namespace Dalmemex.Configurator.Devices.TADIO3V2
             int index = GetChannelIndex(sender);
             if ((-1 != index) &&
                 (ZBusMasterStatus.OK ==
-                shell.Connection.ZBusMaster.SlotServiceWrite(Address, (byte)BasicDeviceSlot, Convert.ToByte(index), new byte[] { 0x00 })))
+                shell.Connection.ZBusMaster.SlotServiceWrite(Address, BasicDeviceSlot, Convert.ToByte(index), new byte[] { 0x00 })))
             {
                 status = "OK";
             }
@@ -397,7 +396,7 @@ namespace Dalmemex.Configurator.Devices.TADIO3V2
             int index = GetChannelIndex(sender);
             if ((-1 != index) &&
                 (ZBusMasterStatus.OK ==
-                shell.Connection.ZBusMaster.SlotServiceWrite(Address, (byte)BasicDeviceSlot, Convert.ToByte(index), new byte[] { 0x01 })))
+                shell.Connection.ZBusMaster.SlotServiceWrite(Address, BasicDeviceSlot, Convert.ToByte(index), new byte[] { 0x01 })))
             {
                 status = "OK";
             }

@@ -72,7 +72,7 @@ namespace Dalmemex.Configurator.Devices.TADIO3V2
             RedundancySupp = true;
             modules.Add(ModuleTypes.MODULE_DI32);
 
-            for (byte ch = 0; ch < 32; ch++)
+            for (byte ch = 0; ch < MaxNumberOfChannels; ch++)
             {
                 var channel = new ChannelDIViewModel(ch);
                 channel.ParameterChanged += Component_ParameterChangedAsync;
@@ -83,7 +83,7 @@ namespace Dalmemex.Configurator.Devices.TADIO3V2
             // Channels are packed 8 per byte, least significant bit first. Channel index 10, for
             // example, maps to offset 1, bit 2.
             byte bit = 0;
-            for (byte ch = 0; ch < 32; ch++)
+            for (byte ch = 0; ch < MaxNumberOfChannels; ch++)
             {
                 var channel = (ChannelDIViewModel)ComponentList[ch];
                 var dataPoint = new DataPointMy(channel.Name, DataAreaType.InputRead, offset, bit);
@@ -158,19 +158,19 @@ namespace Dalmemex.Configurator.Devices.TADIO3V2
         #region Interface Methods
 
         /// <summary>
-        /// Each data byte fills 8 channels, bit i going to channel irv*8 + i. More than 4 bytes
+        /// Each data byte fills 8 channels, bit i going to channel byteIndex*8 + i. More than 4 bytes
         /// would index past the 32 channels in ComponentList.
         /// </summary>
         public override void SetData(byte[] data)
         {
-            for (int irv = 0; irv < data.Length; irv++)
+            for (int byteIndex = 0; byteIndex < data.Length; byteIndex++)
             {
-                int databyte = data[irv];
+                int databyte = data[byteIndex];
 
                 for (int i = 0; i < 8; i++)
                 {
-                    int ccc = irv * 8 + i;
-                    ChannelDIViewModel dichannel = this.ComponentList[ccc] as ChannelDIViewModel;
+                    int channelIndex = byteIndex * 8 + i;
+                    ChannelDIViewModel dichannel = this.ComponentList[channelIndex] as ChannelDIViewModel;
                     bool bValue = Convert.ToBoolean(databyte & (1 << i));
                     dichannel.SetData(bValue);
                 }
@@ -183,7 +183,7 @@ namespace Dalmemex.Configurator.Devices.TADIO3V2
         /// </summary>
         protected override byte[] SerializeSpecPrm()
         {
-            var ZBusSlavePrmBlockHeader = new Dalmemex.ZBUS.Device.ZBusSlavePrmBlockHeader
+            var prmBlockHeader = new Dalmemex.ZBUS.Device.ZBusSlavePrmBlockHeader
             {
                 Length = 34,
                 Type = 129
@@ -192,7 +192,7 @@ namespace Dalmemex.Configurator.Devices.TADIO3V2
             {
                 using (BinaryWriter writer = new BinaryWriter(stream))
                 {
-                    writer.Write(Utility.GetBytes(ZBusSlavePrmBlockHeader));
+                    writer.Write(Utility.GetBytes(prmBlockHeader));
                     foreach (ChannelDIViewModel channel in ComponentList)
                     {
                         writer.Write(channel.MinimumDurationNew); //Потдержка длины импулься

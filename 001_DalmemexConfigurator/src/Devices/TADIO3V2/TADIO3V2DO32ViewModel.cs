@@ -53,7 +53,7 @@ namespace Dalmemex.Configurator.Devices.TADIO3V2
             PrmStructure = true;
             modules.Add(ModuleTypes.MODULE_DO32);
 
-            for (byte ch = 0; ch < 32; ch++)
+            for (byte ch = 0; ch < MaxNumberOfChannels; ch++)
             {
                 var channel = new ChannelDOViewModel(ch);
                 channel.ParameterChanged += Component_ParameterChangedAsync;
@@ -64,7 +64,7 @@ namespace Dalmemex.Configurator.Devices.TADIO3V2
             uint offset = 0;
             // Same packing as the inputs: 8 channels per output byte, least significant bit first.
             byte bit = 0;
-            for (byte ch = 0; ch < 32; ch++)
+            for (byte ch = 0; ch < MaxNumberOfChannels; ch++)
             {
                 var channel = (ChannelDOViewModel)ComponentList[ch];
                 var dataPoint = new DataPointMy(channel.Name, DataAreaType.Output, offset, bit);
@@ -157,15 +157,15 @@ namespace Dalmemex.Configurator.Devices.TADIO3V2
         /// </summary>
         public override void SetData(byte[] data)
         {
-            for (int irv = 0; irv < data.Length; irv++)
+            for (int byteIndex = 0; byteIndex < data.Length; byteIndex++)
             {
-                int databyte = data[irv];
+                int databyte = data[byteIndex];
 
                 for (int i = 0; i < 8; i++)
                 {
-                    int ccc = irv * 8 + i;
+                    int channelIndex = byteIndex * 8 + i;
 
-                    ChannelDOViewModel dochannel = this.ComponentList[ccc] as ChannelDOViewModel;
+                    ChannelDOViewModel dochannel = this.ComponentList[channelIndex] as ChannelDOViewModel;
 
                     if (!dochannel.NeedToUpdate)
                     {
@@ -211,7 +211,7 @@ namespace Dalmemex.Configurator.Devices.TADIO3V2
         /// </summary>
         protected override byte[] SerializeSpecPrm()
         {
-            var ZBusSlavePrmBlockHeader = new Dalmemex.ZBUS.Device.ZBusSlavePrmBlockHeader
+            var prmBlockHeader = new Dalmemex.ZBUS.Device.ZBusSlavePrmBlockHeader
             {
                 Length = 34,
                 Type = 129
@@ -220,7 +220,7 @@ namespace Dalmemex.Configurator.Devices.TADIO3V2
             {
                 using (System.IO.BinaryWriter writer = new System.IO.BinaryWriter(stream))
                 {
-                    writer.Write(Utility.GetBytes(ZBusSlavePrmBlockHeader));
+                    writer.Write(Utility.GetBytes(prmBlockHeader));
                     foreach (ChannelDOViewModel channel in ComponentList)
                     {
                         writer.Write(channel.TimeoutBehaviorNew);
