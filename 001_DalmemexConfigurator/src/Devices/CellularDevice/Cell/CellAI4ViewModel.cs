@@ -87,10 +87,10 @@ namespace Dalmemex.Configurator.Devices.CellularDevice.Cell
 
                     // Without cpu2 the data point is keyed by the channel name, so the channel
                     // must be built first.
-                    Devices.Common.DataPointMy tmp = new Devices.Common.DataPointMy(
+                    Devices.Common.DataPointMy dataPoint = new Devices.Common.DataPointMy(
                         ch.Name, Devices.Common.DataAreaType.Input,
                         Dalmemex.Common.SystemDataType.SignedLEInt16, addr);
-                    DataPointList.Add(tmp);
+                    DataPointList.Add(dataPoint);
                 }
 
                 ++i;

@@ -41,9 +41,9 @@ namespace Dalmemex.Configurator.Devices.CellularDevice.Cell
                     ch.ParameterChanged += Ch_ParameterChanged;
                     ChannelList.Add(ch);
 
-                    DataPointMy tmp = new DataPointMy(ch.Name,
+                    DataPointMy dataPoint = new DataPointMy(ch.Name,
                         DataAreaType.Output, Dalmemex.Common.SystemDataType.SignedLEInt16, addr);
-                    DataPointList.Add(tmp);
+                    DataPointList.Add(dataPoint);
                 }
 
                 ++i;

@@ -49,9 +49,9 @@ namespace Dalmemex.Configurator.Devices.CellularDevice.Cell
                     ch.ParameterChanged += Ch_ParameterChanged;
                     ChannelList.Add(ch);
 
-                    Devices.Common.DataPointMy tmp = new Devices.Common.DataPointMy(
+                    Devices.Common.DataPointMy dataPoint = new Devices.Common.DataPointMy(
                         ch.Name, Devices.Common.DataAreaType.Input, addr, bit);
-                    DataPointList.Add(tmp);
+                    DataPointList.Add(dataPoint);
 
                     ++bit;
                     if (bit == 8)

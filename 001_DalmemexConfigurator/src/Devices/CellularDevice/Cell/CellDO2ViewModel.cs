@@ -48,9 +48,9 @@ namespace Dalmemex.Configurator.Devices.CellularDevice.Cell
                     ch.ParameterChanged += Ch_ParameterChanged;
                     ChannelList.Add(ch);
 
-                    DataPointMy tmp = new DataPointMy(
+                    DataPointMy dataPoint = new DataPointMy(
                         ch.Name, DataAreaType.Output, addr, bit);
-                    DataPointList.Add(tmp);
+                    DataPointList.Add(dataPoint);
 
                     ++bit;
                     if (bit == 8)

@@ -35,10 +35,10 @@ namespace Dalmemex.Configurator.Devices.CellularDevice.Cell
                     ch.ParameterChanged += Ch_ParameterChanged;
                     ChannelList.Add(ch);
 
-                    DataPointMy tmp = new DataPointMy(
+                    DataPointMy dataPoint = new DataPointMy(
                         ch.Name, DataAreaType.Input, 
                         Dalmemex.Common.SystemDataType.UnsignedLEInt32, addr);
-                    DataPointList.Add(tmp);
+                    DataPointList.Add(dataPoint);
                 }
 
                 ++i;
