@@ -8,7 +8,6 @@ using Microsoft.Win32;
 using Dalmemex.Common;
 using Dalmemex.Configurator.Core;
 using Dalmemex.Configurator.Devices.Common;
-using ConVert = System.Convert;
 
 
 namespace Dalmemex.Configurator.Devices.CellularDevice.Cell.Channel
@@ -53,7 +52,7 @@ namespace Dalmemex.Configurator.Devices.CellularDevice.Cell.Channel
 		private string sourcePage = sourcePages[0];
 		private float recValue;
 
-		private ushort value = 100;
+		private ushort stepValue = 100;
 
 		public event CalibrateEventHandler CalibrateOffsetEvent;
 		public event CalibrateEventHandler CalibrateGainEvent;
@@ -190,8 +189,7 @@ namespace Dalmemex.Configurator.Devices.CellularDevice.Cell.Channel
 			{
 				if (data != fdata)
 				{
-					var buf = fdata;
-					Set(ref data, buf, "Data");
+					Set(ref data, fdata, "Data");
 					NeedToUpdate = true;
 					AbsoluteValueCalc();
 				}
@@ -208,7 +206,7 @@ namespace Dalmemex.Configurator.Devices.CellularDevice.Cell.Channel
 			float[,] range = MeasuringRangeHelper.GetRange(SignalType);
 			float min = range[0, 0];
 			float max = range[0, 1];
-			var d = ConVert.ToSingle(Data);
+			var d = Convert.ToSingle(Data);
 			AbsoluteValue = (float)((max - min) / 100d * d) + min;
 		}
 
@@ -232,8 +230,8 @@ namespace Dalmemex.Configurator.Devices.CellularDevice.Cell.Channel
 		/// </summary>
 		public void SetValue()
 		{
-			Data = value;
-			value += 100;
+			Data = stepValue;
+			stepValue += 100;
 		}
 
 		public float RecValue
@@ -268,8 +266,8 @@ namespace Dalmemex.Configurator.Devices.CellularDevice.Cell.Channel
 			settings.ShowInTaskbar = false;
 			settings.WindowStartupLocation = WindowStartupLocation.CenterOwner;
 
-			IWindowManager s = ShellBootstrapper.Container.GetInstance<IWindowManager>();
-			bool? dialogResult = s.ShowDialog(this, "CalibrationWizard", settings);
+			IWindowManager windowManager = ShellBootstrapper.Container.GetInstance<IWindowManager>();
+			bool? dialogResult = windowManager.ShowDialog(this, "CalibrationWizard", settings);
 
 			CalibrationStop();
 		}
