@@ -14,10 +14,6 @@ namespace Dalmemex.Configurator.Devices.CellularDevice.Cell.Channel
 	{
 		#region Variables
 
-		/// <summary>
-		/// The property СompensationState begins with a Cyrillic 'С'; a binding has to type it
-		/// exactly that way.
-		/// </summary>
 		private static readonly Dictionary<byte, string> compensationStateCollection =
 			new Dictionary<byte, string>
 			{
@@ -48,7 +44,7 @@ namespace Dalmemex.Configurator.Devices.CellularDevice.Cell.Channel
 			get { return compensationStateCollection; }
 		}
 
-		public byte СompensationState
+		public byte CompensationState
 		{
 			get { return compensationState; }
 			set { Set(ref compensationState, value); }
