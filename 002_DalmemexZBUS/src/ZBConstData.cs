@@ -57,12 +57,10 @@ namespace Dalmemex.ZBUS
         /// data type for Unsigned 8-bits
         /// </summary>
         kDataTypeUInt8,
-        ZBUS_UNSIGNED8 = kDataTypeUInt8,
         /// <summary kZBData__Type_UINT16="">
         /// data type for Unsingned 16-bits
         /// </summary>
         kDataTypeUInt16,
-        ZBUS_UNSIGNED16 = kDataTypeUInt16,
         /// <summary kZBData__Type_UINT32="">
         /// data type for Unsingned 32-bits
         /// </summary>

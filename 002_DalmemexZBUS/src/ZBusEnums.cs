@@ -3,7 +3,6 @@ namespace Dalmemex.ZBUS
     public enum IndexAccess : byte
     {
         Read = 1,
-        ReadOnly = Read,
         Write = 2,
         ReadWrite = Read | Write,
     }

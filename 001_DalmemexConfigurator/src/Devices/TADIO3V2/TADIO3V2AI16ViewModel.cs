@@ -320,7 +320,7 @@ namespace Dalmemex.Configurator.Devices.TADIO3V2
                 var index = new ZBUS.Index
                 {
                     Id = Convert.ToByte(i * 4 + TADIO3V2AI16ViewModel.BasicDeviceChannelIndexBase),
-                    DataType = ZBUS.ZBusDataType.ZBUS_UNSIGNED8,
+                    DataType = ZBUS.ZBusDataType.kDataTypeUInt8,
                     Data = new byte[1],
                     Access = ZBUS.IndexAccess.ReadWrite,
                     Params = new byte[] { 0x00, i }
@@ -329,27 +329,27 @@ namespace Dalmemex.Configurator.Devices.TADIO3V2
                 index = new ZBUS.Index
                 {
                     Id = Convert.ToByte(i * 4 + TADIO3V2AI16ViewModel.BasicDeviceChannelIndexBase + 1),
-                    DataType = ZBUS.ZBusDataType.ZBUS_UNSIGNED8,
+                    DataType = ZBUS.ZBusDataType.kDataTypeUInt8,
                     Data = new byte[1],
-                    Access = ZBUS.IndexAccess.ReadOnly,
+                    Access = ZBUS.IndexAccess.Read,
                     Params = new byte[] { 0x00, i }
                 };
                 slot.IndexList.Add(index);
                 index = new ZBUS.Index
                 {
                     Id = Convert.ToByte(i * 4 + TADIO3V2AI16ViewModel.BasicDeviceChannelIndexBase + 2),
-                    DataType = ZBUS.ZBusDataType.ZBUS_UNSIGNED16,
+                    DataType = ZBUS.ZBusDataType.kDataTypeUInt16,
                     Data = new byte[2],
-                    Access = ZBUS.IndexAccess.ReadOnly,
+                    Access = ZBUS.IndexAccess.Read,
                     Params = new byte[] { 0x00, i }
                 };
                 slot.IndexList.Add(index);
                 index = new ZBUS.Index
                 {
                     Id = Convert.ToByte(i * 4 + TADIO3V2AI16ViewModel.BasicDeviceChannelIndexBase + 3),
-                    DataType = ZBUS.ZBusDataType.ZBUS_UNSIGNED16,
+                    DataType = ZBUS.ZBusDataType.kDataTypeUInt16,
                     Data = new byte[2],
-                    Access = ZBUS.IndexAccess.ReadOnly,
+                    Access = ZBUS.IndexAccess.Read,
                     Params = new byte[] { 0x00, i }
                 };
                 slot.IndexList.Add(index);
