@@ -16,7 +16,7 @@ namespace Dalmemex.Configurator.Devices.Common.ComTask
         #region Автосвойства
 
         /// <summary>
-        /// Task number within the controller; the shown code never assigns it, so the owner sets
+        /// Task number within the controller; this class never assigns it, so the owner sets
         /// it.
         /// </summary>
         public byte Id { get; set; }       
